@@ -264,7 +264,7 @@ namespace velnotec.mimeRia {
 			table.table = new MIB_TCPROW[table.dwNumEntries];
 			for(int i = 0; i < table.dwNumEntries; i++) {
 				// which state is the tcp connection in?
-				int iState = Convert.ToInt32(buffer[offset]);
+				int iState = System.Convert.ToInt32(buffer[offset]);
 				table.table[i].state = ConvertTcpStateToEnum(iState);
 				offset += 4;
 				// address bytes are in "reverse" order

@@ -221,6 +221,83 @@ namespace velnotec.mimeRia
 		[ MarshalAs(UnmanagedType.ByValArray, SizeConst=7)] public byte[] Error;
 	}
 
+
+	// Version Response (name and encoded password zero-terminated)
+	[StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Ansi)]
+	public struct Common_Version_Response_T
+	{
+		public byte Command;
+		public byte CommonVersion;
+		public byte DeviceType;
+		public byte Version;
+		public byte Revision;
+		public byte State;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=16)] public string Name;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=33)] public string Password;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst=6)] public byte[] MAC;
+	}
+
+	// Version Response with CPU id
+	[StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Ansi)]
+	public struct Common_Version_Response_4_T
+	{
+		public byte Command;
+		public byte CommonVersion;
+		public byte DeviceType;
+		public byte Version;
+		public byte Revision;
+		public byte State;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=16)] public string Name;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=33)] public string Password;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst=6)] public byte[] MAC;
+		public UInt32 CPU_ID;
+	}
+
+	// Version Response with CPU id, subnet mask and gateway
+	[StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Ansi)]
+	public struct Common_Version_Response_14_T
+	{
+		public byte Command;
+		public byte CommonVersion;
+		public byte DeviceType;
+		public byte Version;
+		public byte Revision;
+		public byte State;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=16)] public string Name;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=33)] public string Password;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst=6)] public byte[] MAC;
+		public UInt32 CPU_ID;
+		public IPAddrT SubnetMaskIP;
+		public IPAddrT GatewayIP;
+	}
+
+	// Name-Set
+	[StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Ansi)]
+	public struct Common_Name_Set_T
+	{
+		public byte Command;
+		public byte CommonVersion;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=16)] public string Name;
+	}
+
+	// Password-Set (both encoded)
+	[StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Ansi)]
+	public struct Common_Password_Set_T
+	{
+		public byte Command;
+		public byte CommonVersion;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=33)] public string OldPassword;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=33)] public string NewPassword;
+	}
+
+	// Password-Auth (encoded)
+	[StructLayout(LayoutKind.Sequential, Pack=1, CharSet=CharSet.Ansi)]
+	public struct Common_Password_Auth_T
+	{
+		public byte Command;
+		public byte CommonVersion;
+		[MarshalAs(UnmanagedType.ByValTStr, SizeConst=33)] public string Password;
+	}
 	// MAC/IP-Set
 	[StructLayout(LayoutKind.Sequential, Pack=1)]
 	public struct Common_Addr_Set_T

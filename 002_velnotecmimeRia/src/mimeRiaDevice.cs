@@ -78,10 +78,10 @@ namespace velnotec.mimeRia
 			if(Response.RequestCommand != (byte)LastCommand)
 				throw new Exception(String.Format("Invalid answer from device: Received: {0}, expected: {1}",Response.RequestCommand, LastCommand));
 
-			if(Response.Result != (byte)mimeRiaErrors.ERROR_CODE_NO_ERROR)
+			if(Response.Result != (byte)mimeRiaErrors.ERR_None)
 			{
 				string ErrorMessage = "Unknown error from device";
-				if(Response.Result < (int)mimeRiaErrors.ERROR_CODE_MAX_ERRORS)
+				if(Response.Result < (int)mimeRiaErrors.ERR_MAX)
 					ErrorMessage = ((mimeRiaErrors)Response.Result).ToString();
 				throw new Exception(String.Format("Device answered with '{0}'", ErrorMessage));
 
@@ -209,25 +209,25 @@ namespace velnotec.mimeRia
 			SyncSocket s = new SyncSocket(new IPEndPoint(this.Address,3497));
 			try
 			{
-				req.Command = (byte)CommonCommand.COMMAND_COMMON_VERSION_QUERY;
+				req.Command = (byte)CommonCommand.Version_Req;
 				req.CommonVersion = 15;
 				byte[] RecvData = s.SendMessage(Convert.ToArray(req), 5000);
 
-                if (RecvData.Length >= Marshal.SizeOf(typeof(Common_Version_Response_14_T)) && RecvData[0] == (byte)CommonCommand.COMMAND_COMMON_VERSION_RESPONSE)
+                if (RecvData.Length >= Marshal.SizeOf(typeof(Common_Version_Response_14_T)) && RecvData[0] == (byte)CommonCommand.Version_Resp)
                 {
 					byte[] recv = new byte[Marshal.SizeOf(typeof(Common_Version_Response_14_T))];
 					Array.Clear(recv, 0, recv.Length);
-					RecvData.CopyTo(recv, 0);
+					Array.Copy(RecvData, 0, recv, 0, recv.Length);
 					object m_response = Convert.ToObject(recv, typeof(Common_Version_Response_14_T));
 					Common_Version_Response_14_T resp = (Common_Version_Response_14_T)m_response;
 
 					RefreshVersionInformation(this.Address, resp);
 				}
-				else if(RecvData.Length >= Marshal.SizeOf(typeof(Common_Version_Response_4_T)) && RecvData[0] == (byte)CommonCommand.COMMAND_COMMON_VERSION_RESPONSE)
+				else if(RecvData.Length >= Marshal.SizeOf(typeof(Common_Version_Response_4_T)) && RecvData[0] == (byte)CommonCommand.Version_Resp)
 				{
 					byte[] recv = new byte[Marshal.SizeOf(typeof(Common_Version_Response_4_T))];
 					Array.Clear(recv, 0, recv.Length);
-					RecvData.CopyTo(recv, 0);
+					Array.Copy(RecvData, 0, recv, 0, recv.Length);
 					object m_response = Convert.ToObject(recv, typeof(Common_Version_Response_4_T));
 					Common_Version_Response_4_T resp = (Common_Version_Response_4_T)m_response;
 
@@ -424,7 +424,7 @@ namespace velnotec.mimeRia
 			SyncSocket s = new SyncSocket(new IPEndPoint(this.Address,3497));
 			try
 			{
-				ping.Command = (byte)CommonCommand.COMMAND_COMMON_PING_QUERY;
+				ping.Command = (byte)CommonCommand.Echo_Req;
 				ping.CommonVersion = 15;
 				ping.Magic = MAGIC_MIMERIA;
 				RecvData = s.SendMessage(Convert.ToArray(ping), 3000);
@@ -463,11 +463,11 @@ namespace velnotec.mimeRia
 			set  = new Common_Addr_Set_T();
 			try
 			{
-				set.Command = (byte)CommonCommand.COMMAND_COMMON_ADDR_SET;
+				set.Command = (byte)CommonCommand.MAC_Set;
 				set.CommonVersion = 15;
 				set.ClientMAC = new MACAddrT(MAC);
 				set.ClientIP = new IPAddrT(this.Address);
-				byte[] RecvData = this.SendMessage(Convert.ToArray(set),new IPEndPoint(uint.MaxValue,3497), 4000);
+				byte[] RecvData = this.SendMessage(Convert.ToArray(set),new IPEndPoint(mimeRiaFinder.BroadcastAddress,3497), 4000);
 				CheckAnswer(RecvData, (CommonCommand)set.Command);
 			}
 			catch(Exception e)
@@ -541,7 +541,7 @@ namespace velnotec.mimeRia
 			set  = new Common_Name_Set_T();
 			try
 			{
-				set.Command = (byte)CommonCommand.COMMAND_COMMON_NAME_SET;
+				set.Command = (byte)CommonCommand.Name_Set;
 				set.CommonVersion = 15;
 				set.Name = Name;
 				byte[] answer = this.SendMessage(Convert.ToArray(set), 6000);
@@ -566,7 +566,7 @@ namespace velnotec.mimeRia
             {
                 string NewPassword = mimeRiaPassword.Encode(aNewPassword.ToUpper());
                 string OldPassword = mimeRiaPassword.Encode(aOldPassword.ToUpper());
-                pwd.Command = (byte)CommonCommand.COMMAND_COMMON_PASSWORD_SET;
+                pwd.Command = (byte)CommonCommand.Passwort_Set;
                 pwd.CommonVersion = 15;
                 pwd.OldPassword = OldPassword;
                 pwd.NewPassword = NewPassword;
@@ -598,7 +598,7 @@ namespace velnotec.mimeRia
                 try
                 {
                     string HashedPassword = mimeRiaPassword.Encode(aPassword.ToUpper());
-                    pwd.Command = (byte)CommonCommand.COMMAND_COMMON_PASSWORD_AUTH;
+                    pwd.Command = (byte)CommonCommand.Passwort_Auth;
                     pwd.CommonVersion = 15;
                     pwd.Password = HashedPassword;
                     byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
@@ -636,7 +636,7 @@ namespace velnotec.mimeRia
                 if ( fw.CPU != "PIC18F87J60" && (this.CPU_ID & 0xFFE0) == 0x1F60)
                     throw new Exception("This firmware is not compatible with your device.");
 
-				UploadBlock.Command = (byte)CommonCommand.COMMAND_COMMON_FIRMWARE_UPLOAD;
+				UploadBlock.Command = (byte)CommonCommand.Firmware_Upload;
 				UploadBlock.CommonVersion = 15;
                 
 				for (int BlockNr = 0; BlockNr < fw.Blocks.Length; BlockNr++)

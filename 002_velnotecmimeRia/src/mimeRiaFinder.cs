@@ -21,6 +21,11 @@ namespace velnotec.mimeRia
 		#endregion
 		
 		protected ArrayList mySockets = new ArrayList();
+		/// <summary>
+		/// Target of the broadcasts (appSettings "BroadcastAddress", default 255.255.255.255).
+		/// </summary>
+		public static readonly IPAddress BroadcastAddress = IPAddress.Parse(
+			System.Configuration.ConfigurationManager.AppSettings["BroadcastAddress"] ?? "255.255.255.255");
 		protected System.Timers.Timer myBroadcastTimer, myPingTimer;
 
 
@@ -176,8 +181,8 @@ namespace velnotec.mimeRia
 				{
 					mimeRiaMessages.Log(aDevice,
 						string.Format("Found: V={0} SupportSubnet={1}{2}", aDevice.Version, aDevice.SupportsSubnet,
-							(aDevice.Version == (byte)Version.Unknown) ? " - device unknown" : ""));
-					if ((aDevice.Version != (byte)Version.Unknown) && (FoundEvent != null))
+							(aDevice.Version == 0) ? " - device unknown" : ""));
+					if ((aDevice.Version != 0) && (FoundEvent != null))
 						FoundEvent(aDevice);
 				}
 			}
@@ -207,7 +212,7 @@ namespace velnotec.mimeRia
 						bool mylifeState, newlifeState;
 						mylifeState = device.Alive;
 						newlifeState = device.Ping();
-						if (device.Ping() != mylifeState)
+						if (newlifeState != mylifeState)
 						{
 							DeviceHasChanged(device);
 						}
@@ -259,21 +264,21 @@ namespace velnotec.mimeRia
 			lock(this)
 			{
 				if (recvData.Length >= Marshal.SizeOf(new Common_Version_Response_14_T())
-					&& recvData[0] == (byte)Common.Version_Response)
+					&& recvData[0] == (byte)CommonCommand.Version_Resp)
 				{
 					AVers<Common_Version_Response_14_T> Vers = new AVers<Common_Version_Response_14_T>();
 					RecvVersionMessage(Vers.ToVersionMsg(recvData), ep.Address, true);
 					return;
 				}
 				if (recvData.Length >= Marshal.SizeOf(new Common_Version_Response_4_T())
-					&& recvData[0] == (byte)Common.Version_Response)
+					&& recvData[0] == (byte)CommonCommand.Version_Resp)
 				{
 					AVers<Common_Version_Response_4_T> Vers = new AVers<Common_Version_Response_4_T>();
 					RecvVersionMessage(Vers.ToVersionMsg(recvData), ep.Address, true);
 					return;
 				}
 				if (recvData.Length >= Marshal.SizeOf(new Common_Version_Response_T())
-					&& recvData[0] == (byte)Common.Version_Response)
+					&& recvData[0] == (byte)CommonCommand.Version_Resp)
 				{
 					AVers<Common_Version_Response_T> Vers = new AVers<Common_Version_Response_T>();
 					RecvVersionMessage(Vers.ToVersionMsg(recvData), ep.Address, true);
@@ -281,11 +286,11 @@ namespace velnotec.mimeRia
 				}
 				if (recvData.Length >= Marshal.SizeOf(new Common_Response_T())
 					&& recvData.Length > 3
-					&& recvData[2] == (byte)CommonCommand.Set_Time)
+					&& recvData[2] == (byte)CommonCommand.SetTime_Req)
 				{
 					CommonCommand cmd = (CommonCommand)recvData[2];
 					mimeRiaErrors error = (mimeRiaErrors)recvData[3];
-					if (error != mimeRiaErrors.None)
+					if (error != mimeRiaErrors.ERR_None)
 					{
 						mimeRiaMessages.Log(string.Format("The device {0} reports the following error: {1} ({2})",
 							ep.Address.ToString(), MimeRiaErrorMessages.GetMessage(error), cmd));
@@ -373,7 +378,7 @@ namespace velnotec.mimeRia
 			{
 				try
 				{
-					int sent = c.SendTo(Message, SocketFlags.None, new IPEndPoint(0xffffffffL, 3497));
+					int sent = c.SendTo(Message, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
 					if (sent != Message.Length)
 					{
 						allsended = false;
@@ -389,14 +394,14 @@ namespace velnotec.mimeRia
 		}
 		private void SendBroadcast()
 		{
-			byte [] sendData, reqdataVersion = new byte[2] {(byte)Common.Version_Request, (byte)CommonVersion.Server_15};
+			byte [] sendData, reqdataVersion = new byte[2] {(byte)CommonCommand.Version_Req, (byte)CommonVersion.Version};
 			sendData = reqdataVersion;
 			byte [] sendDataST = CreateSetTimeRequest();
 			foreach(AsyncSocket c in mySockets)
 			{
-				c.SendTo(sendData, SocketFlags.None, new IPEndPoint(0xffffffffL, 3497));
+				c.SendTo(sendData, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
 				if (sendDataST != null)
-					c.SendTo(sendDataST, SocketFlags.None, new IPEndPoint(0xffffffffL, 3497));
+					c.SendTo(sendDataST, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
 			}
 		}
 
@@ -408,8 +413,8 @@ namespace velnotec.mimeRia
 				return null;
 			mySetTimeRequestMultiplier = 0;
 			Common_SetTime_T Req = new Common_SetTime_T();
-			Req.Command = (byte)Common.SetTime;
-			Req.CommonVersion = (byte)CommonVersion.Server_15;
+			Req.Command = (byte)CommonCommand.SetTime_Req;
+			Req.CommonVersion = (byte)CommonVersion.Version;
 			DateTime t1970 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
 			DateTime tNow = DateTime.Now;
 			DateTime tiNow = tNow.ToUniversalTime();

@@ -97,11 +97,11 @@ namespace velnotec.mimeRia
 				{
 					if (line[0] != ':')
 						continue;
-					Convert.ToUInt16(line.Substring(1, 2), 16);
-					addr = (byte)Convert.ToUInt16(line.Substring(3, 2), 16);
+					System.Convert.ToUInt16(line.Substring(1, 2), 16);
+					addr = (byte)System.Convert.ToUInt16(line.Substring(3, 2), 16);
 					addr = (UInt16)(addr << 8);
-					addr = addr | (byte)Convert.ToUInt16(line.Substring(5, 2), 16);
-					recType = (byte)Convert.ToUInt16(line.Substring(7, 2), 16);
+					addr = addr | (byte)System.Convert.ToUInt16(line.Substring(5, 2), 16);
+					recType = (byte)System.Convert.ToUInt16(line.Substring(7, 2), 16);
 					addr = addr + (acBase << 16);
 					if (addr != 0)
 						addr >>= 1;
@@ -110,26 +110,26 @@ namespace velnotec.mimeRia
 					else
 					if (recType == 4)
 					{
-						acBase = (byte)Convert.ToUInt16(line.Substring(9, 2), 16);
+						acBase = (byte)System.Convert.ToUInt16(line.Substring(9, 2), 16);
 						acBase = (UInt16)(acBase << 8);
-						acBase = (byte)Convert.ToUInt16(line.Substring(11, 2), 16);
+						acBase = acBase | (byte)System.Convert.ToUInt16(line.Substring(11, 2), 16);
 					}
 					else
 					if (recType == 0 && acBase < 0x30)
 					{
 						recCRC = 0;
 						for (i = 1; i < (line.Length - 3); i += 2)
-							recCRC += (byte)Convert.ToUInt16(line.Substring(i, 2), 16);
+							recCRC += (byte)System.Convert.ToUInt16(line.Substring(i, 2), 16);
 						recCRC = (byte)(256 - recCRC);
-						byte crc = (byte)Convert.ToUInt16(line.Substring(line.Length - 2, 2), 16);
+						byte crc = (byte)System.Convert.ToUInt16(line.Substring(line.Length - 2, 2), 16);
 						if (recCRC != crc)
 							throw new Exception("Invalid checksum!");
 
 						for (i = 9; i < (line.Length - 2); i += 4)
 						{
-							UInt16 datum = (byte)Convert.ToUInt16(line.Substring(i + 2, 2), 16);
+							UInt16 datum = (byte)System.Convert.ToUInt16(line.Substring(i + 2, 2), 16);
 							datum <<= 8;
-							datum |= (byte)Convert.ToUInt16(line.Substring(i, 2), 16);
+							datum |= (byte)System.Convert.ToUInt16(line.Substring(i, 2), 16);
 							myFlash[addr] = datum;
 							addr += 1;
 						}

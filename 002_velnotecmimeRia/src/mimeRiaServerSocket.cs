@@ -48,7 +48,7 @@ namespace velnotec.mimeRia
 				{
 					OnRecvEvent(RecvData, (IPEndPoint)StateObject.SenderEndPoint);
 				}
-				if (RecvData[0] == (byte)Common.Error)
+				if (RecvData[0] == (byte)CommonCommand.Error)
 				{
 					Common_Error_T Error;
 					Error = (Common_Error_T)Convert.ToObject(RecvData, typeof(Common_Error_T));
