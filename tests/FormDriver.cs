@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace mimeRia.Tests
+{
+	/// <summary>
+	/// Runs a configuration program's Main on the test thread, drives its dialog from a timer once
+	/// it is shown, and closes every message box it raises, keeping their texts.
+	/// </summary>
+	public static class FormDriver
+	{
+		public static readonly string Root = FindRoot();
+
+		public static List<string> RunMain(Type aProgram, string[] aArgs, Action<Form> aScript)
+		{
+			List<string> messages = new List<string>();
+			Exception failure = null;
+			bool started = aScript == null;
+			Form dialog = null;
+
+			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
+			closer.Interval = 100;
+			closer.Tick += delegate
+			{
+				foreach (Form f in new ArrayList(Application.OpenForms))
+					if (f.GetType().Name == "MessageBoxForm" && f.Visible)
+					{
+						messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+						f.Close();
+					}
+			};
+			System.Windows.Forms.Timer driver = new System.Windows.Forms.Timer();
+			driver.Interval = 200;
+			driver.Tick += delegate
+			{
+				foreach (Form f in new ArrayList(Application.OpenForms))
+					if (!started && f.GetType().Name == "Properties" && f.Visible)
+					{
+						started = true;
+						driver.Stop();
+						dialog = f;
+						try { aScript(f); }
+						catch (Exception e) { failure = e; }
+						if (!f.IsDisposed && f.Visible)
+							f.Close();
+					}
+			};
+			closer.Start();
+			driver.Start();
+			try
+			{
+				aProgram.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { aArgs });
+			}
+			finally
+			{
+				closer.Stop();
+				driver.Stop();
+			}
+			if (failure != null)
+				throw new Exception("dialog script failed", failure);
+			if (!started)
+				throw new Exception("the dialog did not open: " + String.Join(" | ", messages));
+			return messages;
+		}
+
+		public static T Find<T>(Control aForm, string aName) where T : Control
+		{
+			return (T)aForm.Controls.Find(aName, true)[0];
+		}
+
+		/// <summary>
+		/// Lets the form's thread work until aDone holds or the time is up.
+		/// </summary>
+		public static bool WaitFor(Func<bool> aDone, int aMilliseconds)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!aDone())
+			{
+				if (watch.ElapsedMilliseconds > aMilliseconds)
+					return false;
+				Application.DoEvents();
+				Thread.Sleep(50);
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Click handler of a control without PerformClick (e.g. a PictureBox).
+		/// </summary>
+		public static void Click(Control aControl)
+		{
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(aControl, new object[] { EventArgs.Empty });
+		}
+
+		/// <summary>
+		/// Puts the Windows tools stand-in (and aFirst before it) on PATH for the programs the forms start.
+		/// </summary>
+		public static void UseTools(string aFirst = null)
+		{
+			string path = Path.Combine(Root, "stubs", "tools") + Path.PathSeparator + myPath;
+			Environment.SetEnvironmentVariable("PATH", aFirst != null ? aFirst + Path.PathSeparator + path : path);
+		}
+
+		static readonly string myPath = Environment.GetEnvironmentVariable("PATH");
+
+		/// <summary>
+		/// Starts the device stand-in (stubs/DeviceStandIn) with the given command line; dispose to stop it.
+		/// </summary>
+		public static Process StartDevices(string aArgs)
+		{
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe") + "\" " + aArgs);
+			info.UseShellExecute = false;
+			info.RedirectStandardInput = true;
+			info.RedirectStandardOutput = true;
+			Process standIn = Process.Start(info);
+			// it tells when its sockets are bound
+			while (!(standIn.StandardOutput.ReadLine() ?? "listening").StartsWith("listening"))
+				;
+			return standIn;
+		}
+
+		static string FindRoot()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "mimeRia.sln")))
+				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+			return dir;
+		}
+	}
+}
