@@ -16,6 +16,8 @@ using Microsoft.Win32;
 using velnotec.mimeRia;
 using velnotec.mimeRia.mimeRia232;
 using velnotec.mimeRia.GUIelements;
+using Convert = System.Convert;
+using TC57Format = velnotec.mimeRia.mimeRia232.DeviceParams.TC57FormatT;
 
 namespace mimeRia
 {
@@ -1446,7 +1448,7 @@ namespace mimeRia
 					Cursor.Current = Cursors.WaitCursor;
 					
 					string MessageText    = "";
-					bool   OperationState = myMimeRia232ConfigList.Import(dlgOpenFile.FileName, out MessageText);
+					bool   OperationState = myMimeRia232ConfigList.Import(dlgOpenFile.FileName, ref MessageText);
 
 					// The list refresh and the socket restart happen only on success. The result
 					// message is shown in both cases.

@@ -1,0 +1,4 @@
+// Namespace that Properties.cs names in a using directive; nothing of it is used.
+namespace velnotec.mimeRia.GUIelements
+{
+}
