@@ -29,18 +29,15 @@ namespace mimeRia.Tests
 			closer.Tick += delegate
 			{
 				foreach (Form f in new ArrayList(Application.OpenForms))
-					if (f.GetType().Name == "MessageBoxForm" && f.Visible)
-					{
-						messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-						f.Close();
-					}
+					if (f.Visible && !f.InvokeRequired && f.GetType().Name != "Properties")
+						messages.Add(Answer(f));
 			};
 			System.Windows.Forms.Timer driver = new System.Windows.Forms.Timer();
 			driver.Interval = 200;
 			driver.Tick += delegate
 			{
 				foreach (Form f in new ArrayList(Application.OpenForms))
-					if (!started && f.GetType().Name == "Properties" && f.Visible)
+					if (!started && f.GetType().Name == "Properties" && f.Visible && !f.InvokeRequired)
 					{
 						started = true;
 						driver.Stop();
@@ -55,7 +52,7 @@ namespace mimeRia.Tests
 			driver.Start();
 			try
 			{
-				aProgram.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { aArgs });
+				Result = aProgram.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { aArgs });
 			}
 			finally
 			{
@@ -67,6 +64,40 @@ namespace mimeRia.Tests
 			if (!started)
 				throw new Exception("the dialog did not open: " + String.Join(" | ", messages));
 			return messages;
+		}
+
+		/// <summary>
+		/// What the last Main returned.
+		/// </summary>
+		public static object Result;
+
+		/// <summary>
+		/// The file a file dialog is given (null: it is cancelled).
+		/// </summary>
+		public static string FileName;
+
+		const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		// closes a dialog the program opened over its own and tells what it showed
+		static string Answer(Form aDialog)
+		{
+			string text = aDialog.Text;
+			if (aDialog.GetType().Name == "MessageBoxForm")
+				text = (string)aDialog.GetType().GetField("msgbox_text", Private).GetValue(aDialog);
+			else if (aDialog.GetType().Name == "DialogForm" && FileName != null)
+			{
+				// Mono's file dialog: type the name and press Open/Save
+				object owner = aDialog.GetType().GetField("owner", Private).GetValue(aDialog);
+				((Control)typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(owner)).Text = FileName;
+				((Button)typeof(FileDialog).GetField("openSaveButton", Private).GetValue(owner)).PerformClick();
+				return "file " + FileName;
+			}
+			else
+				foreach (Control c in aDialog.Controls)
+					if (c is TextBox)
+						text += "\n" + c.Text;
+			aDialog.Close();
+			return text;
 		}
 
 		public static T Find<T>(Control aForm, string aName) where T : Control
