@@ -518,7 +518,7 @@ namespace velnotec.mimeRia.mimeRia232
 				{CompatibilityMode.Command.ipEth232CloseResponse, new Response()},
 				{CompatibilityMode.Command.ipEth232SetupResponse, new Response()},
 				{CompatibilityMode.Command.ipEth232PingResponse, new Response()},
-				{CompatibilityMode.Command.ipEth232TxdData, new Response()},
+				{CompatibilityMode.Command.ipEth232RxdData, new Response()},
 			};
 			AckSendThreadInit();
 
@@ -776,7 +776,7 @@ namespace velnotec.mimeRia.mimeRia232
 						testCounter.BytesSent += (uint)TBC;
 						testCounter.PaketsSent += 1;
 						#endregion
-						CompatibilityMode.Eth232RxT Resp = (CompatibilityMode.Eth232RxT)Convert.ToObject(PrimitiveSend(buf, RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232TxdData], TBC), typeof(CompatibilityMode.Eth232RxT));
+						CompatibilityMode.Eth232RxT Resp = (CompatibilityMode.Eth232RxT)Convert.ToObject(PrimitiveSend(buf, RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232RxdData], TBC), typeof(CompatibilityMode.Eth232RxT));
 					
 						len = TBC - mySync.Sent;
 					}
@@ -930,9 +930,9 @@ namespace velnotec.mimeRia.mimeRia232
 										PrimitiveSend(Convert.ToArray(Open), RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232OpenResponse]), 
 										typeof(CompatibilityMode.Eth232OpenT));
 
-			myIsConnected = (Resp.Result == (byte)mimeRiaErrors.EE_NOERROR);
+			myIsConnected = (Resp.Result == (byte)mimeRiaErrors.ERR_None);
 
-			if (myReconnect && Resp.Result == (byte)mimeRiaErrors.EE_ALREADY_OPEN)
+			if (myReconnect && Resp.Result == (byte)mimeRiaErrors.ERR_ACCESS_DENIED)
 			{
 				myIsConnected = true;
 			}
@@ -1045,7 +1045,7 @@ namespace velnotec.mimeRia.mimeRia232
 
 			LogHeader(Ack.Hdr, true);
 
-			this.PrimitiveSend(Convert.ToArray(Ack), timeout, myLastResponses[CompatibilityMode.Command.ipEth232TxdData]);
+			this.PrimitiveSend(Convert.ToArray(Ack), timeout, myLastResponses[CompatibilityMode.Command.ipEth232RxdData]);
 			
 			return(0);
 		}
@@ -1634,7 +1634,7 @@ namespace velnotec.mimeRia.mimeRia232
 							// first check for out of sync and change internal state
 							for (int i = 0; i < Resp.ErrorCount; i++)
 							{
-								if (Resp.Errors[i] == (byte)mimeRiaErrors.EE_DATA_OUT_OF_SYNC)
+								if (Resp.Errors[i] == (byte)mimeRiaErrors.ERR_FATAL_TXD_RING_SYNC)
 								{
 									ProcessOutOfSync(Hdr);
 								}

@@ -1,6 +1,6 @@
 using System;
 
-using velnotec.SerialPort.CommBase;
+using static velnotec.SerialPort.CommBase;
 using CommParity = velnotec.SerialPort.CommBase.Parity;
 
 namespace velnotec.mimeRia.mimeRia232
@@ -59,9 +59,9 @@ namespace velnotec.mimeRia.mimeRia232
     {
       // Convert.ToUInt16 throws on text that is not a number or lies outside 0..65535; the catch
       // rethrows with all three configured values so the bad entry can be found.
-      TC57.Format  = Convert.ToUInt16(config.TC57Format);
-      TC57.Header  = Convert.ToUInt16(config.TC57Header);
-      TC57.Len     = Convert.ToUInt16(config.TC57Len);
+      TC57.Format  = System.Convert.ToUInt16(config.TC57Format);
+      TC57.Header  = System.Convert.ToUInt16(config.TC57Header);
+      TC57.Len     = System.Convert.ToUInt16(config.TC57Len);
       }
       catch (Exception ex)
       {

@@ -480,8 +480,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
 
 					// Exists returns null for loggers that are not configured, so only configured
 					// ones are reported.
-					log4net.ILog log1 = log4net.LogManager.Exists("Received.Data.Driver");
-					log4net.ILog log2 = log4net.LogManager.Exists("Received.Data.SerialPort");
+					log4net.ILog log1 = log4net.LogManager.Exists("RXData.Driver");
+					log4net.ILog log2 = log4net.LogManager.Exists("RXData.SerialPort");
 					if (log1 != null)
 					{
 						log.DebugFormat("logging 'Received Commands Logfile' {0}",
