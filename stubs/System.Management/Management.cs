@@ -1,6 +1,7 @@
 // Stand-in for Windows' System.Management (WMI): Mono's throws NotImplementedException on Linux.
 // Answers, from the machine's real state, the queries the project makes:
 //   SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = true  (System.Net.NetworkInformation)
+//   Win32_Processor.DeviceID='CPU0' CurrentClockSpeed  (/sys/devices/system/cpu/cpu0/cpufreq)
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +33,20 @@ namespace System.Management
 		readonly Dictionary<string, object> myProperties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
 		public ManagementObject() { }
+
+		/// <summary>
+		/// Win32_Processor.DeviceID='CPUn': CurrentClockSpeed in MHz, from the kernel's cpufreq.
+		/// </summary>
+		public ManagementObject(string path)
+		{
+			Text.RegularExpressions.Match m = Text.RegularExpressions.Regex.Match(path, @"^Win32_Processor\.DeviceID='CPU(\d+)'$");
+			if (!m.Success)
+				throw new ManagementException("Invalid object path");
+			string freq = "/sys/devices/system/cpu/cpu" + m.Groups[1].Value + "/cpufreq/scaling_cur_freq";
+			if (!IO.File.Exists(freq))
+				throw new ManagementException("Not found");
+			this["CurrentClockSpeed"] = (uint)(ulong.Parse(IO.File.ReadAllText(freq).Trim()) / 1000);
+		}
 
 		public object this[string name]
 		{

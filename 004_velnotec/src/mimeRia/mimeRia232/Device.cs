@@ -25,9 +25,10 @@ namespace velnotec.mimeRia.mimeRia232
 	///   0x2A Ping   [0x2A]                                                       -> 0x2B
 	///   0x2C RxData [0x2C][MSR][LSR][serial data]  from the device, unasked, not answered
 	/// An exclusive Open is refused with ERR_ACCESS_DENIED while another host has the device open;
-	/// a wrong password with ERR_WRONGPASSWORD. The host pings every KEEP_OPEN_TIMEOUT ms when
-	/// nothing was received meanwhile and reports a lost connection after DEAD_MAN_TIMEOUT ms of
-	/// silence; it opens the device again when it answers.
+	/// a wrong password with ERR_WRONGPASSWORD, requests of a host that has not opened it with
+	/// ERR_ACCESS_DENIED. The host pings every KEEP_OPEN_TIMEOUT ms when nothing was received
+	/// meanwhile, opens the device again when the ping fails, and reports a lost connection after
+	/// DEAD_MAN_TIMEOUT ms without success.
 	/// </summary>
 	[System.Runtime.InteropServices.ComVisible(false)]
 	public class Device : DeviceParams
@@ -96,6 +97,7 @@ namespace velnotec.mimeRia.mimeRia232
 		private System.Threading.AutoResetEvent myResponseEvent = new System.Threading.AutoResetEvent(false);
 		private volatile byte[] myResponse;
 		private DateTime myLastReceiveTime;
+		private DateTime myLastAliveTime;
 		private bool myLost;
 		private velnotec.SafeTimer myKeepOpenTimer;
 		#endregion
@@ -169,6 +171,7 @@ namespace velnotec.mimeRia.mimeRia232
 		{
 			InitDriverModemStatus();
 			myLost = false;
+			myLastAliveTime = DateTime.Now;
 			myIsConnected = SendOpen() && Setup(LineControl.Databits, LineControl.Parity, LineControl.Stopbits);
 			if (myIsConnected)
 			{
@@ -355,15 +358,17 @@ namespace velnotec.mimeRia.mimeRia232
 		{
 			if (!myIsConnected) return;
 			if (DateTime.Now.Subtract(myLastReceiveTime).TotalMilliseconds < KEEP_OPEN_TIMEOUT) return;
-			bool alive = myLost ? SendOpen() && Setup(LineControl.Databits, LineControl.Parity, LineControl.Stopbits)
-								: Request(TM.Ping, new byte[0]) != null;
-			if (alive && myLost)
+			bool alive = Result(Request(TM.Ping, new byte[0]))
+				|| (SendOpen() && Setup(LineControl.Databits, LineControl.Parity, LineControl.Stopbits));
+			if (alive)
 			{
+				myLastAliveTime = DateTime.Now;
+				if (!myLost) return;
 				myLost = false;
 				SendModemControl();
 				OnReconnectEvent(this);
 			}
-			else if (!alive && DateTime.Now.Subtract(myLastReceiveTime).TotalMilliseconds >= DEAD_MAN_TIMEOUT)
+			else if (!myLost && DateTime.Now.Subtract(myLastAliveTime).TotalMilliseconds >= DEAD_MAN_TIMEOUT)
 			{
 				myLost = true;
 				OnLostConnectionEvent(this, "dead since " + DEAD_MAN_TIMEOUT + " msec.");
