@@ -704,7 +704,7 @@ Current user:
       lock(this)
       {
         // not existing...
-        if (dld.macID == "00:00:00:00:00:00")
+        if (dld.macID == "00.00.00.00.00.00")
           return false;
 
         // current device settings (XML file)

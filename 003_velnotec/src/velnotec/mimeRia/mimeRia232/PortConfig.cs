@@ -258,20 +258,22 @@ namespace velnotec.mimeRia.mimeRia232
             {
                 Int32 value;
                 Int32 n = PORT_NUMBER.Length;
-                string[] names = key.GetValueNames();
-                // Starts at index 1 on the assumption that GetValueNames lists NumberOfPairs
-                // first; value i then should be PortNumberi.
-                for (int i = 1; i < names.Length; i++) // nizsi n, neresit NumberOfPairs
+                // Only the PortNumber names, sorted by their number (the registry lists values in
+                // any order): the i-th of them should be PortNumberi, and a value moved down never
+                // lands on a name still to come.
+                string[] names = Array.FindAll(key.GetValueNames(), s => s.StartsWith(PORT_NUMBER));
+                Array.Sort(names, (a, b) => System.Convert.ToInt16(a.Remove(0, n)).CompareTo(System.Convert.ToInt16(b.Remove(0, n))));
+                for (int i = 1; i <= names.Length; i++) // nizsi n, neresit NumberOfPairs
                 {
                     // Strips the PortNumber prefix length from the name and parses the rest as the
                     // index, e.g. PortNumber7 gives 7.
-                    value = Convert.ToInt16(names[i].Remove(0, n));
-                    if (value != i && names[i].Contains(PORT_NUMBER))
+                    value = System.Convert.ToInt16(names[i - 1].Remove(0, n));
+                    if (value != i)
                     {
                         // Moves an out-of-place value to PortNumberi, closing gaps left by
                         // deletions.
-                        key.SetValue(PORT_NUMBER + i.ToString(), key.GetValue(names[i]));
-                        key.DeleteValue(names[i]);
+                        key.SetValue(PORT_NUMBER + i.ToString(), key.GetValue(names[i - 1]));
+                        key.DeleteValue(names[i - 1]);
                     }
                 }
 

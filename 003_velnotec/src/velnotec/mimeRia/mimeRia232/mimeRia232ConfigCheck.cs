@@ -102,7 +102,7 @@ namespace velnotec.mimeRia.mimeRia232
                     return false;
                 }
 
-                int i = Convert.ToInt32(com.Substring(3, com.Length - 3));
+                int i = System.Convert.ToInt32(com.Substring(3, com.Length - 3));
                 if (i < 1 || i > 255)
                 {
                     return false;
@@ -145,12 +145,12 @@ namespace velnotec.mimeRia.mimeRia232
             try
             {
                 // The hex parse throws on a non-hex group, which is caught as false.
-                Convert.ToUInt16(mac.Substring( 0, 2), 16);
-                Convert.ToUInt16(mac.Substring(3,2),16);
-                Convert.ToUInt16(mac.Substring(6,2),16);
-                Convert.ToUInt16(mac.Substring(9,2),16);
-                Convert.ToUInt16(mac.Substring(12,2),16);
-                Convert.ToUInt16(mac.Substring(15,2),16);
+                System.Convert.ToUInt16(mac.Substring( 0, 2), 16);
+                System.Convert.ToUInt16(mac.Substring(3,2),16);
+                System.Convert.ToUInt16(mac.Substring(6,2),16);
+                System.Convert.ToUInt16(mac.Substring(9,2),16);
+                System.Convert.ToUInt16(mac.Substring(12,2),16);
+                System.Convert.ToUInt16(mac.Substring(15,2),16);
                 return b;
             }
             catch (Exception)

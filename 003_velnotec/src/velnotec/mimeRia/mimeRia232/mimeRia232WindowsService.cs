@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.ServiceProcess;
 
-using DriverController;
+using static DriverController;
 
 using velnotec.mimeRia.Base;
 
