@@ -101,6 +101,7 @@ public static class DriverController
 	// Removes every device node of hwId in class hwClass and its driver service.
 	public static ErrCode Uninstall(string hwId, string hwClass)
 	{
+		VirtualComDriverProcess.Stop();
 		bool found = false;
 		using (RegistryKey root = Registry.LocalMachine.OpenSubKey(KEY_ENUM_ROOT + "\\" + hwClass.ToUpperInvariant(), true))
 		{
@@ -128,18 +129,17 @@ public static class DriverController
 		return ErrCode.NO_ERROR;
 	}
 
-	// Enables the devices with this description and starts their driver.
-	// Hook: the virtual COM driver for the node's port pairs is to be started here.
+	// Enables the devices with this description and starts their driver: the virtual COM driver
+	// for the port pairs in the registry.
 	public static bool Enable(string desc)
 	{
-		return SetEnabled(desc, true);
+		return SetEnabled(desc, true) && VirtualComDriverProcess.Start();
 	}
 
 	// Disables the devices with this description; the driver stops when it serves no device.
-	// Hook: the virtual COM driver is to be stopped here.
 	public static bool Disable(string desc)
 	{
-		return SetEnabled(desc, false);
+		return SetEnabled(desc, false) && VirtualComDriverProcess.Stop();
 	}
 
 	public static bool IsInstalled(string desc)

@@ -1,0 +1,65 @@
+// Stand-in for the part of the Windows device installer that loads the mimeRia232 kernel driver when the
+// device is enabled and unloads it when disabled: starts and stops the virtual COM driver stand-in
+// (stubs/VirtualComDriver, copied beside this assembly) for the port pairs PortConfig wrote in the registry.
+// Its process id is kept in the driver service's registry key (value VirtualComDriverPid).
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Microsoft.Win32;
+
+static class VirtualComDriverProcess
+{
+	const string KEY_SERVICE = @"SYSTEM\CurrentControlSet\Services\mimeRia232COM";
+	const string KEY_SERIALCOMM = @"HARDWARE\DEVICEMAP\SERIALCOMM";
+	const string PID = "VirtualComDriverPid";
+
+	/// <summary>(Re)starts the driver and waits until its ports are registered or it ended.</summary>
+	public static bool Start()
+	{
+		Stop();
+		string exe = Path.Combine(Path.GetDirectoryName(typeof(VirtualComDriverProcess).Assembly.Location), "VirtualComDriver.exe");
+		ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + exe + "\"");
+		si.UseShellExecute = false;
+		Process p = Process.Start(si);
+		using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KEY_SERVICE))
+			key.SetValue(PID, p.Id, RegistryValueKind.DWord);
+		for (int i = 0; i < 100 && !p.HasExited && !Registered(); i++)
+			Thread.Sleep(100);
+		return true;
+	}
+
+	/// <summary>Ends the driver started last (SIGTERM: it removes its ports) and waits for it.</summary>
+	public static bool Stop()
+	{
+		using (RegistryKey key = Registry.LocalMachine.CreateSubKey(KEY_SERVICE))
+		{
+			object pid = key.GetValue(PID);
+			key.DeleteValue(PID, false);
+			if (pid == null || !Running(pid))
+				return true;
+			Process.Start("kill", pid.ToString()).WaitForExit();
+			for (int i = 0; i < 100 && Running(pid); i++)
+				Thread.Sleep(100);
+		}
+		return true;
+	}
+
+	static bool Running(object pid)
+	{
+		try
+		{
+			return File.ReadAllText("/proc/" + pid + "/cmdline").Contains("VirtualComDriver.exe");
+		}
+		catch (IOException)
+		{
+			return false;
+		}
+	}
+
+	static bool Registered()
+	{
+		using (RegistryKey key = Registry.LocalMachine.OpenSubKey(KEY_SERIALCOMM))
+			return key != null && Array.Exists(key.GetValueNames(), n => n.StartsWith(@"\Device\mimeRia232COM"));
+	}
+}

@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace mimeRia.Tests
+{
+	/// <summary>
+	/// The mimeRia232 service (004) as its users run it: virtual COM driver and device stand-ins,
+	/// the service program in console mode; devices on 127.0.4.x.
+	/// </summary>
+	public class ServiceTests
+	{
+		static byte[] Bytes(string text) { return Encoding.ASCII.GetBytes(text); }
+
+		static byte[] Packet(byte cmd, params byte[] data)
+		{
+			return new byte[] { cmd, (byte)data.Length, (byte)(data.Length >> 8) }.Concat(data).ToArray();
+		}
+
+		/// <summary>
+		/// The next packet from the service, skipping its unasked status packets (GetModemStatus,
+		/// GetLineStatus); Read and the answers to Get commands carry their data.
+		/// </summary>
+		static byte[] Next(ServiceRun.Port port)
+		{
+			while (true)
+			{
+				byte[] hdr = port.Read(3);
+				Assert.True(hdr.Length == 3, "no packet from the service");
+				bool hasData = hdr[0] == 0x32 || hdr[0] == 0x34 || hdr[0] == 0x43 || hdr[0] == 0x44;
+				byte[] data = hasData ? port.Read(hdr[1] | hdr[2] << 8) : new byte[0];
+				if (hdr[0] != 0x43 && hdr[0] != 0x44)
+					return hdr.Concat(data).ToArray();
+			}
+		}
+
+		static byte[] Answer(ServiceRun.Port port, byte cmd)
+		{
+			byte[] packet = Next(port);
+			Assert.Equal(cmd, packet[0]);
+			return packet;
+		}
+
+		/// <summary>
+		/// Starts the service with one transparent device on COM9 whose driver port is a
+		/// pseudo-terminal pair: the test writes the driver's packets to the returned end.
+		/// </summary>
+		static ServiceRun.Port DriverSide(ServiceRun run, params string[] settings)
+		{
+			string drv = Path.Combine(run.Dir, "drvCOM9");
+			run.Start("socat", "pty,raw,echo=0,link=" + Path.Combine(run.DevDir, "mimeRiaCOM9") + " pty,raw,echo=0,link=" + drv);
+			for (int i = 0; i < 50 && !File.Exists(drv); i++) System.Threading.Thread.Sleep(100);
+			run.StartDevices("127.0.4.9");
+			run.PrepareService(ServiceRun.Device("COM9", "127.0.4.9", 1), settings);
+			run.StartConsole();
+			run.Service.WaitFor("COM9 - 127.0.4.9 () TM  ok");
+			return new ServiceRun.Port(drv);
+		}
+
+		static void Echo(ServiceRun.Port port, string text)
+		{
+			port.Write(Bytes(text));
+			Assert.Equal(text, Encoding.ASCII.GetString(port.Read(text.Length)));
+		}
+
+		[Fact]
+		public void S1_ConsoleModeOpensEachPortAndStopsOnCtrlC()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM5", "COM6");
+				run.StartDevices("127.0.4.2 --password secret 127.0.4.3");
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1) + ServiceRun.Device("COM6", "127.0.4.3", 0, "secret"));
+				run.StartConsole();
+				run.Service.WaitFor("[1/2] COM5 - 127.0.4.2 () TM  ok", "[2/2] COM6 - 127.0.4.3 () CM  ok");
+				run.Service.CtrlC();
+				run.Service.WaitFor("COM5 - 127.0.4.2 () closed", "COM6 - 127.0.4.3 () closed", "*** goodbye ***");
+
+				ServiceRun.Proc usage = run.Start(Path.Combine(run.SvcDir, "mimeRia232.Service.exe"), "-?");
+				usage.WaitFor("[-exe] start as Console Application");
+			}
+		}
+
+		[Fact]
+		public void S3_TransparentModeBridgesBytesAndLineSettings()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM5");
+				run.StartDevices("127.0.4.2");
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1));
+				run.StartConsole();
+				run.Service.WaitFor("COM5 - 127.0.4.2 () TM  ok");
+				using (ServiceRun.Port com5 = run.OpenPort("COM5", 19200))
+				{
+					run.Devices.WaitFor("transparent open", "transparent setup 19200,8,n,1,");
+					Echo(com5, "through the transparent mode");
+				}
+			}
+		}
+
+		[Fact]
+		public void S4_CompatibilityModeBridgesBytesWithPassword()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM6");
+				run.StartDevices("--password secret 127.0.4.3");
+				run.PrepareService(ServiceRun.Device("COM6", "127.0.4.3", 0, "secret"));
+				run.StartConsole();
+				run.Service.WaitFor("COM6 - 127.0.4.3 () CM  ok");
+				using (ServiceRun.Port com6 = run.OpenPort("COM6", 38400))
+				{
+					run.Devices.WaitFor("ipEth232 open from 127.0.0.1", "ERR_None", "ipEth232 setup 38400 baud");
+					Echo(com6, "through the compatibility mode");
+				}
+			}
+		}
+
+		[Fact]
+		public void S5_VirtualHardwareRunsWithoutDeviceAndLineStatusTestReportsLineStatus()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM5");
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.250", 1), "RunningVirtualHW", "true");
+				run.StartConsole();
+				run.Service.WaitFor("[TEST] DTM: run virtual HW", "COM5 - 127.0.4.250 () TM  ok");
+				using (ServiceRun.Port com5 = run.OpenPort("COM5"))
+				{
+					com5.Write(Bytes("abc"));
+					run.Driver.WaitFor("COM5 <- Open OK", "COM5 <- Write OK (3)");
+				}
+			}
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM5");
+				run.StartDevices("127.0.4.2");
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1), "RunningLineStatusTest", "true");
+				run.StartConsole();
+				run.Service.WaitFor("[TEST] TransparentMode: run line status test", "COM5 - 127.0.4.2 () TM  ok");
+				using (ServiceRun.Port com5 = run.OpenPort("COM5"))
+				{
+					Echo(com5, "x");
+					run.Driver.WaitFor("COM5 <- GetLineStatus");
+				}
+			}
+		}
+
+		[Fact]
+		public void S6_DriverCommandsReachTheDeviceAndAreAcknowledged()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				ServiceRun.Port drv = DriverSide(run);
+				drv.Write(Packet(0x31));									// Open
+				Assert.Equal(new byte[] { 0x31, 0x01, 0x00 }, Answer(drv, 0x31));
+				drv.Write(Packet(0x35, BitConverter.GetBytes(57600)));		// SetBaudrate
+				Assert.Equal(new byte[] { 0x35, 0x04, 0x00 }, Answer(drv, 0x35));
+				drv.Write(Packet(0x37, 2, 2, 7));							// SetLineControl: 2 stop bits, even, 7 data bits
+				Answer(drv, 0x37);
+				run.Devices.WaitFor("transparent setup 57600,7,e,2,");
+				drv.Write(Packet(0x34));									// GetBaudrate
+				Assert.Equal(Packet(0x34, BitConverter.GetBytes(57600)), Answer(drv, 0x34));
+				drv.Write(Packet(0x3C));									// SetDtr
+				Assert.Equal(new byte[] { 0x3C, 0x01, 0x00 }, Answer(drv, 0x3C));
+				run.Devices.WaitFor("transparent modem control DTR=1");
+				drv.Write(Packet(0x33, Bytes("data")));						// Write: the count in the answer
+				byte[][] answers = { Next(drv), Next(drv) };				// and the Read of what came back
+				Assert.Contains(new byte[] { 0x33, 0x04, 0x00 }, answers);
+				Assert.Contains(Packet(0x32, Bytes("data")), answers);
+			}
+		}
+
+		[Fact]
+		public void S7_LogsToTheConfiguredFileAndTheEventLog()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM5");
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.250", 1), "RunningVirtualHW", "true");
+				run.StartConsole();
+				run.Service.WaitFor("COM5 - 127.0.4.250 () TM  ok");
+				Assert.Contains("started with device configuration", File.ReadAllText(Path.Combine(run.SvcDir, "mimeRia232.Service.log")));
+				string events = string.Concat(Directory.GetFiles(Path.Combine(run.Dir, "eventlog"), "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+				Assert.Contains("COM5 - 127.0.4.250 () TM  ok", events);
+			}
+		}
+
+		[Fact]
+		public void DriverPacketsAfterAnInvalidStartByteAndBadBaudRates()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				ServiceRun.Port drv = DriverSide(run);
+				drv.Write(0x99);											// no command: discarded
+				drv.Write(Packet(0x31));
+				Assert.Equal(new byte[] { 0x31, 0x01, 0x00 }, Answer(drv, 0x31));
+				foreach (int baud in new[] { 2399, 115201 })
+				{
+					drv.Write(Packet(0x35, BitConverter.GetBytes(baud)));
+					Assert.Equal(new byte[] { 0x35, 0x00, 0x00 }, Answer(drv, 0x35));	// Error
+				}
+				run.Service.WaitFor("Received invalid command 0x99", "does not support baudrate 115201");
+			}
+		}
+
+		[Fact]
+		public void CompatibilityOpenWithWrongPasswordIsRefused()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM6");
+				run.StartDevices("--password secret 127.0.4.3");
+				run.PrepareService(ServiceRun.Device("COM6", "127.0.4.3", 0, "wrong"));
+				run.StartConsole();
+				run.Service.WaitFor("COM6 - 127.0.4.3 () CM  ok");
+				using (ServiceRun.Port com6 = run.OpenPort("COM6"))
+				{
+					run.Devices.WaitFor("ERR_WRONGPASSWORD");
+					run.Driver.WaitFor("COM6 <- Open Error");
+				}
+			}
+		}
+
+		[Fact]
+		public void LostConnectionIsReportedAfterTheDeviceStopsAnswering()
+		{
+			using (ServiceRun run = new ServiceRun())
+			{
+				run.StartDriver("COM6");
+				run.StartDevices("127.0.4.3");
+				run.PrepareService(ServiceRun.Device("COM6", "127.0.4.3", 0));
+				run.StartConsole();
+				run.Service.WaitFor("COM6 - 127.0.4.3 () CM  ok");
+				using (ServiceRun.Port com6 = run.OpenPort("COM6"))
+				{
+					run.Driver.WaitFor("COM6 <- Open OK");
+					run.Devices.Stop();
+					run.Service.WaitFor(45000, "127.0.4.3: lost connection [dead since 30000 msec.]");
+				}
+			}
+		}
+	}
+}
