@@ -172,35 +172,27 @@ namespace mimeRia.Tests
 			}
 		}
 
-		/// <summary>A serial port opened as a file, with what it received.</summary>
-		public class Port : IDisposable
+		/// <summary>A serial port opened as the service opens its own, with what it received.</summary>
+		public class Port : velnotec.SerialPort.CommBase
 		{
-			readonly FileStream myStream, myReader;
 			readonly List<byte> myReceived = new List<byte>();
 
 			public Port(string path)
 			{
-				myStream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-				myReader = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
-				Thread t = new Thread(() =>
-				{
-					byte[] buf = new byte[4096];
-					try
-					{
-						int n;
-						while ((n = myReader.Read(buf, 0, buf.Length)) > 0)
-							lock (myReceived) for (int i = 0; i < n; i++) myReceived.Add(buf[i]);
-					}
-					catch (Exception) { }
-				});
-				t.IsBackground = true;
-				t.Start();
+				CommBaseSettings settings = new CommBaseSettings();
+				settings.port = path;
+				if (!Open(settings))
+					throw new IOException("cannot open " + path);
+			}
+
+			protected override void OnRxChar(byte ch)
+			{
+				lock (myReceived) myReceived.Add(ch);
 			}
 
 			public void Write(params byte[] data)
 			{
-				myStream.Write(data, 0, data.Length);
-				myStream.Flush();
+				Send(data);
 			}
 
 			/// <summary>Waits for count bytes and takes them (fewer after the timeout).</summary>
@@ -220,11 +212,6 @@ namespace mimeRia.Tests
 					}
 					Thread.Sleep(20);
 				}
-			}
-
-			public void Dispose()
-			{
-				myStream.Dispose();
 			}
 		}
 	}

@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
+using System.Configuration.Install;
 using System.IO;
 using System.Linq;
+using System.ServiceProcess;
 using System.Text;
+using velnotec.mimeRia.mimeRia232;
 using Xunit;
 
 namespace mimeRia.Tests
@@ -242,6 +246,79 @@ namespace mimeRia.Tests
 					run.Service.WaitFor(45000, "127.0.4.3: lost connection [dead since 30000 msec.]");
 				}
 			}
+		}
+	}
+
+	/// <summary>
+	/// The service as the service manager runs it: registered by its ProjectInstaller, started and
+	/// stopped by the controller (003) with the device installer and service manager stand-ins.
+	/// Shares the controller's machine state, so it runs in the controller's collection.
+	/// </summary>
+	[Collection("Controller")]
+	public class ServiceManagerTests : IDisposable
+	{
+		readonly ServiceRun myRun = new ServiceRun();
+		readonly ServiceController myService = new ServiceController(mimeRia232WindowsService.Name);
+
+		static void Register(bool install)
+		{
+			foreach (Installer installer in new velnotec.mimeRia232.Service.ProjectInstaller().Installers)
+			{
+				// Mono's Installer runs no nested installers: the service installer is run as installutil would
+				installer.Context = new InstallContext();
+				installer.Context.Parameters["assemblypath"] = Path.Combine(ServiceRun.Bin("004_velnotec"), "mimeRia232.Service.exe");
+				if (installer is ServiceInstaller && install)
+					installer.Install(new Hashtable());
+				else if (installer is ServiceInstaller)
+					installer.Uninstall(new Hashtable());
+			}
+		}
+
+		public void Dispose()
+		{
+			if (mimeRia232WindowsService.IsInstalled())
+			{
+				if (myService.Status != ServiceControllerStatus.Stopped)
+				{
+					myService.Stop();
+					myService.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
+				}
+				Register(false);
+			}
+			if (mimeRia232DeviceDriver.IsInstalled())
+				mimeRia232DeviceDriver.Uninstall();
+			myRun.Dispose();
+		}
+
+		[Fact]
+		public void S2_RunByTheServiceManagerStopsOnTryStopOnlyWithoutOpenPorts()
+		{
+			mimeRia232DeviceDriver.Install();
+			Register(true);
+			DeviceListDevice device = new DeviceListDevice();
+			device.COMPort = "COM5";
+			device.ipAddr = "127.0.4.5";
+			device.TC57Format = device.TC57Header = device.TC57Len = "0";
+			mimeRia232Config config = new mimeRia232Config();
+			config.Serialize(new DeviceList { Items = new[] { device } }, config.FullPath);
+			myRun.StartDevices("127.0.4.5");
+
+			Assert.True(mimeRia232Controller.Start());
+			myService.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
+			string com5 = Path.Combine(Environment.GetEnvironmentVariable("MIMERIA232_DEVICE_DIR"), "COM5");
+			using (ServiceRun.Port port = new ServiceRun.Port(com5))
+			{
+				myRun.Devices.WaitFor("transparent open");
+				port.Write(Encoding.ASCII.GetBytes("online"));
+				Assert.Equal("online", Encoding.ASCII.GetString(port.Read(6)));
+				// TryStop refuses while the port is open
+				Assert.False(mimeRia232Controller.Restart(true));
+				Assert.Equal(ServiceControllerStatus.Running, myService.Status);
+			}
+			myRun.Devices.WaitFor("transparent close");
+			Assert.True(mimeRia232Controller.Stop());
+			Assert.Equal(ServiceControllerStatus.Stopped, myService.Status);
+			Assert.False(mimeRia232DeviceDriver.IsRunning(false));
 		}
 	}
 }

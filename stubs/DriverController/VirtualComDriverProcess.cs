@@ -12,12 +12,19 @@ static class VirtualComDriverProcess
 {
 	const string KEY_SERVICE = @"SYSTEM\CurrentControlSet\Services\mimeRia232COM";
 	const string KEY_SERIALCOMM = @"HARDWARE\DEVICEMAP\SERIALCOMM";
+	const string KEY_PAIRS = @"SYSTEM\CurrentControlSet\Enum\Root\MULTIPORTSERIAL";
 	const string PID = "VirtualComDriverPid";
 
 	/// <summary>(Re)starts the driver and waits until its ports are registered or it ended.</summary>
 	public static bool Start()
 	{
 		Stop();
+		// Mono's registry writes a changed key to its file only later: the pairs go out now for the driver's process
+		using (RegistryKey root = Registry.LocalMachine.OpenSubKey(KEY_PAIRS))
+			foreach (string node in root == null ? new string[0] : root.GetSubKeyNames())
+				using (RegistryKey pairs = root.OpenSubKey(node + @"\Device Parameters"))
+					if (pairs != null)
+						pairs.Flush();
 		string exe = Path.Combine(Path.GetDirectoryName(typeof(VirtualComDriverProcess).Assembly.Location), "VirtualComDriver.exe");
 		ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + exe + "\"");
 		si.UseShellExecute = false;

@@ -211,7 +211,8 @@ namespace VirtualComDriver
 					for (int i = 0; i < n; i++) myRx.Add(buf[i]);
 					Parse();
 				}
-				if (!appOpen && !svcOpen) Thread.Sleep(100);
+				if (((fds[0].revents | fds[1].revents) & POLLIN) == 0)
+					Thread.Sleep(20);		// a closed side reports POLLHUP at once
 			}
 		}
 
