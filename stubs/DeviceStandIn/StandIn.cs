@@ -1,6 +1,6 @@
 // Stand-in for mimeRia converters (the hardware): simulates one or more devices on loopback addresses.
 // Usage: DeviceStandIn [--broadcast ip] [device options] ip [[device options] ip ...]
-//   device options hold for the addresses after them:
+//   device options hold for the addresses after them (--mac for the next one only; default 02.00.<ip bytes>):
 //   --type <DeviceType_T name or number>  --name <text>  --mac <00.1A.2B.3C.4D.5E>  --password <text>
 //   --version <n>  --revision <n>  --cpu <CPU_ID, 0x.. for hex>  --mask <ip>  --gateway <ip>
 // Each device answers on its own socket <ip>:3497; one socket on the broadcast address (default 127.255.255.255,
@@ -147,10 +147,8 @@ namespace DeviceStandIn
 					{
 						return;
 					}
-					catch (SocketException)
+					catch (SocketException)		// e.g. interrupted by Close; the next call tells
 					{
-						if (aSocket.Handle == IntPtr.Zero || !aSocket.IsBound)
-							return;
 						continue;
 					}
 					byte[] data = new byte[read];
