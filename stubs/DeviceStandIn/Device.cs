@@ -83,19 +83,14 @@ namespace DeviceStandIn
 		/// </summary>
 		public void Bind(IPAddress aAddress)
 		{
-			Socket old = mySocket;
-			mySocket = null;
-			Address = aAddress;
-			if (old != null)
-				old.Close();
-			if (aAddress.GetAddressBytes()[0] != 127)
-			{
-				Log("not on loopback: unreachable here");
-				return;
-			}
-			Socket s = StandIn.OpenSocket(new IPEndPoint(aAddress, Port));
+			Close();
+			Socket s = aAddress.GetAddressBytes()[0] == 127 ? StandIn.OpenSocket(new IPEndPoint(aAddress, Port)) : null;
 			mySocket = s;
-			StandIn.Listen(s, delegate(byte[] aData, IPEndPoint aSender) { Receive(aData, aSender, false); });
+			Address = aAddress;
+			if (s == null)
+				Log("not on loopback: unreachable here");
+			else
+				StandIn.Listen(s, delegate(byte[] aData, IPEndPoint aSender) { Receive(aData, aSender, false); });
 		}
 
 		public void Close()
