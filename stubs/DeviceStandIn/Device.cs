@@ -26,7 +26,8 @@ namespace DeviceStandIn
 			{
 				case DeviceType_T.mimeRia_PPP:
 					return new PPPMode();
-				// the ipEth232 compatibility mode and the transparent mode of mimeRia_232 come here
+				case DeviceType_T.mimeRia_232:
+					return new Serial232Mode();
 				default:
 					return null;
 			}
@@ -101,7 +102,7 @@ namespace DeviceStandIn
 				s.Close();
 		}
 
-		void Send(byte[] aData, IPEndPoint aTarget)
+		public void Send(byte[] aData, IPEndPoint aTarget)
 		{
 			Socket s = mySocket;
 			if (s != null && aTarget.Address.GetAddressBytes()[0] == 127)

@@ -134,7 +134,7 @@ namespace DeviceStandIn
 		{
 			Thread thread = new Thread(delegate()
 			{
-				byte[] buffer = new byte[2100];
+				byte[] buffer = new byte[65536];
 				while (true)
 				{
 					EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
