@@ -88,6 +88,19 @@ namespace mimeRia.Tests
 		}
 
 		[Fact]
+		public void ConsoleModeStopsOnAMissingOrEmptyConfiguration()
+		{
+			foreach (string devices in new[] { null, ServiceRun.Device("", "127.0.4.2", 1) })
+				using (ServiceRun run = new ServiceRun())
+				{
+					run.PrepareService(devices);
+					run.StartConsole();
+					run.Service.WaitFor(devices == null ? "Device configuration not found, empty or corrupted" : "Device configuration file is empty");
+					Assert.True(run.Service.Process.WaitForExit(10000));
+				}
+		}
+
+		[Fact]
 		public void S3_TransparentModeBridgesBytesAndLineSettings()
 		{
 			using (ServiceRun run = new ServiceRun())
