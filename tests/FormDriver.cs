@@ -140,22 +140,6 @@ namespace mimeRia.Tests
 
 		static readonly string myPath = Environment.GetEnvironmentVariable("PATH");
 
-		/// <summary>
-		/// Starts the device stand-in (stubs/DeviceStandIn) with the given command line; dispose to stop it.
-		/// </summary>
-		public static Process StartDevices(string aArgs)
-		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DeviceStandIn.exe") + "\" " + aArgs);
-			info.UseShellExecute = false;
-			info.RedirectStandardInput = true;
-			info.RedirectStandardOutput = true;
-			Process standIn = Process.Start(info);
-			// it tells when its sockets are bound
-			while (!(standIn.StandardOutput.ReadLine() ?? "listening").StartsWith("listening"))
-				;
-			return standIn;
-		}
-
 		static string FindRoot()
 		{
 			string dir = AppDomain.CurrentDomain.BaseDirectory;

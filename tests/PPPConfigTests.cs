@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using DeviceStandIn;
 using Xunit;
 using static mimeRia.Tests.FormDriver;
 
@@ -19,13 +20,12 @@ namespace mimeRia.Tests
 			UseTools();
 		}
 
-		public Process StandIn = StartDevices("--type mimeRia_PPP --name PPPtest --mac 00.1A.2B.3C.4D.5E --password secret " +
-			"127.0.6.1 127.0.6.2 127.0.6.3 127.0.6.4");
+		public StandIn Devices = StandIn.Start(("--type mimeRia_PPP --name PPPtest --mac 00.1A.2B.3C.4D.5E --password secret " +
+			"127.0.6.1 127.0.6.2 127.0.6.3 127.0.6.4").Split(' '));
 
 		public void Dispose()
 		{
-			StandIn.Kill();
-			StandIn.WaitForExit();
+			Devices.Stop();
 		}
 	}
 
