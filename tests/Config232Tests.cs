@@ -9,6 +9,7 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using velnotec.mimeRia;
 using velnotec.mimeRia.mimeRia232;
 using DeviceStandIn;
 using Xunit;
@@ -27,6 +28,12 @@ namespace mimeRia.Tests
 		public Devices232()
 		{
 			UseTools();
+			// the controller supports devices by type name; names a library test registered before are read
+			// once per process, without this type
+			string type = ((int)DeviceType_T.mimeRia_232).ToString();
+			lock (mimeRiaDevice.myDeviceTypeNames)
+				if (mimeRiaDevice.myDeviceTypeNames.Count > 0)
+					mimeRiaDevice.myDeviceTypeNames[type] = "mimeRia_232";
 		}
 
 		public void Dispose()
