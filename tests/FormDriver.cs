@@ -22,7 +22,6 @@ namespace mimeRia.Tests
 			List<string> messages = new List<string>();
 			Exception failure = null;
 			bool started = aScript == null;
-			Form dialog = null;
 
 			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer();
 			closer.Interval = 100;
@@ -41,7 +40,6 @@ namespace mimeRia.Tests
 					{
 						started = true;
 						driver.Stop();
-						dialog = f;
 						try { aScript(f); }
 						catch (Exception e) { failure = e; }
 						if (!f.IsDisposed && f.Visible)
