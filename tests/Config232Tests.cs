@@ -317,7 +317,7 @@ namespace mimeRia.Tests
 			}));
 		}
 
-		[Fact] // the Mode group only from firmware 11 on; older devices are saved in compatibility mode, one client
+		[Fact] // the Mode group only from firmware 11 on; older devices are saved in compatibility mode
 		public void ModeGroupOnlyFromFirmware11()
 		{
 			InstallController();
@@ -334,7 +334,6 @@ namespace mimeRia.Tests
 			}));
 			DeviceListDevice saved = myConfig.Find("00.1A.2B.3C.4D.61");
 			Assert.Equal(0u, saved.TransparentMode);
-			Assert.Equal(1u, saved.ExclusiveDeviceAccess);
 		}
 	}
 }

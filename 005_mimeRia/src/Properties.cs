@@ -1759,7 +1759,7 @@ namespace mimeRia
 			{
 				this.ModeBox.Visible = false;
 				myConfig.TransparentMode = 0;
-				myConfig.ExclusiveDeviceAccess = 1;
+				myConfig.ExclusiveDeviceAccess = 0;
 			}
 
 			this.NoModemSignalsBox.Checked   = myConfig.NoModemSignals   == 1;
