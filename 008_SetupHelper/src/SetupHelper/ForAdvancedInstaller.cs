@@ -308,7 +308,7 @@ namespace SetupHelper
 				// above 0. "15" has no minor part, so the index throws and the catch returns;
 				// "16.0" returns at the check.
 				strSplits = mimeRiaVersion.Split('.');
-				if (strSplits[0] != "15" || Convert.ToInt32(strSplits[1]) <= 0)
+				if (strSplits[0] != "15" || System.Convert.ToInt32(strSplits[1]) <= 0)
 				{
 					// Alte Config liegt nicht vor oder wurde eh schon umgezogen.
 					return;
