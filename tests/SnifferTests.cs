@@ -6,6 +6,7 @@ using Xunit;
 
 namespace mimeRia.Tests
 {
+	[Collection("Controller")] // a message box of the controller tests, modal in the whole process, would disable the dialog
 	public class SnifferTests : IDisposable
 	{
 		readonly string myDir = Path.Combine(Path.GetTempPath(), "sniffer-" + Guid.NewGuid().ToString("N"));
