@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.ServiceProcess;
+using DeviceStandIn;
 using Microsoft.Win32;
 using SetupHelper;
 using velnotec.mimeRia;
@@ -92,6 +94,18 @@ namespace mimeRia.Tests
 			Assert.False(Directory.Exists(OldConfigDir));
 			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
 			Assert.True(mimeRia232DeviceDriver.IsRunning(true));
+
+			// devices are named by the registered type names (read once per process): 26 is not the enum's IO_Extension
+			mimeRiaDevice.myDeviceTypeNames.Clear();
+			StandIn standIn = StandIn.Start(new[] { "--type", "26", "127.0.8.2" });
+			try
+			{
+				Assert.Equal("IO-Extension", new mimeRiaDevice(IPAddress.Parse("127.0.8.2")).DeviceTypeName);
+			}
+			finally
+			{
+				standIn.Stop();
+			}
 		}
 
 		[Fact] // H2
