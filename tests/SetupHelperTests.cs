@@ -9,6 +9,7 @@ using SetupHelper;
 using velnotec.mimeRia;
 using velnotec.mimeRia.mimeRia232;
 using Xunit;
+using Xunit.Sdk;
 
 namespace mimeRia.Tests
 {
@@ -44,16 +45,27 @@ namespace mimeRia.Tests
 			mimeRiaDevice.myDeviceTypeNames.Clear();
 		}
 
+		// runs Main, which shows no message box: one that shows is closed and fails the test
 		static int Run(params string[] args)
 		{
-			return ForAdvancedInstaller.Main(args);
+			int rc = 0;
+			string box;
+			try
+			{
+				box = ControllerTests.CloseBox(() => rc = ForAdvancedInstaller.Main(args));
+			}
+			catch (NotNullException)
+			{
+				return rc;
+			}
+			throw new XunitException("unexpected message box: " + box);
 		}
 
 		// runs Main, which shows one message box, and returns the box's text
 		static string Box(int expected, params string[] args)
 		{
 			int rc = 0;
-			string text = ControllerTests.CloseBox(() => rc = Run(args));
+			string text = ControllerTests.CloseBox(() => rc = ForAdvancedInstaller.Main(args));
 			Assert.Equal(expected, rc);
 			return text;
 		}
