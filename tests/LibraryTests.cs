@@ -16,6 +16,7 @@ namespace mimeRia.Tests
 	/// The library jobs L1-L9 (DESIGN.md section 5), each against devices of the stand-in started here on its own
 	/// 127.0.0.2x address.
 	/// </summary>
+	[Collection("Controller")] // the device type names in the registry are shared with the setup tests
 	public class LibraryTests
 	{
 		internal static readonly string Firmware = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "blink-PIC18F452.hex");
