@@ -69,7 +69,7 @@ namespace mimeRia.Tests
 					sc.Stop();
 					sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
 				}
-				Service(false);
+				ControllerTests.ServiceInstaller(false);
 			}
 			if (mimeRia232DeviceDriver.IsInstalled())
 				mimeRia232DeviceDriver.Uninstall();
@@ -79,27 +79,7 @@ namespace mimeRia.Tests
 		static void InstallController()
 		{
 			mimeRia232DeviceDriver.Install();
-			Service(true);
-		}
-
-		static void Service(bool aInstall)
-		{
-			ServiceInstaller installer = new ServiceInstaller();
-			installer.ServiceName = mimeRia232WindowsService.Name;
-			installer.ServicesDependedOn = new[] { mimeRia232DeviceDriver.HardwareID };
-			installer.Context = new InstallContext();
-			installer.Context.Parameters["assemblypath"] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceHost.exe");
-			if (aInstall)
-				installer.Install(new Hashtable());
-			else
-				installer.Uninstall(new Hashtable());
-		}
-
-		static string PortPairs()
-		{
-			using (RegistryKey root = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\Root\" + mimeRia232DeviceDriver.HardwareClass))
-			using (RegistryKey k = root.OpenSubKey(root.GetSubKeyNames().Single() + @"\Device Parameters"))
-				return string.Join(" ", k.GetValueNames().OrderBy(n => n).Select(n => n + "=" + k.GetValue(n)));
+			ControllerTests.ServiceInstaller(true);
 		}
 
 		static void WaitForService()
@@ -146,7 +126,7 @@ namespace mimeRia.Tests
 			Configure(Entry(MAC, "COM5"));
 			Assert.Equal(new[] { "Controller successfully Restarted." }, RunMain(Program, new[] { "-restart" }, null));
 			Assert.Equal(0, Result);
-			Assert.Equal("NumberOfPairs=1 PortNumber1=COM5 PortNumber2=mimeRiaCOM5", PortPairs());
+			Assert.Equal("NumberOfPairs=1 PortNumber1=COM5 PortNumber2=mimeRiaCOM5", ControllerTests.PortPairs());
 			WaitForService();
 		}
 
@@ -224,7 +204,7 @@ namespace mimeRia.Tests
 			Assert.Equal(500u, saved.TotalReadTimeout);
 			Assert.Equal(1u, saved.FlowControlXon);
 			Assert.Equal(0u, saved.TransparentMode);
-			Assert.Equal("NumberOfPairs=1 PortNumber1=COM9 PortNumber2=mimeRiaCOM9", PortPairs());
+			Assert.Equal("NumberOfPairs=1 PortNumber1=COM9 PortNumber2=mimeRiaCOM9", ControllerTests.PortPairs());
 			WaitForService();
 
 			Assert.Empty(Open("127.0.6.12", f =>
