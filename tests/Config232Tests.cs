@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Configuration.Install;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
@@ -144,12 +143,7 @@ namespace mimeRia.Tests
 			entry.TransparentMode = 1;
 			entry.ExclusiveDeviceAccess = 0;
 			Configure(entry);
-			string browser = Path.Combine(Path.GetTempPath(), "config232-browser");
-			Directory.CreateDirectory(browser);
-			File.WriteAllText(Path.Combine(browser, "IExplore"), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/url\"\n");
-			Process.Start("chmod", "+x " + Path.Combine(browser, "IExplore")).WaitForExit();
-			File.Delete(Path.Combine(browser, "url"));
-			UseTools(browser);
+			string browser = UseRecordingBrowser("config232-browser");
 			try
 			{
 				Assert.Empty(Open("127.0.6.12", f =>

@@ -136,6 +136,21 @@ namespace mimeRia.Tests
 			Environment.SetEnvironmentVariable("PATH", aFirst != null ? aFirst + Path.PathSeparator + path : path);
 		}
 
+		/// <summary>
+		/// Puts the tools stand-in on PATH behind a folder aName whose IExplore records the URL it was given
+		/// in the file "url" there; returns that folder.
+		/// </summary>
+		public static string UseRecordingBrowser(string aName)
+		{
+			string browser = Path.Combine(Path.GetTempPath(), aName);
+			Directory.CreateDirectory(browser);
+			File.WriteAllText(Path.Combine(browser, "IExplore"), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/url\"\n");
+			Process.Start("chmod", "+x " + Path.Combine(browser, "IExplore")).WaitForExit();
+			File.Delete(Path.Combine(browser, "url"));
+			UseTools(browser);
+			return browser;
+		}
+
 		static readonly string myPath = Environment.GetEnvironmentVariable("PATH");
 
 		static string FindRoot()

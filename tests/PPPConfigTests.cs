@@ -1,6 +1,5 @@
 extern alias ppp;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -120,12 +119,7 @@ namespace mimeRia.Tests
 		[Fact]
 		public void PingTraceRouteAboutAndStartErrors()
 		{
-			string browser = Path.Combine(Path.GetTempPath(), "pppconfig-browser");
-			Directory.CreateDirectory(browser);
-			File.WriteAllText(Path.Combine(browser, "IExplore"), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/url\"\n");
-			Process.Start("chmod", "+x " + Path.Combine(browser, "IExplore")).WaitForExit();
-			File.Delete(Path.Combine(browser, "url"));
-			UseTools(browser);
+			string browser = UseRecordingBrowser("pppconfig-browser");
 			try
 			{
 				Open("127.0.6.3", f =>
