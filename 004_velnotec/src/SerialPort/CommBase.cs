@@ -10,7 +10,7 @@ namespace velnotec.SerialPort
 	/// every received byte to OnRxChar; Send writes to it.
 	/// Outside Windows the ports are the virtual COM driver's pseudo-terminals, found under the
 	/// directory of the environment variable MIMERIA232_DEVICE_DIR (default /dev), e.g.
-	/// /dev/mimeRiaCOM5. A pseudo-terminal has no real line, so the line settings are only kept.
+	/// /dev/mimeRiaCOM5. A pseudo-terminal has no real line, so the line settings are not applied.
 	/// </summary>
 	public abstract class CommBase : IDisposable
 	{
@@ -63,7 +63,6 @@ namespace velnotec.SerialPort
 		private int myFd = -1;
 		private volatile bool myStop;
 		private Thread myRxThread;
-		private CommBaseSettings mySettings;
 
 		/// <summary>The file the port name stands for.</summary>
 		public static string PortPath(string port)
@@ -78,7 +77,6 @@ namespace velnotec.SerialPort
 		public bool Open(CommBaseSettings settings)
 		{
 			if (myFd >= 0) return false;
-			mySettings = settings;
 			myFd = open(PortPath(settings.port), O_RDWR | O_NOCTTY);
 			if (myFd < 0)
 			{

@@ -331,8 +331,13 @@ namespace velnotec.mimeRia.mimeRia232
 		{
 			if (resp == null) return false;
 			if (resp[1] == (byte)mimeRiaErrors.ERR_None) return true;
-			OnErrorEvent(this, new Exception(resp[1] < 91 ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)resp[1]) : "Unknown error from device"));
+			OnErrorEvent(this, new Exception(ErrorText(resp[1])));
 			return false;
+		}
+
+		private static string ErrorText(byte result)
+		{
+			return result < (byte)mimeRiaErrors.ERR_MAX ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)result) : "Unknown error from device";
 		}
 
 		private bool SendOpen()
@@ -349,8 +354,7 @@ namespace velnotec.mimeRia.mimeRia232
 				return false;
 			}
 			if (resp[1] == (byte)mimeRiaErrors.ERR_None) return true;
-			OnErrorEvent(this, new Exception(String.Format(MSG_ERR_CONNECT,
-				resp[1] < 91 ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)resp[1]) : "Unknown error from device")));
+			OnErrorEvent(this, new Exception(String.Format(MSG_ERR_CONNECT, ErrorText(resp[1]))));
 			return false;
 		}
 
