@@ -1,6 +1,7 @@
 extern alias ppp;
 using System;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using DeviceStandIn;
@@ -35,6 +36,12 @@ namespace mimeRia.Tests
 	public class PPPConfigTests : IClassFixture<PPPDevices>
 	{
 		static readonly Type Program = typeof(ppp::mimeRia.PropertyApplication);
+		readonly PPPDevices myDevices;
+
+		public PPPConfigTests(PPPDevices aDevices)
+		{
+			myDevices = aDevices;
+		}
 
 		static void Open(string aAddress, Action<Form> aScript)
 		{
@@ -152,7 +159,16 @@ namespace mimeRia.Tests
 			typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(aBox, null);
 		}
 
-		// "take IP from server" writes client IP 0; ACCM goes out and back as hex; MRU stays within 128..1500
+		// types aText at the end of the box, key by key through its key handling (WM_CHAR)
+		static void Type(TextBox aBox, string aText)
+		{
+			aBox.SelectionStart = aBox.Text.Length;
+			foreach (char c in aText)
+				typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(aBox,
+					new object[] { Message.Create(aBox.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
+		}
+
+		// "take IP from server" writes client IP 0; ACCM is typed and goes out and back as hex; MRU stays within 128..1500
 		[Fact]
 		public void ClientIPAccmAndMruRules()
 		{
@@ -160,12 +176,14 @@ namespace mimeRia.Tests
 			{
 				Find<RadioButton>(f, "GiveIPBox").Checked = true;
 				Find<TextBox>(f, "ClientIPBox").Text = "127.0.6.40";
-				Find<TextBox>(f, "ACCMValueBox").Text = "1234ABCD";
+				Find<TextBox>(f, "ACCMValueBox").Text = "a00";
+				Type(Find<TextBox>(f, "ACCMValueBox"), "ff");
 				Type(Find<NumericUpDown>(f, "MRUValueBox"), "2000");
 				Find<Button>(f, "myApplyButton").PerformClick();
 				Assert.True(Find<RadioButton>(f, "GiveIPBox").Checked);
 				Assert.Equal("127.0.6.40", Find<TextBox>(f, "ClientIPBox").Text);
-				Assert.Equal("1234ABCD", Find<TextBox>(f, "ACCMValueBox").Text.ToUpper());
+				Assert.Equal("A00FF", Find<TextBox>(f, "ACCMValueBox").Text.ToUpper());
+				Assert.Equal(0xA00FFu, BitConverter.ToUInt32(((PPPMode)myDevices.Devices.Find(IPAddress.Parse("127.0.6.4")).Mode).Setup, 29));
 				Assert.Equal(1500, Find<NumericUpDown>(f, "MRUValueBox").Value);
 
 				Find<RadioButton>(f, "GetIPBox").Checked = true;
