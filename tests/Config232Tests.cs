@@ -164,7 +164,7 @@ namespace mimeRia.Tests
 					Assert.Contains("Transparent UDP Mode", Find<TextBox>(f, "textBox2").Text);
 
 					Assert.Contains("V15.1", f.Text);
-					Assert.Contains("Driver V15.2.0.0", Find<TextBox>(f, "textBox1").Text);
+					Assert.Contains("Configuration Plugin V15.1\r\nDriver V15.2.0.0", Find<TextBox>(f, "textBox1").Text);
 					Click(Find<PictureBox>(f, "LogoBox"));
 					Assert.True(WaitFor(() => File.Exists(Path.Combine(browser, "url")), 5000));
 					Assert.Contains("http://www.devicevendor.example", File.ReadAllText(Path.Combine(browser, "url")));
