@@ -59,26 +59,14 @@ namespace mimeRia.Tests
 
 		public void Dispose()
 		{
-			if (mimeRia232WindowsService.IsInstalled())
-			{
-				ServiceController sc = new ServiceController(mimeRia232WindowsService.Name);
-				if (sc.Status != ServiceControllerStatus.Stopped)
-				{
-					sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
-					sc.Stop();
-					sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
-				}
-				ControllerTests.ServiceInstaller(false);
-			}
-			if (mimeRia232DeviceDriver.IsInstalled())
-				mimeRia232DeviceDriver.Uninstall();
+			ControllerTests.CleanUp();
 		}
 
 		// driver and service installed as the installer leaves them
 		static void InstallController()
 		{
 			mimeRia232DeviceDriver.Install();
-			ControllerTests.ServiceInstaller(true);
+			ServiceManagerTests.Register(true);
 		}
 
 		static void WaitForService()
@@ -86,19 +74,9 @@ namespace mimeRia.Tests
 			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
 		}
 
-		void Configure(params DeviceListDevice[] aDevices)
-		{
-			DeviceList list = new DeviceList();
-			list.Items = aDevices;
-			myConfig.Serialize(list, myConfig.FullPath);
-		}
-
 		static DeviceListDevice Entry(string aMac, string aCom)
 		{
-			DeviceListDevice d = new DeviceListDevice();
-			d.macID = aMac;
-			d.COMPort = aCom;
-			d.ipAddr = "127.0.6.12";
+			DeviceListDevice d = ControllerTests.Device(aCom, "127.0.6.12", aMac);
 			d.Comment = "Dev232";
 			return d;
 		}
@@ -122,11 +100,11 @@ namespace mimeRia.Tests
 		public void RestartRestartsTheControllerAndTellsIt()
 		{
 			InstallController();
-			Configure(Entry(MAC, "COM5"));
+			ControllerTests.WriteConfig(Entry(MAC, "COM5"));
 			Assert.Equal(new[] { "Controller successfully Restarted." }, RunMain(Program, new[] { "-restart" }, null));
 			Assert.Equal(0, Result);
 			Assert.Equal("NumberOfPairs=1 PortNumber1=COM5 PortNumber2=mimeRiaCOM5", ControllerTests.PortPairs());
-			WaitForService();
+			ControllerTests.ServiceLog("[1/1] COM5 - 127.0.6.12 (" + MAC + ") TM  ok");
 		}
 
 		[Fact] // P3, P7: device info, port settings from the configuration, About; start errors
@@ -142,7 +120,7 @@ namespace mimeRia.Tests
 			entry.TC57Len = "5";
 			entry.TransparentMode = 1;
 			entry.ExclusiveDeviceAccess = 0;
-			Configure(entry);
+			ControllerTests.WriteConfig(entry);
 			string browser = UseRecordingBrowser("config232-browser");
 			try
 			{
@@ -199,7 +177,7 @@ namespace mimeRia.Tests
 			Assert.Equal(1u, saved.FlowControlXon);
 			Assert.Equal(0u, saved.TransparentMode);
 			Assert.Equal("NumberOfPairs=1 PortNumber1=COM9 PortNumber2=mimeRiaCOM9", ControllerTests.PortPairs());
-			WaitForService();
+			ControllerTests.ServiceLog("[1/1] COM9 - 127.0.6.12 (" + MAC + ") CM  ok");
 
 			Assert.Empty(Open("127.0.6.12", f =>
 			{
@@ -208,13 +186,15 @@ namespace mimeRia.Tests
 				Find<Button>(f, "myOKButton").PerformClick();
 			}));
 			Assert.Null(myConfig.Find(MAC));
+			// with no device left the service stops by itself
+			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(20));
 		}
 
 		[Fact] // P5: the list, delete, export, import and both help boxes
 		public void PortAssignmentsListDeleteExportImportAndHelp()
 		{
 			InstallController();
-			Configure(Entry(MAC, "COM5"), Entry("00.1A.2B.3C.4D.70", "COM6"));
+			ControllerTests.WriteConfig(Entry(MAC, "COM5"), Entry("00.1A.2B.3C.4D.70", "COM6"));
 			string export = Path.Combine(MachineState.Dir, "exported.xml");
 			File.Delete(export);
 			List<string> boxes = Open("127.0.6.12", f =>
@@ -231,6 +211,7 @@ namespace mimeRia.Tests
 				list.Items[1].Selected = true;
 				Find<Button>(f, "DeletePortAssignmentButton").PerformClick();
 				Assert.Equal(1, list.Items.Count);
+				WaitForService(); // the import's restart asks it to stop
 
 				FileName = export;
 				Find<Button>(f, "myImportButton").PerformClick();
@@ -242,6 +223,8 @@ namespace mimeRia.Tests
 			Assert.Equal(2, myConfig.Read().Items.Length);
 			Assert.Contains("Added:\t\t1\n", boxes.Single(b => b.Contains("Added:")));
 			Assert.Contains("Unchanged:\t1\n", boxes.Single(b => b.Contains("Added:")));
+			Assert.Contains("are saved in\n" + myConfig.FullPath + ".\n", boxes[boxes.Count - 2]);
+			Assert.StartsWith("Delete:\nRemoves the selected port assignment.", boxes.Last());
 		}
 
 		[Fact] // P6, P8: ping and traceroute output, Start again; the timeouts' help
@@ -275,7 +258,7 @@ namespace mimeRia.Tests
 			entry.CharacterDistance = 300;
 			entry.FlowControlRTS = 1;
 			entry.FlowControlDTR = 1;
-			Configure(entry);
+			ControllerTests.WriteConfig(entry);
 			Assert.Empty(Open("127.0.6.12", f =>
 			{
 				Assert.Equal(30000, Find<NumericUpDown>(f, "TotalReadTimeoutBox").Value);
@@ -297,7 +280,7 @@ namespace mimeRia.Tests
 			InstallController();
 			DeviceListDevice entry = Entry("00.1A.2B.3C.4D.61", "COM5");
 			entry.TransparentMode = 1;
-			Configure(entry);
+			ControllerTests.WriteConfig(entry);
 			Assert.Empty(Open("127.0.6.13", f =>
 			{
 				Assert.False(Find<GroupBox>(f, "ModeBox").Visible);

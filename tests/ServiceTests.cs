@@ -273,7 +273,7 @@ namespace mimeRia.Tests
 		readonly ServiceRun myRun = new ServiceRun();
 		readonly ServiceController myService = new ServiceController(mimeRia232WindowsService.Name);
 
-		static void Register(bool install)
+		internal static void Register(bool install)
 		{
 			foreach (Installer installer in new velnotec.mimeRia232.Service.ProjectInstaller().Installers)
 			{

@@ -72,12 +72,8 @@ namespace mimeRia.Tests
 
 		void WriteConfig(string file)
 		{
-			DeviceListDevice d = new DeviceListDevice();
-			d.COMPort = "COM5";
-			d.ipAddr = "127.0.0.2";
-			d.macID = "00.11.22.33.44.55";
 			DeviceList dl = new DeviceList();
-			dl.Items = new[] { d };
+			dl.Items = new[] { ControllerTests.Device("COM5", "127.0.0.2", "00.11.22.33.44.55") };
 			myConfig.Serialize(dl, file);
 		}
 
@@ -91,7 +87,7 @@ namespace mimeRia.Tests
 		[Fact] // H1
 		public void InstallRegistersDriverAndSoftwareMovesTheV15ConfigurationAndStartsTheController()
 		{
-			ControllerTests.ServiceInstaller(install: true);
+			ServiceManagerTests.Register(true);
 			Directory.CreateDirectory(OldConfigDir);
 			WriteConfig(OldConfigFile);
 
@@ -104,7 +100,7 @@ namespace mimeRia.Tests
 				Assert.Equal("", k.GetValue("License"));
 			Assert.Equal("127.0.0.2", myConfig.Read().Items.Single().ipAddr);
 			Assert.False(Directory.Exists(OldConfigDir));
-			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
+			ControllerTests.ServiceLog("[1/1] COM5 - 127.0.0.2 (00.11.22.33.44.55) TM  ok");
 			Assert.True(mimeRia232DeviceDriver.IsRunning(true));
 
 			// devices are named by the registered type names (read once per process): 26 is not the enum's IO_Extension
@@ -123,7 +119,7 @@ namespace mimeRia.Tests
 		[Fact] // H2
 		public void UninstallStopsTheControllerRemovesTheKeysAndTheDriver()
 		{
-			ControllerTests.ServiceInstaller(install: true);
+			ServiceManagerTests.Register(true);
 			WriteConfig(myConfig.FullPath);
 			Assert.Equal(0, Run("-I", "15.1"));
 			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));
