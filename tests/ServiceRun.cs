@@ -93,8 +93,10 @@ namespace mimeRia.Tests
 					File.WriteAllText(Path.Combine(dir, "DeviceConfig.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<DeviceList>\n" + devices + "</DeviceList>\n");
 		}
 
+		/// <summary>A Device element with the password encoded, as the configuration program writes it.</summary>
 		public static string Device(string com, string ip, int transparent, string password = "")
 		{
+			password = System.Security.SecurityElement.Escape(velnotec.mimeRia.mimeRiaPassword.Encode(password));
 			return string.Format("  <Device COMPort=\"{0}\" ipAddr=\"{1}\" TransparentMode=\"{2}\" Password=\"{3}\" " +
 				"TC57Format=\"0\" TC57Header=\"0\" TC57Len=\"0\" />\n", com, ip, transparent, password);
 		}

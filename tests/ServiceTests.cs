@@ -106,14 +106,15 @@ namespace mimeRia.Tests
 			using (ServiceRun run = new ServiceRun())
 			{
 				run.StartDriver("COM5");
-				run.StartDevices("127.0.4.2");
-				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1));
+				run.StartDevices("--password secret 127.0.4.2");
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1, "secret"));
 				run.StartConsole();
 				run.Service.WaitFor("COM5 - 127.0.4.2 () TM  ok");
 				using (ServiceRun.Port com5 = run.OpenPort("COM5", 19200))
 				{
 					run.Devices.WaitFor("transparent open", "transparent setup 19200,8,n,1,");
 					Echo(com5, "through the transparent mode");
+					Assert.True(new velnotec.mimeRia.mimeRiaDevice(System.Net.IPAddress.Parse("127.0.4.2")).StateInUse);
 				}
 			}
 		}

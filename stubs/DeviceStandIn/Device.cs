@@ -43,7 +43,7 @@ namespace DeviceStandIn
 		public string Name = "";
 		public byte[] MAC = new byte[6];
 		/// <summary>
-		/// Plain text; the host sends it upper case and compares it case-insensitive.
+		/// Plain text; the hosts send it encoded (mimeRiaPassword), compared ignoring case.
 		/// </summary>
 		public string Password = "";
 		public byte Version = 15;
@@ -223,7 +223,10 @@ namespace DeviceStandIn
 			}
 		}
 
-		bool IsPassword(string aEncoded)
+		/// <summary>
+		/// The password check of login, password change and the serial side's open (both modes).
+		/// </summary>
+		public bool IsPassword(string aEncoded)
 		{
 			return mimeRiaPassword.Decode(aEncoded ?? "").ToUpper() == Password.ToUpper();
 		}

@@ -52,7 +52,7 @@ namespace DeviceStandIn
 		{
 			CM.Eth232OpenT open = (CM.Eth232OpenT)Convert.ToObject(aRequest, typeof(CM.Eth232OpenT));
 			mimeRiaErrors result = mimeRiaErrors.ERR_None;
-			if (string.Compare(open.Password, aDevice.Password, StringComparison.OrdinalIgnoreCase) != 0)
+			if (!aDevice.IsPassword(open.Password))
 				result = mimeRiaErrors.ERR_WRONGPASSWORD;
 			else if (aSender.Equals(Host))
 				result = mimeRiaErrors.ERR_ACCESS_DENIED;

@@ -23,15 +23,21 @@ namespace DeviceStandIn
 
 		public override byte[] Handle(Device aDevice, byte[] aRequest, IPEndPoint aSender)
 		{
-			if (aRequest[0] < TM_OPEN)
-				return Compatibility.Handle(aDevice, aRequest, aSender);
+			byte[] answer = aRequest[0] < TM_OPEN ? Compatibility.Handle(aDevice, aRequest, aSender) : Transparent(aDevice, aRequest, aSender);
+			// in use while a host has the serial side open, in either mode
+			aDevice.InUse = Clients.Count > 0 || Compatibility.Host != null;
+			return answer;
+		}
+
+		byte[] Transparent(Device aDevice, byte[] aRequest, IPEndPoint aSender)
+		{
 			bool client = Clients.Exists(delegate(IPEndPoint c) { return c.Equals(aSender); });
 			mimeRiaErrors result = mimeRiaErrors.ERR_None;
 			switch (aRequest[0])
 			{
 				case TM_OPEN:
 					string password = aRequest.Length >= 3 ? Encoding.ASCII.GetString(aRequest, 3, Math.Min(aRequest[2], aRequest.Length - 3)) : "";
-					if (string.Compare(password, aDevice.Password, StringComparison.OrdinalIgnoreCase) != 0)
+					if (!aDevice.IsPassword(password))
 						result = mimeRiaErrors.ERR_WRONGPASSWORD;
 					else if (!client && Clients.Count > 0 && (myExclusive || aRequest[1] == 1))
 						result = mimeRiaErrors.ERR_ACCESS_DENIED;
