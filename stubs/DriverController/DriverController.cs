@@ -283,7 +283,7 @@ public static class DriverController
 		return Native.SetupGetStringField(ref c, index, sb, sb.Capacity, out size) == 0 ? null : sb.ToString();
 	}
 
-	static class Native
+	internal static class Native
 	{
 		public const int INF_STYLE_WIN4 = 2;
 		public static readonly IntPtr INVALID_HANDLE = new IntPtr(-1);
