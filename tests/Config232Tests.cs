@@ -1,8 +1,6 @@
 extern alias cfg232;
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Configuration.Install;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
