@@ -54,6 +54,7 @@ namespace mimeRia.Tests
 		{
 			Open("127.0.6.1", f =>
 			{
+				Assert.Equal("Fabrikam mimeRia.PPP Properties 10.0.0.0", f.Text);
 				Assert.Equal("00.1A.2B.3C.4D.5E", Find<TextBox>(f, "MACBox").Text);
 				Assert.Equal("127.0.6.1", Find<TextBox>(f, "IPBox").Text);
 				Assert.Equal("PPPtest", Find<TextBox>(f, "NameBox").Text);
