@@ -259,6 +259,11 @@ namespace mimeRia.Tests
 					run.Devices.Stop();
 					run.Service.WaitFor(45000, "127.0.4.3: lost connection [dead since 30000 msec.]");
 				}
+				// closed while lost: once the device is back, the port opens again
+				run.StartDevices("127.0.4.3");
+				System.Threading.Thread.Sleep(2 * Device.KEEP_OPEN_TIMEOUT);
+				using (ServiceRun.Port com6 = run.OpenPort("COM6"))
+					Echo(com6, "back again");
 			}
 		}
 	}

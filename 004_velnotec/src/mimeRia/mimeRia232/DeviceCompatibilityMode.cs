@@ -592,9 +592,9 @@ namespace velnotec.mimeRia.mimeRia232
 		/// </summary>
 		public override void Close()
 		{
-			if (!myIsConnected)
+			if (!myIsConnected && (myAckThread == null || !myAckThread.IsAlive))
 			{
-				return;
+				return;		// never opened or already closed
 			}
 
 			myDeadManTimer.Stop();
