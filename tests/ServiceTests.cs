@@ -51,15 +51,15 @@ namespace mimeRia.Tests
 		/// Starts the service with one transparent device on COM9 whose driver port is a
 		/// pseudo-terminal pair: the test writes the driver's packets to the returned end.
 		/// </summary>
-		static ServiceRun.Port DriverSide(ServiceRun run, params string[] settings)
+		static ServiceRun.Port DriverSide(ServiceRun run, int transparent = 1, params string[] settings)
 		{
 			string drv = Path.Combine(run.Dir, "drvCOM9");
 			run.Start("socat", "pty,raw,echo=0,link=" + Path.Combine(run.DevDir, "mimeRiaCOM9") + " pty,raw,echo=0,link=" + drv);
 			for (int i = 0; i < 50 && !File.Exists(drv); i++) System.Threading.Thread.Sleep(100);
 			run.StartDevices("127.0.4.9");
-			run.PrepareService(ServiceRun.Device("COM9", "127.0.4.9", 1), settings);
+			run.PrepareService(ServiceRun.Device("COM9", "127.0.4.9", transparent), settings);
 			run.StartConsole();
-			run.Service.WaitFor("COM9 - 127.0.4.9 () TM  ok");
+			run.Service.WaitFor("COM9 - 127.0.4.9 () " + (transparent == 1 ? "TM" : "CM") + "  ok");
 			return new ServiceRun.Port(drv);
 		}
 
@@ -134,6 +134,17 @@ namespace mimeRia.Tests
 					run.Devices.WaitFor("ipEth232 open from 127.0.0.1", "ERR_None", "ipEth232 setup 38400 baud");
 					Echo(com6, "through the compatibility mode");
 				}
+			}
+			// a write of a whole driver packet (64 KB) goes out in blocks
+			using (ServiceRun run = new ServiceRun())
+			{
+				ServiceRun.Port drv = DriverSide(run, 0);
+				drv.Write(Packet(0x31));
+				Answer(drv, 0x31);
+				drv.Write(Packet(0x33, new byte[65535]));
+				byte[] answer;
+				while ((answer = Next(drv))[0] != 0x33) { }
+				Assert.Equal(new byte[] { 0x33, 0xFF, 0xFF }, answer);
 			}
 		}
 

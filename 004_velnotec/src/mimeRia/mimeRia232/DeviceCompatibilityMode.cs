@@ -731,7 +731,7 @@ namespace velnotec.mimeRia.mimeRia232
 				}
 
 				int hdrLen = mySync.TxPacket.MsgLength;
-				byte[] buf = new byte[hdrLen + Message.Length];
+				byte[] buf = new byte[hdrLen + TBC];
 
 				System.Buffer.BlockCopy(Message, ret, buf, hdrLen, TBC);		// copy data to send
 
