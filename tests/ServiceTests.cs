@@ -133,6 +133,12 @@ namespace mimeRia.Tests
 				{
 					run.Devices.WaitFor("ipEth232 open from 127.0.0.1", "ERR_None", "ipEth232 setup 38400 baud");
 					Echo(com6, "through the compatibility mode");
+					// a packet the mode does not expect (an error report) is logged, no error raised
+					string host = System.Text.RegularExpressions.Regex.Match(run.Devices.Output, @"open from (\S+): ERR_None").Groups[1].Value;
+					run.Devices.Process.StandardInput.WriteLine("error 127.0.4.3 ERR_WRONGPASSWORD to " + host);
+					run.Service.WaitFor("UNEXPECTED");
+					Echo(com6, "after it");
+					Assert.DoesNotContain("not present in the dictionary", run.Service.Output);
 				}
 			}
 			// a write of a whole driver packet (64 KB) goes out in blocks

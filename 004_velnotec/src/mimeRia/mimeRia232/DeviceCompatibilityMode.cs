@@ -1677,7 +1677,7 @@ namespace velnotec.mimeRia.mimeRia232
 						break;
 				} // end switch
 
-				if (!success)
+				if (!success || !myLastResponses.ContainsKey((CompatibilityMode.Command)buf[0]))
 				{
 					// no thread is waiting !
 					return;
