@@ -1132,7 +1132,17 @@ namespace velnotec.mimeRia.mimeRia232
 							stateInfo.sendCount, stateInfo.sendFailedCount);
 					}
 
-					PrimitiveSend(buf, stateInfo);
+					try
+					{
+						PrimitiveSend(buf, stateInfo);
+					}
+					catch (System.Exception e) when (!(e is System.Threading.ThreadAbortException))
+					{
+						// this ACK is lost, the thread goes on for the next post
+						stateInfo.sendFailedCount++;
+						if (logOnErr)
+							log.Error(e);
+					}
 
 					stateInfo.doneEvent.Set();
 				}
