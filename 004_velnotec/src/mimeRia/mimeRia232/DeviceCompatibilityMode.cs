@@ -1708,9 +1708,9 @@ namespace velnotec.mimeRia.mimeRia232
 
 			try
 			{
-				int receivedBytes = socket.EndReceiveFrom(ar, ref state.SenderEndPoint);
 				try
 				{
+					int receivedBytes = socket.EndReceiveFrom(ar, ref state.SenderEndPoint);
 					System.Net.IPEndPoint remoteEndPoint = (System.Net.IPEndPoint)state.SenderEndPoint;
 					
 					if (remoteEndPoint.Port == PORT_CTRL &&
@@ -1725,7 +1725,7 @@ namespace velnotec.mimeRia.mimeRia232
 				}
 				catch (System.Exception e)
 				{
-					OnErrorEvent(this, e);	// process packet
+					OnErrorEvent(this, e);	// receive or process packet
 				}
 
 				socket.BeginReceiveFrom(state.buffer, 
