@@ -690,7 +690,7 @@ namespace velnotec.mimeRia.mimeRia232
 			if (ModemControl.RTS == 1)
 				ms |= 8;
 
-			ModemStatus.MS = (byte)(ModemStatus.MS | (ms & 0x0F));
+			ModemStatus.MS = (byte)((ModemStatus.MS & 0xF0) | (ms & 0x0F));
 
 			if (logOnInfo)
 			{
@@ -698,7 +698,7 @@ namespace velnotec.mimeRia.mimeRia232
 					myCtrlEndPoint.Address, ModemControl.RTS, ModemControl.DTR, ModemStatus.MS);
 			}
 
-			mySync.TxPacket.Update((byte)((byte)(mySync.TxPacket.Hdr.ModemStatus) | (byte)(ms & 0x0F)));
+			mySync.TxPacket.Update((byte)((byte)(mySync.TxPacket.Hdr.ModemStatus & 0xF0) | (byte)(ms & 0x0F)));
 
 			SendAck(0, 0, 0);
 		}
