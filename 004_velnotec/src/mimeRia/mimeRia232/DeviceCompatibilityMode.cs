@@ -441,7 +441,7 @@ namespace velnotec.mimeRia.mimeRia232
 			{
 				myDelay = (int)(50 + SEND_REPEAT * toSend * 1000 / baudrate);
 
-				myWaitTime = myDelay;
+				myWaitTime = 0;
 
 				DateTime now = DateTime.Now;
 				TimeSpan diff = now.Subtract(lastSend);
@@ -861,12 +861,14 @@ namespace velnotec.mimeRia.mimeRia232
 				{
 					myIsConnected = SendPing();
 				}
+				bool reconnect = !myIsConnected;
 
 				myIsConnected = Reconnect();
 
 				if (myIsConnected)
 				{
-					OnReconnectEvent(this);
+					if (reconnect)
+						OnReconnectEvent(this);
 					myDeadManTimer.Restart();
 				}
 			}
@@ -1298,7 +1300,7 @@ namespace velnotec.mimeRia.mimeRia232
 			}
 			if ((ms_pic & (byte)ModemStatusBits.Ring) != 0)
 			{
-				ms |= 0x04;
+				ms |= (byte)ModemStatusBits.Ring;
 			}
 			if ((ms_pic & (byte)ModemStatusBits.DataSetReady) != 0)
 			{
@@ -1729,7 +1731,7 @@ namespace velnotec.mimeRia.mimeRia232
 				}
 
 				socket.BeginReceiveFrom(state.buffer, 
-					0, state.buffer.GetUpperBound(0), 
+					0, state.buffer.Length, 
 					System.Net.Sockets.SocketFlags.None, 
 					ref state.SenderEndPoint, 
 					new AsyncCallback(OnReceive), 
