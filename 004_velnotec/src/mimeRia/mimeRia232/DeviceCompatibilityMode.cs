@@ -441,7 +441,7 @@ namespace velnotec.mimeRia.mimeRia232
 			{
 				myDelay = (int)(50 + SEND_REPEAT * toSend * 1000 / baudrate);
 
-				myWaitTime = myDelay;
+				myWaitTime = 0;
 
 				DateTime now = DateTime.Now;
 				TimeSpan diff = now.Subtract(lastSend);
@@ -592,9 +592,9 @@ namespace velnotec.mimeRia.mimeRia232
 		/// </summary>
 		public override void Close()
 		{
-			if (!myIsConnected)
+			if (!myIsConnected && (myAckThread == null || !myAckThread.IsAlive))
 			{
-				return;
+				return;		// never opened or already closed
 			}
 
 			myDeadManTimer.Stop();
@@ -690,7 +690,7 @@ namespace velnotec.mimeRia.mimeRia232
 			if (ModemControl.RTS == 1)
 				ms |= 8;
 
-			ModemStatus.MS = (byte)(ModemStatus.MS | (ms & 0x0F));
+			ModemStatus.MS = (byte)((ModemStatus.MS & 0xF0) | (ms & 0x0F));
 
 			if (logOnInfo)
 			{
@@ -698,7 +698,7 @@ namespace velnotec.mimeRia.mimeRia232
 					myCtrlEndPoint.Address, ModemControl.RTS, ModemControl.DTR, ModemStatus.MS);
 			}
 
-			mySync.TxPacket.Update((byte)((byte)(mySync.TxPacket.Hdr.ModemStatus) | (byte)(ms & 0x0F)));
+			mySync.TxPacket.Update((byte)((byte)(mySync.TxPacket.Hdr.ModemStatus & 0xF0) | (byte)(ms & 0x0F)));
 
 			SendAck(0, 0, 0);
 		}
@@ -731,7 +731,7 @@ namespace velnotec.mimeRia.mimeRia232
 				}
 
 				int hdrLen = mySync.TxPacket.MsgLength;
-				byte[] buf = new byte[hdrLen + Message.Length];
+				byte[] buf = new byte[hdrLen + TBC];
 
 				System.Buffer.BlockCopy(Message, ret, buf, hdrLen, TBC);		// copy data to send
 
@@ -861,12 +861,14 @@ namespace velnotec.mimeRia.mimeRia232
 				{
 					myIsConnected = SendPing();
 				}
+				bool reconnect = !myIsConnected;
 
 				myIsConnected = Reconnect();
 
 				if (myIsConnected)
 				{
-					OnReconnectEvent(this);
+					if (reconnect)
+						OnReconnectEvent(this);
 					myDeadManTimer.Restart();
 				}
 			}
@@ -1132,7 +1134,17 @@ namespace velnotec.mimeRia.mimeRia232
 							stateInfo.sendCount, stateInfo.sendFailedCount);
 					}
 
-					PrimitiveSend(buf, stateInfo);
+					try
+					{
+						PrimitiveSend(buf, stateInfo);
+					}
+					catch (System.Exception e) when (!(e is System.Threading.ThreadAbortException))
+					{
+						// this ACK is lost, the thread goes on for the next post
+						stateInfo.sendFailedCount++;
+						if (logOnErr)
+							log.Error(e);
+					}
 
 					stateInfo.doneEvent.Set();
 				}
@@ -1288,7 +1300,7 @@ namespace velnotec.mimeRia.mimeRia232
 			}
 			if ((ms_pic & (byte)ModemStatusBits.Ring) != 0)
 			{
-				ms |= 0x04;
+				ms |= (byte)ModemStatusBits.Ring;
 			}
 			if ((ms_pic & (byte)ModemStatusBits.DataSetReady) != 0)
 			{
@@ -1677,7 +1689,7 @@ namespace velnotec.mimeRia.mimeRia232
 						break;
 				} // end switch
 
-				if (!success)
+				if (!success || !myLastResponses.ContainsKey((CompatibilityMode.Command)buf[0]))
 				{
 					// no thread is waiting !
 					return;
@@ -1698,9 +1710,9 @@ namespace velnotec.mimeRia.mimeRia232
 
 			try
 			{
-				int receivedBytes = socket.EndReceiveFrom(ar, ref state.SenderEndPoint);
 				try
 				{
+					int receivedBytes = socket.EndReceiveFrom(ar, ref state.SenderEndPoint);
 					System.Net.IPEndPoint remoteEndPoint = (System.Net.IPEndPoint)state.SenderEndPoint;
 					
 					if (remoteEndPoint.Port == PORT_CTRL &&
@@ -1715,11 +1727,11 @@ namespace velnotec.mimeRia.mimeRia232
 				}
 				catch (System.Exception e)
 				{
-					OnErrorEvent(this, e);	// process packet
+					OnErrorEvent(this, e);	// receive or process packet
 				}
 
 				socket.BeginReceiveFrom(state.buffer, 
-					0, state.buffer.GetUpperBound(0), 
+					0, state.buffer.Length, 
 					System.Net.Sockets.SocketFlags.None, 
 					ref state.SenderEndPoint, 
 					new AsyncCallback(OnReceive), 
