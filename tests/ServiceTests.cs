@@ -76,7 +76,9 @@ namespace mimeRia.Tests
 			{
 				run.StartDriver("COM5", "COM6");
 				run.StartDevices("127.0.4.2 --password secret 127.0.4.3");
-				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1) + ServiceRun.Device("COM6", "127.0.4.3", 0, "secret"));
+				string conf = Directory.CreateDirectory(Path.Combine(run.Dir, "conf{1}")).FullName;	// braces in the path
+				run.PrepareService(ServiceRun.Device("COM5", "127.0.4.2", 1) + ServiceRun.Device("COM6", "127.0.4.3", 0, "secret"), "DeviceConfigPath", conf);
+				File.Copy(Path.Combine(run.Dir, "DeviceConfig.xml"), Path.Combine(conf, "DeviceConfig.xml"));
 				run.StartConsole();
 				run.Service.WaitFor("[1/2] COM5 - 127.0.4.2 () TM  ok", "[2/2] COM6 - 127.0.4.3 () CM  ok");
 				run.Service.CtrlC();

@@ -183,7 +183,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
 				this.EventLog(string.Format("{0} V{1} started with device configuration\n{2}",
 					Assembly.GetExecutingAssembly().GetName(),
 					AssemblyInfo.FileVersion,
-					myServerConf.DeviceConfigFile));
+					myServerConf.DeviceConfigFile), EventLogEntryType.Information);
 
 				LogStartInformation();
 
