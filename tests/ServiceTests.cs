@@ -33,7 +33,7 @@ namespace mimeRia.Tests
 			{
 				byte[] hdr = port.Read(3);
 				Assert.True(hdr.Length == 3, "no packet from the service");
-				bool hasData = hdr[0] == 0x32 || hdr[0] == 0x34 || hdr[0] == 0x43 || hdr[0] == 0x44;
+				bool hasData = hdr[0] == 0x32 || hdr[0] == 0x34 || hdr[0] == 0x41 || hdr[0] == 0x43 || hdr[0] == 0x44;
 				byte[] data = hasData ? port.Read(hdr[1] | hdr[2] << 8) : new byte[0];
 				if (hdr[0] != 0x43 && hdr[0] != 0x44)
 					return hdr.Concat(data).ToArray();
@@ -187,6 +187,8 @@ namespace mimeRia.Tests
 				drv.Write(Packet(0x3C));									// SetDtr
 				Assert.Equal(new byte[] { 0x3C, 0x01, 0x00 }, Answer(drv, 0x3C));
 				run.Devices.WaitFor("transparent modem control DTR=1");
+				drv.Write(Packet(0x41));									// GetModemControl: SERIAL_MCR_DTR 0x01
+				Assert.Equal(Packet(0x41, 0x01, 0, 0, 0), Answer(drv, 0x41));
 				drv.Write(Packet(0x33, Bytes("data")));						// Write: the count in the answer
 				byte[][] answers = { Next(drv), Next(drv) };				// and the Read of what came back
 				Assert.Contains(new byte[] { 0x33, 0x04, 0x00 }, answers);

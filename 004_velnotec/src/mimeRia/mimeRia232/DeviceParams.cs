@@ -245,8 +245,7 @@ namespace velnotec.mimeRia.mimeRia232
 
         void SetBit(uint value, MSR bit)
         {
-            // Here the MSR value is used directly as the mask, unlike ModemControlT which shifts
-            // by it.
+            // The MSR value is the mask, as the MCR value is in ModemControlT.
             byte b = (byte)bit;
             if (value == 0)
                 myMS &= (byte)~b;
@@ -304,9 +303,7 @@ namespace velnotec.mimeRia.mimeRia232
 
         public bool isSet(MCR bit)
         {
-            // The bit is taken as a bit index and shifted; MCR values are masks, so isSet(MCR.RTS)
-            // tests 1 << 2, not the RTS mask that SetBit sets.
-            return ((myMC & (1 << (byte)bit)) > 0);
+            return ((myMC & (uint)bit) > 0);
         }
 
         /// <summary>
@@ -316,9 +313,7 @@ namespace velnotec.mimeRia.mimeRia232
         /// <param name="bit"></param>
         void SetBit(uint value, MCR bit)
         {
-            // The enum value is used as a shift count, so MCR.DTR (0x01) sets mask 0x02 and
-            // MCR.RTS (0x02) sets mask 0x04.
-            uint b = ((uint)1 << (byte)bit);
+            uint b = (uint)bit;
             if (value == 0)
                 myMC &= ~b;
             else
