@@ -425,7 +425,7 @@ namespace velnotec.mimeRia.mimeRia232
 
     public const uint TXBUFFER_MAX  = 8192;// max. size of TX buffer per port
 
-    private static Int32 txBufFree   = 0; /* Free space in Txbuffer */
+    private Int32 txBufFree   = 0; /* Free space in Txbuffer */
     private double TxBufMinFreeInPercent;
 
     /// <summary>
@@ -443,8 +443,8 @@ namespace velnotec.mimeRia.mimeRia232
       }
       set
       {
-        // The write is atomic so another thread can update the free count; the field is static, so
-        // every DeviceParams instance shares one free count.
+        // The write is atomic so another thread can update the free count; each DeviceParams
+        // instance (each port) keeps its own.
         System.Threading.Interlocked.Exchange(ref txBufFree, value);
       }
     }
