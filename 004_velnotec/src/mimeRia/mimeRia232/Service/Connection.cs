@@ -111,15 +111,20 @@ namespace velnotec.mimeRia.mimeRia232.Service
                 myDevice.OnModemStatusChanged -= new Device.OnModemStatusChangedDelegate(myDevice_OnModemStatusChanged);
                 myDevice.OnLineStatusChanged -= new Device.OnLineStatusChangedDelegate(myDevice_OnLineStatusChanged);
             }
-            if (myDriver != null)
+            // Under the lock of DriverRestart, so a restart running meanwhile does not reopen the
+            // driver closed here.
+            lock (this)
             {
-                myDriver.OnDriverCommand -= new Driver.OnDriverCommandDelegate(myDriver_OnDriverCommand);
-                myDriver.OnError -= new Driver.OnDriverErrorDelegate(myDriver_OnError);
-                myDriver.Close();
+                if (myDriver != null)
+                {
+                    myDriver.OnDriverCommand -= new Driver.OnDriverCommandDelegate(myDriver_OnDriverCommand);
+                    myDriver.OnError -= new Driver.OnDriverErrorDelegate(myDriver_OnError);
+                    myDriver.Close();
+                }
+                // Both references are cleared so a later Open starts fresh and Close can be repeated.
+                myDriver = null;
+                myDevice = null;
             }
-            // Both references are cleared so a later Open starts fresh and Close can be repeated.
-            myDriver = null;
-            myDevice = null;
         }
 
         /// <summary>
@@ -149,8 +154,13 @@ namespace velnotec.mimeRia.mimeRia232.Service
 		private int DriverRestart(Driver Sender, System.Exception TheException)
 		{
 			myServer.ProcessException(new Exception(myConfig.COMPort + ": restart driver connection [Reason: " + TheException.Message +"]"), false);
-			myDriver.Close();
-			myDriver.Open();
+			lock (this)
+			{
+				// Close ran meanwhile: the driver stays closed.
+				if (myDriver != Sender) return 0;
+				myDriver.Close();
+				myDriver.Open();
+			}
 			return 0;
 		}
 		private void OnDriverRestart(IAsyncResult ar)
@@ -374,8 +384,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
                         paket.DataLength = 0;
                         break;
                     case (DriverCommand.Command.GetDtrRts):
-                        // DTR and RTS are ORed, so the reply is nonzero when either line is set.
-                        paket.DataAppend(BitConverter.GetBytes(myDevice.DTR | myDevice.RTS));
+                        // SERIAL_DTR_STATE 0x01, SERIAL_RTS_STATE 0x02.
+                        paket.DataAppend(BitConverter.GetBytes(myDevice.DTR | myDevice.RTS << 1));
                         break;
                     case (DriverCommand.Command.SetDtr):
                         myDevice.DTR = 1u;
