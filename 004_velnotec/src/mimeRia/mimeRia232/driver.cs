@@ -178,13 +178,12 @@ public void Open()
 {
 	if (logOnDbg) log.DebugFormat("try to open {0} with {1} baud, {2} databits, parity {3}, {4} stopbits", 
 										myComSettings.port, myComSettings.baudRate, myComSettings.dataBits, myComSettings.parity, myComSettings.stopBits);
-	// Open returning false means the port could not be opened; Flush and the packet buffer are
-	// only set up after success.
+	// A full-size buffer, so any length the header announces fits; it exists before the port's
+	// receive thread starts. Open returning false means the port could not be opened.
+	myRxPaket = new GenericPaket();
 	if (!Open(myComSettings))
 		throw new DriverException( myComSettings.port + ": port is already opened, access denied" );	
 	Flush();
-	// A full-size buffer, so any length the header announces fits.
-	myRxPaket = new GenericPaket();
 }
 protected override void BeforeClose(bool error) 
 {
