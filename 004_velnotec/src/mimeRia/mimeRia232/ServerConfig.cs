@@ -83,8 +83,7 @@ namespace velnotec.mimeRia.mimeRia232
 			/// Use AppSettings from config file
 			/// 
 			bool runVMwithLocalConfigfile = false;
-			// A malformed boolean makes bool.Parse throw; the catch then drops every key not yet
-			// read, and the defaults stay in place.
+			// A malformed boolean reads as false; the other keys are still read.
 			try
 			{
 				AppSettingsSection appSection = config.AppSettings;
@@ -95,13 +94,13 @@ namespace velnotec.mimeRia.mimeRia232
 						// use virtual hardware without serial driver    
 						if (s == "RunningVirtualHW")
 						{
-							this.runVirtualHW = bool.Parse(appSection.Settings[s].Value);
+							bool.TryParse(appSection.Settings[s].Value, out this.runVirtualHW);
 							if (runVirtualHW) runVMwithLocalConfigfile = true;
 						}
 						// run mimeRia232Server in an lineStatus test setup -> configuration will overwritteen!
 						if (s == "RunningLineStatusTest")
 						{
-							this.runLineStatusTest = bool.Parse(appSection.Settings[s].Value);
+							bool.TryParse(appSection.Settings[s].Value, out this.runLineStatusTest);
 						}
 						// you can set the deviceConfigFile as overwrite parameter
 						if (s == "DeviceConfigFile")
