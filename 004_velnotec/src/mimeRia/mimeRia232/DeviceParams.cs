@@ -37,12 +37,12 @@ namespace velnotec.mimeRia.mimeRia232
       RxdTimeout    = CheckMin((ushort)config.TotalReadTimeout, RXTIMEOUT_MIN);
       useappcharto  = config.UseAppCharTO == 1;
 
-      // CharTimeout still holds its field default here, so the clamp to 5..255 ms only acts on
-      // that default; otherwise the configured character distance is taken unclamped.
+      // With the application setting CharTimeout keeps its field default; otherwise the
+      // configured character distance is taken, clamped to 5..255 ms.
       if (useappcharto && CharTimeout != UInt32.MaxValue)
         CharTimeout = CheckMinMax(CharTimeout, CHARTIMEOUT_MIN, CHARTIMEOUT_MAX);
       else
-        CharTimeout = config.CharacterDistance;
+        CharTimeout = CheckMinMax(config.CharacterDistance, CHARTIMEOUT_MIN, CHARTIMEOUT_MAX);
 
     // get parameter members from record
     NoModemSignals  = config.NoModemSignals < 1 ? 0 : 1;
