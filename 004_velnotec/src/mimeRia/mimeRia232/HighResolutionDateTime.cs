@@ -18,6 +18,11 @@ namespace velnotec.mimeRia.mimeRia232
         private static bool Initialized = false;
         private static long ClockFrequency = 0L;
         private static long ClockTicksOffset = 0L;
+        // The runtime runs this once, before any other thread can read the clock.
+        static HighResolutionDateTime()
+        {
+            Initialize();
+        }
         private static void Initialize()
         {
             // Set before computing the offset, because NowTicks calls Initialize while Initialized
