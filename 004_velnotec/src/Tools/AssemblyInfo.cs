@@ -127,7 +127,7 @@ namespace velnotec.Tools
 			string sCompiled;
 			try
 			{
-				sCompiled = RetrieveLinkerTimestamp().ToString("dd.MM.yyyy hh:mm.ss (zzz)");
+				sCompiled = RetrieveLinkerTimestamp().ToString("dd.MM.yyyy HH:mm.ss (zzz)");
 			}
 			catch (Exception ex)
 			{

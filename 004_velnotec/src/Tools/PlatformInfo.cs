@@ -30,7 +30,7 @@ namespace velnotec.Tools
 			get
 			{
 				CultureInfo ci = CultureInfo.CurrentCulture;
-				return string.Format("{0} ({1}", Environment.OSVersion, ci.TwoLetterISOLanguageName);
+				return string.Format("{0} ({1})", Environment.OSVersion, ci.TwoLetterISOLanguageName);
 			}
 		}
 
@@ -66,10 +66,11 @@ namespace velnotec.Tools
 				{
 					// Only the first processor is queried; failures such as a missing WMI instance
 					// fall through to the catch and return a placeholder text instead of throwing.
-					ManagementObject mo = new ManagementObject("Win32_Processor.DeviceID='CPU0'");
-					uint sp = (uint) mo["CurrentClockSpeed"];
-					mo.Dispose();
-					return string.Format("CPU0: {0} MHz", sp.ToString());
+					using (ManagementObject mo = new ManagementObject("Win32_Processor.DeviceID='CPU0'"))
+					{
+						uint sp = (uint) mo["CurrentClockSpeed"];
+						return string.Format("CPU0: {0} MHz", sp.ToString());
+					}
 				}
 				catch (Exception ex)
 				{

@@ -194,7 +194,7 @@ public abstract class Paket
 		}
 		if (what.Contains("TX") && dataLen == 0)
 		{	str += " -> " + string.Format("{0}", LogBuffer(1,2) );
-			if (InformationToString != "")
+			if (InformationToString == null)
 				str +=  "(=" + InformationAsLength + ")"; else
 				str +=  "(" + InformationToString + ")";
 		}
