@@ -37,12 +37,12 @@ namespace velnotec.mimeRia.mimeRia232
       RxdTimeout    = CheckMin((ushort)config.TotalReadTimeout, RXTIMEOUT_MIN);
       useappcharto  = config.UseAppCharTO == 1;
 
-      // CharTimeout still holds its field default here, so the clamp to 5..255 ms only acts on
-      // that default; otherwise the configured character distance is taken unclamped.
+      // With the application setting CharTimeout keeps its field default; otherwise the
+      // configured character distance is taken, clamped to 5..255 ms.
       if (useappcharto && CharTimeout != UInt32.MaxValue)
         CharTimeout = CheckMinMax(CharTimeout, CHARTIMEOUT_MIN, CHARTIMEOUT_MAX);
       else
-        CharTimeout = config.CharacterDistance;
+        CharTimeout = CheckMinMax(config.CharacterDistance, CHARTIMEOUT_MIN, CHARTIMEOUT_MAX);
 
     // get parameter members from record
     NoModemSignals  = config.NoModemSignals < 1 ? 0 : 1;
@@ -245,8 +245,7 @@ namespace velnotec.mimeRia.mimeRia232
 
         void SetBit(uint value, MSR bit)
         {
-            // Here the MSR value is used directly as the mask, unlike ModemControlT which shifts
-            // by it.
+            // The MSR value is the mask, as the MCR value is in ModemControlT.
             byte b = (byte)bit;
             if (value == 0)
                 myMS &= (byte)~b;
@@ -304,9 +303,7 @@ namespace velnotec.mimeRia.mimeRia232
 
         public bool isSet(MCR bit)
         {
-            // The bit is taken as a bit index and shifted; MCR values are masks, so isSet(MCR.RTS)
-            // tests 1 << 2, not the RTS mask that SetBit sets.
-            return ((myMC & (1 << (byte)bit)) > 0);
+            return ((myMC & (uint)bit) > 0);
         }
 
         /// <summary>
@@ -316,9 +313,7 @@ namespace velnotec.mimeRia.mimeRia232
         /// <param name="bit"></param>
         void SetBit(uint value, MCR bit)
         {
-            // The enum value is used as a shift count, so MCR.DTR (0x01) sets mask 0x02 and
-            // MCR.RTS (0x02) sets mask 0x04.
-            uint b = ((uint)1 << (byte)bit);
+            uint b = (uint)bit;
             if (value == 0)
                 myMC &= ~b;
             else
@@ -430,7 +425,7 @@ namespace velnotec.mimeRia.mimeRia232
 
     public const uint TXBUFFER_MAX  = 8192;// max. size of TX buffer per port
 
-    private static Int32 txBufFree   = 0; /* Free space in Txbuffer */
+    private Int32 txBufFree   = 0; /* Free space in Txbuffer */
     private double TxBufMinFreeInPercent;
 
     /// <summary>
@@ -448,8 +443,8 @@ namespace velnotec.mimeRia.mimeRia232
       }
       set
       {
-        // The write is atomic so another thread can update the free count; the field is static, so
-        // every DeviceParams instance shares one free count.
+        // The write is atomic so another thread can update the free count; each DeviceParams
+        // instance (each port) keeps its own.
         System.Threading.Interlocked.Exchange(ref txBufFree, value);
       }
     }
