@@ -269,6 +269,15 @@ namespace velnotec.mimeRia.mimeRia232
 			catch (Exception e)
 			{
 				OnErrorEvent(this, e);
+				// receive goes on, unless the socket is closed
+				try
+				{
+					state.workSocket.BeginReceiveFrom(state.buffer, 0, state.buffer.Length, SocketFlags.None,
+						ref state.SenderEndPoint, new AsyncCallback(OnReceive), state);
+				}
+				catch (ObjectDisposedException)
+				{
+				}
 			}
 		}
 
