@@ -187,7 +187,6 @@ namespace mimeRia.Tests
 		{
 			IPAddress ip = IPAddress.Parse("127.0.0.28");
 			StandIn standIn = StandIn.Start(new[] { ip.ToString() });
-			// left open: the socket restarts its receive after every datagram, even once closed
 			mimeRiaServerSocket server = new mimeRiaServerSocket();
 			try
 			{
@@ -204,6 +203,7 @@ namespace mimeRia.Tests
 			finally
 			{
 				standIn.Stop();
+				server.Close();
 			}
 		}
 

@@ -64,9 +64,15 @@ namespace velnotec.mimeRia
 			{
 				mimeRiaMessages.Log(e);
 			}
-			// restart event receiver
-			this.BeginReceiveFrom(StateObject.buffer, 0, StateObject.buffer.Length, SocketFlags.None, ref StateObject.SenderEndPoint,
-				new AsyncCallback (ReceiveCallback), StateObject);
+			try
+			{
+				// restart event receiver
+				this.BeginReceiveFrom(StateObject.buffer, 0, StateObject.buffer.Length, SocketFlags.None, ref StateObject.SenderEndPoint,
+					new AsyncCallback (ReceiveCallback), StateObject);
+			}
+			catch (ObjectDisposedException)
+			{
+			}
 		}
 
 		void ValidateErrors(Common_Error_T Error, byte[] buf, IPAddress ip)
