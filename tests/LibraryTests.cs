@@ -78,6 +78,8 @@ namespace mimeRia.Tests
 			Assert.True(device.Ping());
 			standIn.Stop();
 			Assert.False(device.Ping());
+			// no answer to the version query: no device
+			Assert.ThrowsAny<Exception>(() => new mimeRiaDevice(ip));
 		}
 
 		[Fact]

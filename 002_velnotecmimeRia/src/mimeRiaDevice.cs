@@ -236,7 +236,10 @@ namespace velnotec.mimeRia
 				else if(RecvData.Length == 0)
 				{
 					Trace.WriteLine(String.Format("mimeRia Config: {0, -10} device is not reachable",this.Address.ToString()));
+					return false;
 				}
+				else
+					return false;
 			}
 			catch(Exception e)
 			{
