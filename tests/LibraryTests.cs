@@ -30,14 +30,21 @@ namespace mimeRia.Tests
 		[Fact]
 		public void L1_FinderFindsDevicesByBroadcastAndSetsTheirTime()
 		{
-			IPAddress ip = IPAddress.Parse("127.0.0.21");
-			StandIn standIn = StandIn.Start(new[] { "--name", "Finder", ip.ToString() });
+			IPAddress ip = IPAddress.Parse("127.0.0.21"), other = IPAddress.Parse("127.0.0.20");
+			StandIn standIn = StandIn.Start(new[] { "--name", "Finder", ip.ToString(), other.ToString() });
 			try
 			{
 				mimeRiaFinder finder = new mimeRiaFinder();
-				mimeRiaDevice found = null, changed = null;
-				finder.FoundEvent += delegate(mimeRiaDevice d) { if (d.Address.Equals(ip)) found = d; };
+				mimeRiaDevice found = null, changed = null, foundOther = null;
+				finder.FoundEvent += delegate(mimeRiaDevice d) { if (d.Address.Equals(ip)) found = d; else if (d.Address.Equals(other)) foundOther = d; };
 				finder.ChangeEvent += delegate(mimeRiaDevice d) { if (d.Address.Equals(ip)) changed = d; };
+				// a message to one device reaches that device alone
+				Assert.True(finder.SendMessage(new byte[] { (byte)CommonCommand.Version_Req, 15 }, new IPEndPoint(other, 3497)));
+				WaitFor(() => foundOther != null);
+				Thread.Sleep(300);
+				Assert.NotNull(foundOther);
+				Assert.Null(found);
+
 				// the broadcast timer's work; every sixth round also sets the devices' time
 				for (int i = 0; i < 6; i++)
 					finder.OnBroadcastTimerEvent(null, null);

@@ -525,7 +525,7 @@ namespace velnotec.mimeRia
 				set.ClientIP = new IPAddrT(ip);
 				set.SubnetMaskIP = new IPAddrT(SubnetMask);
 				set.GatewayIP =new IPAddrT(Gateway);
-				bool success = finder.SendMessage(Convert.ToArray(set),new IPEndPoint(uint.MaxValue,3497));
+				bool success = finder.SendMessage(Convert.ToArray(set),new IPEndPoint(mimeRiaFinder.BroadcastAddress,3497));
 				mimeRiaMessages.Log(this, String.Format("Set IP to {0} {1}", ip.ToString(), success ? "... " : "(Warning: broadcast could not be sent to all network adapters)"));
 				return true;
 			}

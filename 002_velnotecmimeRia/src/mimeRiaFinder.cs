@@ -378,7 +378,7 @@ namespace velnotec.mimeRia
 			{
 				try
 				{
-					int sent = c.SendTo(Message, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+					int sent = c.SendTo(Message, SocketFlags.None, Target);
 					if (sent != Message.Length)
 					{
 						allsended = false;
