@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using DeviceStandIn;
 using Microsoft.Win32;
@@ -60,6 +61,15 @@ namespace mimeRia.Tests
 				WaitFor(() => changed != null);
 				Assert.Same(found, changed);
 				Assert.Equal("Renamed", changed.Name);
+
+				// a send that fails on one adapter leaves the broadcasts on the others, and the timer running
+				AsyncSocket failing = new AsyncSocket(new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(0L, 3497));
+				failing.Close();
+				((ArrayList)typeof(mimeRiaFinder).GetField("mySockets", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder)).Insert(0, failing);
+				standIn.Devices[0].Name = "Renamed again";
+				finder.OnBroadcastTimerEvent(null, null);
+				WaitFor(() => changed.Name == "Renamed again");
+				Assert.Equal("Renamed again", changed.Name);
 			}
 			finally
 			{

@@ -399,9 +399,16 @@ namespace velnotec.mimeRia
 			byte [] sendDataST = CreateSetTimeRequest();
 			foreach(AsyncSocket c in mySockets)
 			{
-				c.SendTo(sendData, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
-				if (sendDataST != null)
-					c.SendTo(sendDataST, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+				try
+				{
+					c.SendTo(sendData, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+					if (sendDataST != null)
+						c.SendTo(sendDataST, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+				}
+				catch (Exception e)
+				{
+					mimeRiaMessages.Log(e);
+				}
 			}
 		}
 
