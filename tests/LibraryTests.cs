@@ -93,6 +93,8 @@ namespace mimeRia.Tests
 			Assert.Equal(0x1F60u, device.CPU_ID);
 			Assert.Equal("02.00.00.00.00.22", device.MAC.ToString());
 			Assert.True(device.Ping());
+			// the same device queried again is equal
+			Assert.True(device == new mimeRiaDevice(IPAddress.Parse("127.0.0.22")));
 			standIn.Stop();
 			Assert.False(device.Ping());
 			// no answer to the version query: no device

@@ -143,8 +143,8 @@ namespace velnotec.mimeRia
 				&& other.Name == this.Name
 				&& other.Version == this.Version
 				&& other.Revision == this.Revision
-				&& (object)other.myAddress == (object)this.myAddress
-				&& other.MAC.mac == this.MAC.mac)
+				&& other.myAddress.Equals(this.myAddress)
+				&& Convert.MAC(other.MAC.mac) == Convert.MAC(this.MAC.mac))
 				return true;
 			return false;
 		}
