@@ -298,7 +298,7 @@ namespace velnotec.mimeRia {
 		/// </summary>
 		public static int GetTcpTableEx(ref MIB_TCPTABLE_EX table) {
 			int bytesNeeded = 100000;
-			IntPtr pBytes = Marshal.AllocHGlobal(bytesNeeded);
+			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -313,7 +313,6 @@ namespace velnotec.mimeRia {
 			int structSize = 24;
 			// The count word plus one row per entry: 10 rows need 10*24 + 4 = 244 bytes.
 			bytesNeeded = num*structSize + 4;
-			pBytes = Marshal.AllocHGlobal(bytesNeeded);
 			result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -399,7 +398,7 @@ namespace velnotec.mimeRia {
 		/// </summary>
 		public static int GetUdpTableEx(ref MIB_UDPTABLE_EX table) {
 			int bytesNeeded = 100000;
-			IntPtr pBytes = Marshal.AllocHGlobal(bytesNeeded);
+			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -414,7 +413,6 @@ namespace velnotec.mimeRia {
 			int structSize = 12;
 			// With 12-byte rows, 5 rows need 5*12 + 4 = 64 bytes.
 			bytesNeeded = num*structSize + 4;
-			pBytes = Marshal.AllocHGlobal(bytesNeeded);
 			result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
