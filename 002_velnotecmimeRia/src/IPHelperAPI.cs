@@ -488,8 +488,10 @@ namespace velnotec.mimeRia {
 			// follows each entry's Next until it is null.
 			while (next != IntPtr.Zero) {
 				_IP_ADDR_STRING ipAddr = (_IP_ADDR_STRING) Marshal.PtrToStructure(next, typeof(_IP_ADDR_STRING));
-				IPAddress dnsServer = IPAddress.Parse(ipAddr.ipAddress);
-				info.dnsServers.Add(dnsServer);
+				if (ipAddr.ipAddress.Length > 0) {
+					IPAddress dnsServer = IPAddress.Parse(ipAddr.ipAddress);
+					info.dnsServers.Add(dnsServer);
+				}
 				
 				next = ipAddr.Next;
 			}
@@ -598,8 +600,12 @@ namespace velnotec.mimeRia {
 					}
 
 					tmpInfo.haveWins = (adapterInfo.haveWins == 1);
-					tmpInfo.primaryWinsServer = IPAddress.Parse(adapterInfo.primaryWinsServer.ipAddress);
-					tmpInfo.secondaryWinsServer = IPAddress.Parse(adapterInfo.secondaryWinsServer.ipAddress);
+					if (adapterInfo.primaryWinsServer.ipAddress.Length > 0) {
+						tmpInfo.primaryWinsServer = IPAddress.Parse(adapterInfo.primaryWinsServer.ipAddress);
+					}
+					if (adapterInfo.secondaryWinsServer.ipAddress.Length > 0) {
+						tmpInfo.secondaryWinsServer = IPAddress.Parse(adapterInfo.secondaryWinsServer.ipAddress);
+					}
 					tmpInfo.leaseObtained = new TimeSpan(adapterInfo.leaseObtained);
 					tmpInfo.leaseExpires = new TimeSpan(adapterInfo.leaseExpires);
 				}
