@@ -606,8 +606,8 @@ namespace velnotec.mimeRia {
 					if (adapterInfo.secondaryWinsServer.ipAddress.Length > 0) {
 						tmpInfo.secondaryWinsServer = IPAddress.Parse(adapterInfo.secondaryWinsServer.ipAddress);
 					}
-					tmpInfo.leaseObtained = new TimeSpan(adapterInfo.leaseObtained);
-					tmpInfo.leaseExpires = new TimeSpan(adapterInfo.leaseExpires);
+					tmpInfo.leaseObtained = TimeSpan.FromSeconds(adapterInfo.leaseObtained);
+					tmpInfo.leaseExpires = TimeSpan.FromSeconds(adapterInfo.leaseExpires);
 				}
 
 				infos.Add(tmpInfo);
