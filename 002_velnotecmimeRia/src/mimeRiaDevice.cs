@@ -108,6 +108,7 @@ namespace velnotec.mimeRia
 
                         mimeRiaDevice.myDeviceTypeNames[name] = value;
                     }
+                    rk.Close();
                 }
             }
 		}
@@ -245,6 +246,10 @@ namespace velnotec.mimeRia
 			{
 				mimeRiaMessages.Log(e);
 				throw e;
+			}
+			finally
+			{
+				s.Close();
 			}
 	
 
@@ -434,6 +439,7 @@ namespace velnotec.mimeRia
 				if(RecvData.Length == 0)
 				{
                     this.Alive = false;
+                    s.Close();
 					return false;
 				}
 				else
@@ -670,6 +676,10 @@ namespace velnotec.mimeRia
 			{
 				mimeRiaMessages.Log(this, new Exception("Cannot upload firmware",e));
 				throw e;
+			}
+			finally
+			{
+				s.Close();
 			}
 			return true;
 		}
