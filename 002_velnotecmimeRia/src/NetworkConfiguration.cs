@@ -178,7 +178,10 @@ namespace velnotec.mimeRia {
 			ManagementObjectCollection rs = query1.Get();
 			foreach (ManagementObject r in rs) {
 				GetTCPIPSettings_WMI_ListAdd(r, ref al);
+				r.Dispose();
 			}
+			rs.Dispose();
+			query1.Dispose();
 			return al;
 		}
 
