@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using DeviceStandIn;
 using Microsoft.Win32;
@@ -30,14 +31,21 @@ namespace mimeRia.Tests
 		[Fact]
 		public void L1_FinderFindsDevicesByBroadcastAndSetsTheirTime()
 		{
-			IPAddress ip = IPAddress.Parse("127.0.0.21");
-			StandIn standIn = StandIn.Start(new[] { "--name", "Finder", ip.ToString() });
+			IPAddress ip = IPAddress.Parse("127.0.0.21"), other = IPAddress.Parse("127.0.0.20");
+			StandIn standIn = StandIn.Start(new[] { "--name", "Finder", ip.ToString(), other.ToString() });
 			try
 			{
 				mimeRiaFinder finder = new mimeRiaFinder();
-				mimeRiaDevice found = null, changed = null;
-				finder.FoundEvent += delegate(mimeRiaDevice d) { if (d.Address.Equals(ip)) found = d; };
+				mimeRiaDevice found = null, changed = null, foundOther = null;
+				finder.FoundEvent += delegate(mimeRiaDevice d) { if (d.Address.Equals(ip)) found = d; else if (d.Address.Equals(other)) foundOther = d; };
 				finder.ChangeEvent += delegate(mimeRiaDevice d) { if (d.Address.Equals(ip)) changed = d; };
+				// a message to one device reaches that device alone
+				Assert.True(finder.SendMessage(new byte[] { (byte)CommonCommand.Version_Req, 15 }, new IPEndPoint(other, 3497)));
+				WaitFor(() => foundOther != null);
+				Thread.Sleep(300);
+				Assert.NotNull(foundOther);
+				Assert.Null(found);
+
 				// the broadcast timer's work; every sixth round also sets the devices' time
 				for (int i = 0; i < 6; i++)
 					finder.OnBroadcastTimerEvent(null, null);
@@ -53,6 +61,15 @@ namespace mimeRia.Tests
 				WaitFor(() => changed != null);
 				Assert.Same(found, changed);
 				Assert.Equal("Renamed", changed.Name);
+
+				// a send that fails on one adapter leaves the broadcasts on the others, and the timer running
+				AsyncSocket failing = new AsyncSocket(new IPEndPoint(IPAddress.Loopback, 0), new IPEndPoint(0L, 3497));
+				failing.Close();
+				((ArrayList)typeof(mimeRiaFinder).GetField("mySockets", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder)).Insert(0, failing);
+				standIn.Devices[0].Name = "Renamed again";
+				finder.OnBroadcastTimerEvent(null, null);
+				WaitFor(() => changed.Name == "Renamed again");
+				Assert.Equal("Renamed again", changed.Name);
 			}
 			finally
 			{
@@ -76,8 +93,12 @@ namespace mimeRia.Tests
 			Assert.Equal(0x1F60u, device.CPU_ID);
 			Assert.Equal("02.00.00.00.00.22", device.MAC.ToString());
 			Assert.True(device.Ping());
+			// the same device queried again is equal
+			Assert.True(device == new mimeRiaDevice(IPAddress.Parse("127.0.0.22")));
 			standIn.Stop();
 			Assert.False(device.Ping());
+			// no answer to the version query: no device
+			Assert.ThrowsAny<Exception>(() => new mimeRiaDevice(ip));
 		}
 
 		[Fact]
@@ -187,7 +208,6 @@ namespace mimeRia.Tests
 		{
 			IPAddress ip = IPAddress.Parse("127.0.0.28");
 			StandIn standIn = StandIn.Start(new[] { ip.ToString() });
-			// left open: the socket restarts its receive after every datagram, even once closed
 			mimeRiaServerSocket server = new mimeRiaServerSocket();
 			try
 			{
@@ -204,6 +224,7 @@ namespace mimeRia.Tests
 			finally
 			{
 				standIn.Stop();
+				server.Close();
 			}
 		}
 

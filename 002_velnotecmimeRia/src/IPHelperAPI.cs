@@ -298,7 +298,7 @@ namespace velnotec.mimeRia {
 		/// </summary>
 		public static int GetTcpTableEx(ref MIB_TCPTABLE_EX table) {
 			int bytesNeeded = 100000;
-			IntPtr pBytes = Marshal.AllocHGlobal(bytesNeeded);
+			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -313,7 +313,6 @@ namespace velnotec.mimeRia {
 			int structSize = 24;
 			// The count word plus one row per entry: 10 rows need 10*24 + 4 = 244 bytes.
 			bytesNeeded = num*structSize + 4;
-			pBytes = Marshal.AllocHGlobal(bytesNeeded);
 			result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -399,7 +398,7 @@ namespace velnotec.mimeRia {
 		/// </summary>
 		public static int GetUdpTableEx(ref MIB_UDPTABLE_EX table) {
 			int bytesNeeded = 100000;
-			IntPtr pBytes = Marshal.AllocHGlobal(bytesNeeded);
+			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -414,7 +413,6 @@ namespace velnotec.mimeRia {
 			int structSize = 12;
 			// With 12-byte rows, 5 rows need 5*12 + 4 = 64 bytes.
 			bytesNeeded = num*structSize + 4;
-			pBytes = Marshal.AllocHGlobal(bytesNeeded);
 			result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
 			if (result != 0) {
 				Marshal.FreeHGlobal(pBytes);
@@ -490,8 +488,10 @@ namespace velnotec.mimeRia {
 			// follows each entry's Next until it is null.
 			while (next != IntPtr.Zero) {
 				_IP_ADDR_STRING ipAddr = (_IP_ADDR_STRING) Marshal.PtrToStructure(next, typeof(_IP_ADDR_STRING));
-				IPAddress dnsServer = IPAddress.Parse(ipAddr.ipAddress);
-				info.dnsServers.Add(dnsServer);
+				if (ipAddr.ipAddress.Length > 0) {
+					IPAddress dnsServer = IPAddress.Parse(ipAddr.ipAddress);
+					info.dnsServers.Add(dnsServer);
+				}
 				
 				next = ipAddr.Next;
 			}
@@ -600,10 +600,14 @@ namespace velnotec.mimeRia {
 					}
 
 					tmpInfo.haveWins = (adapterInfo.haveWins == 1);
-					tmpInfo.primaryWinsServer = IPAddress.Parse(adapterInfo.primaryWinsServer.ipAddress);
-					tmpInfo.secondaryWinsServer = IPAddress.Parse(adapterInfo.secondaryWinsServer.ipAddress);
-					tmpInfo.leaseObtained = new TimeSpan(adapterInfo.leaseObtained);
-					tmpInfo.leaseExpires = new TimeSpan(adapterInfo.leaseExpires);
+					if (adapterInfo.primaryWinsServer.ipAddress.Length > 0) {
+						tmpInfo.primaryWinsServer = IPAddress.Parse(adapterInfo.primaryWinsServer.ipAddress);
+					}
+					if (adapterInfo.secondaryWinsServer.ipAddress.Length > 0) {
+						tmpInfo.secondaryWinsServer = IPAddress.Parse(adapterInfo.secondaryWinsServer.ipAddress);
+					}
+					tmpInfo.leaseObtained = TimeSpan.FromSeconds(adapterInfo.leaseObtained);
+					tmpInfo.leaseExpires = TimeSpan.FromSeconds(adapterInfo.leaseExpires);
 				}
 
 				infos.Add(tmpInfo);

@@ -108,6 +108,7 @@ namespace velnotec.mimeRia
 
                         mimeRiaDevice.myDeviceTypeNames[name] = value;
                     }
+                    rk.Close();
                 }
             }
 		}
@@ -143,8 +144,8 @@ namespace velnotec.mimeRia
 				&& other.Name == this.Name
 				&& other.Version == this.Version
 				&& other.Revision == this.Revision
-				&& (object)other.myAddress == (object)this.myAddress
-				&& other.MAC.mac == this.MAC.mac)
+				&& other.myAddress.Equals(this.myAddress)
+				&& Convert.MAC(other.MAC.mac) == Convert.MAC(this.MAC.mac))
 				return true;
 			return false;
 		}
@@ -236,12 +237,19 @@ namespace velnotec.mimeRia
 				else if(RecvData.Length == 0)
 				{
 					Trace.WriteLine(String.Format("mimeRia Config: {0, -10} device is not reachable",this.Address.ToString()));
+					return false;
 				}
+				else
+					return false;
 			}
 			catch(Exception e)
 			{
 				mimeRiaMessages.Log(e);
 				throw e;
+			}
+			finally
+			{
+				s.Close();
 			}
 	
 
@@ -431,6 +439,7 @@ namespace velnotec.mimeRia
 				if(RecvData.Length == 0)
 				{
                     this.Alive = false;
+                    s.Close();
 					return false;
 				}
 				else
@@ -522,7 +531,7 @@ namespace velnotec.mimeRia
 				set.ClientIP = new IPAddrT(ip);
 				set.SubnetMaskIP = new IPAddrT(SubnetMask);
 				set.GatewayIP =new IPAddrT(Gateway);
-				bool success = finder.SendMessage(Convert.ToArray(set),new IPEndPoint(uint.MaxValue,3497));
+				bool success = finder.SendMessage(Convert.ToArray(set),new IPEndPoint(mimeRiaFinder.BroadcastAddress,3497));
 				mimeRiaMessages.Log(this, String.Format("Set IP to {0} {1}", ip.ToString(), success ? "... " : "(Warning: broadcast could not be sent to all network adapters)"));
 				return true;
 			}
@@ -667,6 +676,10 @@ namespace velnotec.mimeRia
 			{
 				mimeRiaMessages.Log(this, new Exception("Cannot upload firmware",e));
 				throw e;
+			}
+			finally
+			{
+				s.Close();
 			}
 			return true;
 		}

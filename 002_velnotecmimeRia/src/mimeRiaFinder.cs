@@ -378,7 +378,7 @@ namespace velnotec.mimeRia
 			{
 				try
 				{
-					int sent = c.SendTo(Message, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+					int sent = c.SendTo(Message, SocketFlags.None, Target);
 					if (sent != Message.Length)
 					{
 						allsended = false;
@@ -399,9 +399,16 @@ namespace velnotec.mimeRia
 			byte [] sendDataST = CreateSetTimeRequest();
 			foreach(AsyncSocket c in mySockets)
 			{
-				c.SendTo(sendData, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
-				if (sendDataST != null)
-					c.SendTo(sendDataST, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+				try
+				{
+					c.SendTo(sendData, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+					if (sendDataST != null)
+						c.SendTo(sendDataST, SocketFlags.None, new IPEndPoint(BroadcastAddress, 3497));
+				}
+				catch (Exception e)
+				{
+					mimeRiaMessages.Log(e);
+				}
 			}
 		}
 
