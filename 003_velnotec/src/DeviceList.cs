@@ -102,6 +102,10 @@ public class DeviceListDevice {
         {
             return false;
         }
+        if (ipAddrField != dld.ipAddrField)
+        {
+            return false;
+        }
         if (characterDistanceField != dld.characterDistanceField)
         {
             return false;

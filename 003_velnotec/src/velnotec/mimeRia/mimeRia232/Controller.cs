@@ -272,7 +272,7 @@ Current user:
 
       public static void Restore(ref DeviceListDevice dld)
       {
-        // Nothing was saved yet, so the new entry keeps its own values.
+        // Nothing was saved for this entry, so the new entry keeps its own values.
         if (ip == null)
           return;
 
@@ -283,9 +283,13 @@ Current user:
 
       public static void Save(DeviceListDevice dld)
       {
-        // An entry without an address is not saved, and the previous saved values stay in place.
+        // An entry without an address (a new one) is not saved, and what was saved before is
+        // dropped, so Restore leaves the new entry its own values.
         if (dld.ipAddr == null)
+        {
+          ip = null;
           return;
+        }
 
         ip = dld.ipAddr;
         comment = dld.Comment;
