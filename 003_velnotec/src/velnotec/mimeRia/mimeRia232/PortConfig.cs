@@ -92,16 +92,19 @@ namespace velnotec.mimeRia.mimeRia232
                     Int32 num;
                     // Only the plain COM name is checked, so a key already holding the pair is
                     // left unchanged.
-                    if (Exists(key, comPort)) continue;
+                    if (Exists(key, comPort)) { key.Close(); continue; }
 
                     // New values go after the current count, e.g. 4 existing values give
-                    // PortNumber5 = COMx and PortNumber6 = mimeRiaCOMx.
+                    // PortNumber5 = COMx and PortNumber6 = mimeRiaCOMx; gaps left by deletions are
+                    // closed first, so the count is the highest index.
+                    Enumerate(key);
                     num = GetPortNumber(key) + 1;
                     key.SetValue(PORT_NUMBER + num, comPort);
                     key.SetValue(PORT_NUMBER + (num + 1), PORT_SERVICE_PREFIX + comPort);
 
                     // Renumbers the values and recomputes NumberOfPairs after every addition.
                     Enumerate(key);
+                    key.Close();
                 }
             }
         }
@@ -162,6 +165,7 @@ namespace velnotec.mimeRia.mimeRia232
             // Opened read-only to list subkeys; only the Device Parameters subkeys are opened
             // writable, and callers own and must close them.
             RegistryKey root = Registry.LocalMachine.OpenSubKey(KEY_ENUM_ROOT + mimeRia232DeviceDriver.HardwareClass, RegistryKeyPermissionCheck.ReadSubTree);
+            if (root == null) return regKeys.ToArray(); // no driver node of this class at all
             String[] sub_keys = root.GetSubKeyNames();
             for (int i = 0; i < sub_keys.Length; i++) // find mimeRia232 driver nodes
             {
@@ -173,7 +177,9 @@ namespace velnotec.mimeRia.mimeRia232
                     // matches.
                     regKeys.Add(sub_key.OpenSubKey(device_parm_name, true));
                 }
+                sub_key.Close();
             }
+            root.Close();
             return regKeys.ToArray();
         }
 
