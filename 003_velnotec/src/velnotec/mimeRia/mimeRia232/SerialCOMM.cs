@@ -36,7 +36,8 @@ namespace velnotec.mimeRia.mimeRia232
         /// </returns>
         public static Hashtable Read()
         {
-            Hashtable htable = new Hashtable();
+            // Port names are compared in any case, as Windows does: "com5" is in use when COM5 is.
+            Hashtable htable = new Hashtable(StringComparer.OrdinalIgnoreCase);
             RegistryKey key = Registry.LocalMachine.OpenSubKey(
                 KEY_SERIAL_COMM, RegistryKeyPermissionCheck.ReadSubTree);
             if (key != null)
@@ -53,6 +54,7 @@ namespace velnotec.mimeRia.mimeRia232
                         htable.Add(key_val, 1);
                     }
                 }
+                key.Close();
             }
             return htable;
         }
@@ -69,12 +71,15 @@ namespace velnotec.mimeRia.mimeRia232
                     String value = (string)key.GetValue(names[i]);
                     // Value names containing the match text are skipped, so a port counts as
                     // registered only when some other device holds it; the match text is
-                    // upper-case because names are upper-cased before comparing.
-                    if (comPort == value && !names[i].ToUpper().Contains(match))
+                    // upper-case because names are upper-cased before comparing. Port names
+                    // match in any case.
+                    if (String.Equals(comPort, value, StringComparison.OrdinalIgnoreCase) && !names[i].ToUpper().Contains(match))
                     {
+                        key.Close();
                         return true;
                     }
                 }
+                key.Close();
             }
             return false;
         }
