@@ -133,8 +133,10 @@ namespace velnotec.mimeRia.mimeRia232
         
         private bool IsValidMac(String mac)
         {
-            // Expects six two-digit hex groups separated by dots, e.g. "00.1A.2B.3C.4D.5E".
+            // Expects six two-digit hex groups separated by dots, e.g. "00.1A.2B.3C.4D.5E"; no MAC
+            // (null) is not valid.
             bool b = 
+                mac != null &&
                 mac.Trim().Length == 17 &&
                 mac.Substring(2, 1).Equals(".") &&
                 mac.Substring(5, 1).Equals(".") &&
