@@ -373,6 +373,10 @@ namespace InfWrapper
                     // strVals stays null if either native call fails.
                     strVals = list.ToArray();
                 }
+                else
+                {
+                    GetLastError();
+                }
             }
 
             return this.LastError;

@@ -169,15 +169,16 @@ Current user:
 
         do
         {
-          // Reset each pass so Cancel ends the loop with false even after an earlier failed retry.
           ret = false;
 
           dr = MessageBox.Show(
             ex.Message + "\n\nPlease close all virtual serial ports and retry.",
             "Warning", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning);
 
+          // The retried call shows its own box when it fails again, so its result (false after a
+          // Cancel there) ends this loop.
           if ((dr == DialogResult.Retry) && (func != null))
-            ret = func(isAuto);
+            return func(isAuto);
 
         } while ((dr == DialogResult.Retry) && (!ret));
 
@@ -762,8 +763,16 @@ Current user:
       // A null resolver stops external entities and DTDs from being loaded while the file is read.
       rdr.XmlResolver = null;
 
-      DeviceList dl = (DeviceList)ser.Deserialize(rdr);
-      rdr.Close();
+      DeviceList dl;
+      try
+      {
+        dl = (DeviceList)ser.Deserialize(rdr);
+      }
+      finally
+      {
+        // closed on a malformed file too
+        rdr.Close();
+      }
 
       return dl;
     }
