@@ -169,15 +169,16 @@ Current user:
 
         do
         {
-          // Reset each pass so Cancel ends the loop with false even after an earlier failed retry.
           ret = false;
 
           dr = MessageBox.Show(
             ex.Message + "\n\nPlease close all virtual serial ports and retry.",
             "Warning", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning);
 
+          // The retried call shows its own box when it fails again, so its result (false after a
+          // Cancel there) ends this loop.
           if ((dr == DialogResult.Retry) && (func != null))
-            ret = func(isAuto);
+            return func(isAuto);
 
         } while ((dr == DialogResult.Retry) && (!ret));
 
@@ -272,7 +273,7 @@ Current user:
 
       public static void Restore(ref DeviceListDevice dld)
       {
-        // Nothing was saved yet, so the new entry keeps its own values.
+        // Nothing was saved for this entry, so the new entry keeps its own values.
         if (ip == null)
           return;
 
@@ -283,9 +284,13 @@ Current user:
 
       public static void Save(DeviceListDevice dld)
       {
-        // An entry without an address is not saved, and the previous saved values stay in place.
+        // An entry without an address (a new one) is not saved, and what was saved before is
+        // dropped, so Restore leaves the new entry its own values.
         if (dld.ipAddr == null)
+        {
+          ip = null;
           return;
+        }
 
         ip = dld.ipAddr;
         comment = dld.Comment;
@@ -758,8 +763,16 @@ Current user:
       // A null resolver stops external entities and DTDs from being loaded while the file is read.
       rdr.XmlResolver = null;
 
-      DeviceList dl = (DeviceList)ser.Deserialize(rdr);
-      rdr.Close();
+      DeviceList dl;
+      try
+      {
+        dl = (DeviceList)ser.Deserialize(rdr);
+      }
+      finally
+      {
+        // closed on a malformed file too
+        rdr.Close();
+      }
 
       return dl;
     }
