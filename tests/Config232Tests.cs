@@ -186,6 +186,18 @@ namespace mimeRia.Tests
 			Assert.Null(myConfig.Find(MAC));
 			// with no device left the service stops by itself
 			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(20));
+
+			// an Apply that saves nothing ("none" for a device without entry) starts the stopped controller again
+			ControllerTests.WriteConfig(Entry("00.1A.2B.3C.4D.70", "COM6"));
+			mimeRia232Controller.Start();
+			WaitForService();
+			Assert.Empty(Open("127.0.6.12", f =>
+			{
+				Find<NumericUpDown>(f, "TotalReadTimeoutBox").Value = 300;
+				Find<Button>(f, "myApplyButton").PerformClick();
+				Assert.True(Find<Button>(f, "myApplyButton").Enabled);
+			}));
+			WaitForService();
 		}
 
 		[Fact] // P5: the list, delete, export, import and both help boxes

@@ -376,7 +376,21 @@ namespace mimeRia
 					return;
 				}
 
-				if (!Controls2Settings())
+				// The driver is stopped now: when the list is not saved, it is started again on the
+				// configuration it had.
+				bool saved = false;
+				try
+				{
+					saved = Controls2Settings();
+				}
+				finally
+				{
+					if (!saved)
+					{
+						mimeRia232Controller.Start();
+					}
+				}
+				if (!saved)
 				{
 					return;
 				}

@@ -1537,7 +1537,12 @@ namespace mimeRia
 				// Each early return leaves Apply enabled, so the user can try again.
 				if (mimeRia232Controller.Stop() == false) { return; }
 
-				if (!Controls2Settings()) { return; }
+				// The controller is stopped now: when the settings are not saved, it is started
+				// again on the configuration it had.
+				bool bSaved = false;
+				try { bSaved = Controls2Settings(); }
+				finally { if (!bSaved) { mimeRia232Controller.Start(); } }
+				if (!bSaved) { return; }
 
 				// Index 0 is the "none" entry, because AvailableComPorts adds the default value
 				// first. By this point Controls2Settings has already deleted the entry, so only
