@@ -128,6 +128,7 @@ namespace mimeRia
 			catch(Exception Ex) 
 			{
 				mimeRiaMessages.Log(Ex.Message);
+				throw;
 			}
 		}
 
@@ -193,8 +194,9 @@ namespace mimeRia
 		}
 
 		/// <summary>
-		/// On failure this logs, closes the form and rethrows. The constructor's catch then only
-		/// logs, so the config read, the control setup and both diagnostic processes are skipped.
+		/// On failure this logs, closes the form and rethrows. The constructor's catch then logs
+		/// and hands it on to the caller, so the config read, the control setup and both
+		/// diagnostic processes are skipped.
 		/// </summary>
 		private void OpenDevice(IPAddress aAddress, string Password)
 		{

@@ -151,6 +151,7 @@ namespace mimeRia
 			catch (Exception e)
 			{
 				mimeRiaMessages.Log(e.Message);
+				throw;
 			}
 		}
 
@@ -1742,8 +1743,8 @@ namespace mimeRia
 			{
 				mimeRiaMessages.Log(ee);
 				this.Close();
-				// The exception is rethrown so that the constructor's catch logs it and skips the
-				// remaining setup steps.
+				// The exception is rethrown so that the constructor's catch logs it, skips the
+				// remaining setup steps and hands it on to the caller.
 				throw ee;
 			}
 		}
