@@ -295,6 +295,7 @@ namespace mimeRia.Tests
 			InstallController();
 			DeviceListDevice entry = Entry("00.1A.2B.3C.4D.61", "COM5");
 			entry.TransparentMode = 1;
+			entry.ExclusiveDeviceAccess = 0;
 			ControllerTests.WriteConfig(entry);
 			Assert.Empty(Open("127.0.6.13", f =>
 			{
@@ -302,10 +303,12 @@ namespace mimeRia.Tests
 				Find<NumericUpDown>(f, "TotalReadTimeoutBox").Value = 300;
 				Assert.True(Find<Button>(f, "myApplyButton").Enabled, "apply");
 				Assert.True(Find<RadioButton>(f, "CompatibilityBox").Checked, "compat");
+				Assert.False(Find<CheckBox>(f, "MoreThanOneBox").Checked, "exclusive");
 				Find<Button>(f, "myOKButton").PerformClick();
 			}));
 			DeviceListDevice saved = myConfig.Find("00.1A.2B.3C.4D.61");
 			Assert.Equal(0u, saved.TransparentMode);
+			Assert.Equal(1u, saved.ExclusiveDeviceAccess);
 		}
 	}
 }

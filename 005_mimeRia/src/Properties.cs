@@ -1765,7 +1765,7 @@ namespace mimeRia
 			{
 				this.ModeBox.Visible = false;
 				myConfig.TransparentMode = 0;
-				myConfig.ExclusiveDeviceAccess = 0;
+				myConfig.ExclusiveDeviceAccess = 1;
 			}
 
 			this.NoModemSignalsBox.Checked   = myConfig.NoModemSignals   == 1;
