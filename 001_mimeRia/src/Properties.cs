@@ -1219,7 +1219,7 @@ namespace mimeRia
 
 		private void Properties_Resize(object sender, System.EventArgs e)
 		{
-			myTabControl.Size = new Size(ClientSize.Width - 10, ClientSize.Width - 10);
+			myTabControl.Size = new Size(ClientSize.Width - 10, ClientSize.Height - 67);
 		}
 
 		private void pictureBox1_Click(object sender, System.EventArgs e)

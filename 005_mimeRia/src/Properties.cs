@@ -1159,7 +1159,7 @@ namespace mimeRia
 		#region Events
 		private void Properties_Resize(object sender, System.EventArgs e)
 		{
-			myTabControl.Size = new Size(this.ClientSize.Width - 10, this.ClientSize.Width - 10);
+			myTabControl.Size = new Size(this.ClientSize.Width - 10, this.ClientSize.Height - 80);
 		}
 
 		private void pictureBox1_Click(object sender, System.EventArgs e)
