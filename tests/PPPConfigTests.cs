@@ -93,11 +93,15 @@ namespace mimeRia.Tests
 				Assert.Equal("127.0.6.254", Find<TextBox>(f, "GatewayBox").Text);
 				Assert.Equal("ATD5550100", Find<TextBox>(f, "InitDialStringBox").Text);
 			});
-			// an incomplete address is refused and nothing is sent
-			Assert.Equal(new[] { "Some input fields are invalid" }, RunMain(Program, new[] { "127.0.6.2", "secret" }, f =>
+			// an incomplete address or an empty ACCM is refused and nothing is sent; OK then keeps the dialog open
+			Assert.Equal(new[] { "Some input fields are invalid", "Some input fields are invalid" }, RunMain(Program, new[] { "127.0.6.2", "secret" }, f =>
 			{
 				Find<TextBox>(f, "SubnetBox").Text = "255.255.0";
 				Find<TextBox>(f, "InitDialStringBox").Text = "ATD1";
+				Find<Button>(f, "myOKButton").PerformClick();
+				Assert.Equal(DialogResult.None, f.DialogResult);
+				Find<TextBox>(f, "SubnetBox").Text = "255.255.255.0";
+				Find<TextBox>(f, "ACCMValueBox").Text = "";
 				Find<Button>(f, "myApplyButton").PerformClick();
 				Find<Button>(f, "myCancelButton").PerformClick();
 			}));

@@ -196,7 +196,9 @@ namespace mimeRia
 
 		private bool Controls2Settings()
 		{
-			if ((!GatewayBox.Valid) || (!SubnetBox.Valid) || (!ClientIPBox.Valid))
+			UInt32 accm;
+			if ((!GatewayBox.Valid) || (!SubnetBox.Valid) || (!ClientIPBox.Valid) ||
+				(!UInt32.TryParse(ACCMValueBox.Text, System.Globalization.NumberStyles.AllowHexSpecifier, null, out accm)))
 			{
 				MessageBox.Show( this, "Some input fields are invalid", "Invalid Input", 
 					MessageBoxButtons.OK, MessageBoxIcon.Warning );
@@ -215,7 +217,7 @@ namespace mimeRia
 			mySettings.Parameter.negPComp = (PCOMPBox.Checked? (byte)1 : (byte)0);
 			mySettings.Parameter.negACComp = (ACOMPBox.Checked? (byte)1 : (byte)0);
 			mySettings.Parameter.negMagic = (MagicBox.Checked? (byte)1 : (byte)0);
-			mySettings.Parameter.valACCM = System.Convert.ToUInt32(ACCMValueBox.Text,16);
+			mySettings.Parameter.valACCM = accm;
 			// MRUValueBox limits the value to 128..1500 in steps of 32, so it fits UInt16.
 			mySettings.Parameter.valMRU = (UInt16)MRUValueBox.Value;
 			
@@ -1008,7 +1010,7 @@ namespace mimeRia
 			// 
 			// myOKButton
 			// 
-			this.myOKButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.myOKButton.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.myOKButton.Location = new System.Drawing.Point(56, 448);
 			this.myOKButton.Name = "myOKButton";
 			this.myOKButton.Size = new System.Drawing.Size(75, 23);
@@ -1111,7 +1113,6 @@ namespace mimeRia
 		private void myApplyButton_Click(object sender, System.EventArgs e)
 		{
 			DoApply();
-			myApplyButton.Enabled = false;
 		}
 
 		private void Form_Modified(object sender, System.EventArgs e)
@@ -1133,8 +1134,11 @@ namespace mimeRia
 
 		private void myOKButton_Click(object sender, System.EventArgs e)
 		{
-			// Pending edits are sent first. The button's DialogResult then closes the dialog.
+			// Pending edits are sent first. The dialog closes with OK only when none are left, so
+			// invalid input keeps it open with the edits.
 			DoApply();
+			if (!myApplyButton.Enabled)
+				DialogResult = DialogResult.OK;
 		}
 
 		private void groupBox5_Enter(object sender, System.EventArgs e)
