@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace MaskedTextBox
 {
 	/// <summary>
-	/// Text box of a Masked kind; Valid tells whether the text is complete for that kind. It takes
-	/// every key (the PPP dialog's hex ACCM box is of kind IP too).
+	/// Text box that takes only the keys its Masked kind allows; Valid tells whether the text is
+	/// complete for that kind.
 	/// </summary>
 	public class MaskedTextBox : System.Windows.Forms.TextBox
 	{
@@ -46,6 +46,14 @@ namespace MaskedTextBox
 				}
 				return true;
 			}
+		}
+
+		protected override void OnKeyPress(KeyPressEventArgs e)
+		{
+			// control keys (backspace, copy, paste) stay allowed
+			if (myMask == Mask.IP && !Char.IsControl(e.KeyChar) && !Char.IsDigit(e.KeyChar) && e.KeyChar != '.')
+				e.Handled = true;
+			base.OnKeyPress(e);
 		}
 	}
 }

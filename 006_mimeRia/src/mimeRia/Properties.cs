@@ -785,7 +785,7 @@ namespace mimeRia
 			// 
 			this.ACCMValueBox.CharacterCasing = System.Windows.Forms.CharacterCasing.Upper;
 			this.ACCMValueBox.Location = new System.Drawing.Point(136, 48);
-			this.ACCMValueBox.Masked = MaskedTextBox.MaskedTextBox.Mask.IP;
+			this.ACCMValueBox.Masked = MaskedTextBox.MaskedTextBox.Mask.None;
 			this.ACCMValueBox.MaxLength = 8;
 			this.ACCMValueBox.Name = "ACCMValueBox";
 			this.ACCMValueBox.Size = new System.Drawing.Size(72, 20);
