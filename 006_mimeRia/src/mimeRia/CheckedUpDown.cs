@@ -21,6 +21,8 @@ namespace mimeRia
       {
         Value = Minimum;
       }
+
+      base.OnLostFocus( e );
     }
   }
 }
