@@ -34,7 +34,7 @@ namespace SetupHelper
 			{
 				// The option is case-insensitive and may carry no prefix, a "-" or a "/": "i",
 				// "-I" and "/i" all select install.
-				string option = args[0].ToUpper();
+				string option = args[0].ToUpperInvariant();
 				// The version is taken only when exactly two arguments are given; otherwise the
 				// default "15" is kept and written to the registry.
 				if (args.Length == 2)
