@@ -15,12 +15,13 @@ using static mimeRia.Tests.FormDriver;
 namespace mimeRia.Tests
 {
 	/// <summary>
-	/// mimeRia.232 devices of the device stand-in: firmware 15 on 127.0.6.12, firmware 10 on 127.0.6.13.
+	/// mimeRia.232 devices of the device stand-in: firmware 15 on 127.0.6.12, firmware 10 on 127.0.6.13;
+	/// a PPP-10 on 127.0.6.14.
 	/// </summary>
 	public class Devices232 : IDisposable
 	{
 		public StandIn Devices = StandIn.Start(("--name Dev232 --password secret --mac 00.1A.2B.3C.4D.60 127.0.6.12 " +
-			"--version 10 --mac 00.1A.2B.3C.4D.61 127.0.6.13").Split(' '));
+			"--version 10 --mac 00.1A.2B.3C.4D.61 127.0.6.13 --type mimeRia_PPP 127.0.6.14").Split(' '));
 
 		public Devices232()
 		{
@@ -152,6 +153,10 @@ namespace mimeRia.Tests
 			}
 			Assert.NotEmpty(RunMain(Program, new[] { "127.0.6.12", "wrong" }, null));
 			Assert.Equal(-1, Result);
+			// a device of another type has no port settings: the error is shown, no half-built dialog
+			Assert.StartsWith("the dialog did not open: System.NullReferenceException",
+				Assert.Throws<Exception>(() => Open("127.0.6.14", f => { })).Message);
+			Assert.Equal(-1, Result);
 			Assert.Equal(new[] { "IPAddress 127.0.6.300 invalid format" }, RunMain(Program, new[] { "127.0.6.300" }, null));
 			Assert.StartsWith("Usage:", RunMain(Program, new string[0], null).Single());
 		}
@@ -186,6 +191,18 @@ namespace mimeRia.Tests
 			Assert.Null(myConfig.Find(MAC));
 			// with no device left the service stops by itself
 			new ServiceController(mimeRia232WindowsService.Name).WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(20));
+
+			// an Apply that saves nothing ("none" for a device without entry) starts the stopped controller again
+			ControllerTests.WriteConfig(Entry("00.1A.2B.3C.4D.70", "COM6"));
+			mimeRia232Controller.Start();
+			WaitForService();
+			Assert.Empty(Open("127.0.6.12", f =>
+			{
+				Find<NumericUpDown>(f, "TotalReadTimeoutBox").Value = 300;
+				Find<Button>(f, "myApplyButton").PerformClick();
+				Assert.True(Find<Button>(f, "myApplyButton").Enabled);
+			}));
+			WaitForService();
 		}
 
 		[Fact] // P5: the list, delete, export, import and both help boxes
@@ -278,6 +295,7 @@ namespace mimeRia.Tests
 			InstallController();
 			DeviceListDevice entry = Entry("00.1A.2B.3C.4D.61", "COM5");
 			entry.TransparentMode = 1;
+			entry.ExclusiveDeviceAccess = 0;
 			ControllerTests.WriteConfig(entry);
 			Assert.Empty(Open("127.0.6.13", f =>
 			{
@@ -285,10 +303,12 @@ namespace mimeRia.Tests
 				Find<NumericUpDown>(f, "TotalReadTimeoutBox").Value = 300;
 				Assert.True(Find<Button>(f, "myApplyButton").Enabled, "apply");
 				Assert.True(Find<RadioButton>(f, "CompatibilityBox").Checked, "compat");
+				Assert.False(Find<CheckBox>(f, "MoreThanOneBox").Checked, "exclusive");
 				Find<Button>(f, "myOKButton").PerformClick();
 			}));
 			DeviceListDevice saved = myConfig.Find("00.1A.2B.3C.4D.61");
 			Assert.Equal(0u, saved.TransparentMode);
+			Assert.Equal(1u, saved.ExclusiveDeviceAccess);
 		}
 	}
 }

@@ -128,6 +128,7 @@ namespace mimeRia
 			catch(Exception Ex) 
 			{
 				mimeRiaMessages.Log(Ex.Message);
+				throw;
 			}
 		}
 
@@ -193,8 +194,9 @@ namespace mimeRia
 		}
 
 		/// <summary>
-		/// On failure this logs, closes the form and rethrows. The constructor's catch then only
-		/// logs, so the config read, the control setup and both diagnostic processes are skipped.
+		/// On failure this logs, closes the form and rethrows. The constructor's catch then logs
+		/// and hands it on to the caller, so the config read, the control setup and both
+		/// diagnostic processes are skipped.
 		/// </summary>
 		private void OpenDevice(IPAddress aAddress, string Password)
 		{
@@ -376,7 +378,21 @@ namespace mimeRia
 					return;
 				}
 
-				if (!Controls2Settings())
+				// The driver is stopped now: when the list is not saved, it is started again on the
+				// configuration it had.
+				bool saved = false;
+				try
+				{
+					saved = Controls2Settings();
+				}
+				finally
+				{
+					if (!saved)
+					{
+						mimeRia232Controller.Start();
+					}
+				}
+				if (!saved)
 				{
 					return;
 				}
@@ -1203,7 +1219,7 @@ namespace mimeRia
 
 		private void Properties_Resize(object sender, System.EventArgs e)
 		{
-			myTabControl.Size = new Size(ClientSize.Width - 10, ClientSize.Width - 10);
+			myTabControl.Size = new Size(ClientSize.Width - 10, ClientSize.Height - 67);
 		}
 
 		private void pictureBox1_Click(object sender, System.EventArgs e)

@@ -151,6 +151,7 @@ namespace mimeRia
 			catch (Exception e)
 			{
 				mimeRiaMessages.Log(e.Message);
+				throw;
 			}
 		}
 
@@ -1158,7 +1159,7 @@ namespace mimeRia
 		#region Events
 		private void Properties_Resize(object sender, System.EventArgs e)
 		{
-			myTabControl.Size = new Size(this.ClientSize.Width - 10, this.ClientSize.Width - 10);
+			myTabControl.Size = new Size(this.ClientSize.Width - 10, this.ClientSize.Height - 80);
 		}
 
 		private void pictureBox1_Click(object sender, System.EventArgs e)
@@ -1537,7 +1538,12 @@ namespace mimeRia
 				// Each early return leaves Apply enabled, so the user can try again.
 				if (mimeRia232Controller.Stop() == false) { return; }
 
-				if (!Controls2Settings()) { return; }
+				// The controller is stopped now: when the settings are not saved, it is started
+				// again on the configuration it had.
+				bool bSaved = false;
+				try { bSaved = Controls2Settings(); }
+				finally { if (!bSaved) { mimeRia232Controller.Start(); } }
+				if (!bSaved) { return; }
 
 				// Index 0 is the "none" entry, because AvailableComPorts adds the default value
 				// first. By this point Controls2Settings has already deleted the entry, so only
@@ -1737,8 +1743,8 @@ namespace mimeRia
 			{
 				mimeRiaMessages.Log(ee);
 				this.Close();
-				// The exception is rethrown so that the constructor's catch logs it and skips the
-				// remaining setup steps.
+				// The exception is rethrown so that the constructor's catch logs it, skips the
+				// remaining setup steps and hands it on to the caller.
 				throw ee;
 			}
 		}
@@ -1759,7 +1765,7 @@ namespace mimeRia
 			{
 				this.ModeBox.Visible = false;
 				myConfig.TransparentMode = 0;
-				myConfig.ExclusiveDeviceAccess = 0;
+				myConfig.ExclusiveDeviceAccess = 1;
 			}
 
 			this.NoModemSignalsBox.Checked   = myConfig.NoModemSignals   == 1;
