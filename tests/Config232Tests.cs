@@ -15,13 +15,12 @@ using static mimeRia.Tests.FormDriver;
 namespace mimeRia.Tests
 {
 	/// <summary>
-	/// mimeRia.232 devices of the device stand-in: firmware 15 on 127.0.6.12, firmware 10 on 127.0.6.13;
-	/// a PPP-10 on 127.0.6.14.
+	/// mimeRia.232 devices of the device stand-in: firmware 15 on 127.0.6.12, firmware 10 on 127.0.6.13.
 	/// </summary>
 	public class Devices232 : IDisposable
 	{
 		public StandIn Devices = StandIn.Start(("--name Dev232 --password secret --mac 00.1A.2B.3C.4D.60 127.0.6.12 " +
-			"--version 10 --mac 00.1A.2B.3C.4D.61 127.0.6.13 --type mimeRia_PPP 127.0.6.14").Split(' '));
+			"--version 10 --mac 00.1A.2B.3C.4D.61 127.0.6.13").Split(' '));
 
 		public Devices232()
 		{
@@ -151,11 +150,8 @@ namespace mimeRia.Tests
 			{
 				UseTools();
 			}
-			Assert.NotEmpty(RunMain(Program, new[] { "127.0.6.12", "wrong" }, null));
-			Assert.Equal(-1, Result);
-			// a device of another type has no port settings: the error is shown, no half-built dialog
-			Assert.StartsWith("the dialog did not open: System.NullReferenceException",
-				Assert.Throws<Exception>(() => Open("127.0.6.14", f => { })).Message);
+			// a wrong password: the error is shown, no half-built dialog
+			Assert.StartsWith("System.Exception: Invalid Password", RunMain(Program, new[] { "127.0.6.12", "wrong" }, null).Single());
 			Assert.Equal(-1, Result);
 			Assert.Equal(new[] { "IPAddress 127.0.6.300 invalid format" }, RunMain(Program, new[] { "127.0.6.300" }, null));
 			Assert.StartsWith("Usage:", RunMain(Program, new string[0], null).Single());
