@@ -78,7 +78,7 @@ namespace mimeRia.Tests
 		public void PrepareService(string devices, params string[] settings)
 		{
 			Directory.CreateDirectory(SvcDir);
-			foreach (string f in Directory.GetFiles(Bin("004_velnotec")))
+			foreach (string f in Directory.GetFiles(Bin("mimeRia232.Service")))
 				File.Copy(f, Path.Combine(SvcDir, Path.GetFileName(f)), true);
 			string config = Path.Combine(SvcDir, "mimeRia232.Service.exe.config");
 			XmlDocument doc = new XmlDocument();

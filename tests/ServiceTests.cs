@@ -306,7 +306,7 @@ namespace mimeRia.Tests
 			{
 				// Mono's Installer runs no nested installers: the service installer is run as installutil would
 				installer.Context = new InstallContext();
-				installer.Context.Parameters["assemblypath"] = Path.Combine(ServiceRun.Bin("004_velnotec"), "mimeRia232.Service.exe");
+				installer.Context.Parameters["assemblypath"] = Path.Combine(ServiceRun.Bin("mimeRia232.Service"), "mimeRia232.Service.exe");
 				if (installer is ServiceInstaller && install)
 					installer.Install(new Hashtable());
 				else if (installer is ServiceInstaller)
