@@ -295,7 +295,7 @@ namespace mimeRia
 			{
 				try
 				{
-					command.Command = 2;
+					command.Command = (byte)PPPCommand.Eth232SetupQueryRequest;
 					byte[] buffer = socket.SendMessage(velnotec.mimeRia.Convert.ToArray(command), 1000);
 					object o = velnotec.mimeRia.Convert.ToObject(buffer, typeof(velnotec.mimeRia.Eth232PPPSetupT));
 					mySettings = (velnotec.mimeRia.Eth232PPPSetupT)o;
@@ -315,7 +315,7 @@ namespace mimeRia
 		{
 			// Command 0 writes the settings. The reply is only deserialized, so a short or
 			// malformed answer throws and is logged.
-			mySettings.Command = 0;
+			mySettings.Command = (byte)PPPCommand.Eth232SetupRequest;
 
 			byte[] buffer = velnotec.mimeRia.Convert.ToArray(mySettings);
 
