@@ -16,7 +16,7 @@ namespace mimeRia
 		private System.Windows.Forms.TabControl myTabControl;
 		private System.Windows.Forms.TabPage TCPIP_Page;
 		private System.Windows.Forms.TabPage RS232_Page;
-		private System.Windows.Forms.TabPage Modem_Page;
+		private System.Windows.Forms.TabPage PPP_Page;
 		private System.Windows.Forms.TabPage INetInfo_Page;
 		private System.Windows.Forms.TabPage About_Page;
 		private System.ComponentModel.IContainer components;
@@ -394,7 +394,7 @@ namespace mimeRia
 			this.label7 = new System.Windows.Forms.Label();
 			this.label6 = new System.Windows.Forms.Label();
 			this.BaudBox = new System.Windows.Forms.ComboBox();
-			this.Modem_Page = new System.Windows.Forms.TabPage();
+			this.PPP_Page = new System.Windows.Forms.TabPage();
 			this.groupBox8 = new System.Windows.Forms.GroupBox();
 			this.ACCMValueBox = new MaskedTextBox.MaskedTextBox();
 			this.MRUValueBox = new System.Windows.Forms.NumericUpDown();
@@ -430,7 +430,7 @@ namespace mimeRia
 			((System.ComponentModel.ISupportInitialize)(this.IdleTimeoutBox)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.TotalReadTimeoutBox)).BeginInit();
 			this.groupBox5.SuspendLayout();
-			this.Modem_Page.SuspendLayout();
+			this.PPP_Page.SuspendLayout();
 			this.groupBox8.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.MRUValueBox)).BeginInit();
 			this.groupBox7.SuspendLayout();
@@ -445,7 +445,7 @@ namespace mimeRia
 			// 
 			this.myTabControl.Controls.Add(this.TCPIP_Page);
 			this.myTabControl.Controls.Add(this.RS232_Page);
-			this.myTabControl.Controls.Add(this.Modem_Page);
+			this.myTabControl.Controls.Add(this.PPP_Page);
 			this.myTabControl.Controls.Add(this.INetInfo_Page);
 			this.myTabControl.Controls.Add(this.About_Page);
 			this.myTabControl.Location = new System.Drawing.Point(4, 7);
@@ -754,15 +754,15 @@ namespace mimeRia
 			this.myToolTips.SetToolTip(this.BaudBox, "Baudrate for serial communication");
 			this.BaudBox.SelectedIndexChanged += new System.EventHandler(this.Form_Modified);
 			// 
-			// Modem_Page
+			// PPP_Page
 			// 
-			this.Modem_Page.Controls.Add( this.groupBox8 );
-			this.Modem_Page.Controls.Add( this.groupBox7 );
-			this.Modem_Page.Location = new System.Drawing.Point(4, 22);
-			this.Modem_Page.Name = "Modem_Page";
-			this.Modem_Page.Size = new System.Drawing.Size(392, 407);
-			this.Modem_Page.TabIndex = 3;
-			this.Modem_Page.Text = "PPP";
+			this.PPP_Page.Controls.Add( this.groupBox8 );
+			this.PPP_Page.Controls.Add( this.groupBox7 );
+			this.PPP_Page.Location = new System.Drawing.Point(4, 22);
+			this.PPP_Page.Name = "PPP_Page";
+			this.PPP_Page.Size = new System.Drawing.Size(392, 407);
+			this.PPP_Page.TabIndex = 3;
+			this.PPP_Page.Text = "PPP";
 			// 
 			// groupBox8
 			// 
@@ -1081,7 +1081,7 @@ namespace mimeRia
 			((System.ComponentModel.ISupportInitialize)(this.IdleTimeoutBox)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.TotalReadTimeoutBox)).EndInit();
 			this.groupBox5.ResumeLayout(false);
-			this.Modem_Page.ResumeLayout(false);
+			this.PPP_Page.ResumeLayout(false);
 			this.groupBox8.ResumeLayout(false);
 			this.groupBox8.PerformLayout();
 			((System.ComponentModel.ISupportInitialize)(this.MRUValueBox)).EndInit();
