@@ -5,7 +5,7 @@ namespace velnotec.mimeRia
 {
   #region UARTSetup
   /// <summary>
-  /// Pack = 1 puts BaudRate at byte offset 3, with no padding, making the layout seven bytes long.
+  /// Pack = 1 puts BaudRate at byte offset 3, with no padding, making the layout nine bytes long.
   /// </summary>
   [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
   public struct UARTSetupT
