@@ -27,7 +27,7 @@ namespace velnotec.mimeRia.Sniffer
         private CheckBox cb;
         private TextBox  tb;
         private TextBox  tbStatus;
-        private Button   b;
+        private Button   bBrowse;
 
         //==============================================
         // actual dumping part
@@ -71,7 +71,7 @@ namespace velnotec.mimeRia.Sniffer
             defaultDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             this.cb = cb;
             this.tb = tb;
-            this.b = b;
+            this.bBrowse = b;
             this.tbStatus = tbStatus;
             this.tbStatus.Text = "";
             // Initial path example: name "eth0" gives "<Desktop>\eth0.log".
@@ -158,7 +158,7 @@ namespace velnotec.mimeRia.Sniffer
                 // so the operator picks a file.
                 tb.Text = helpFilename;
                 tb.ForeColor = fgColorHelp;
-                b.Focus();
+                bBrowse.Focus();
             }
 
             // you are done with helping
