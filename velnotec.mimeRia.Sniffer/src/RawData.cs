@@ -44,7 +44,7 @@ namespace velnotec.mimeRia.Sniffer
         //==============================================
         public bool Enabled
         {
-            get { return (!Configured || !cb.Checked)  ?  false  :  true; }
+            get { return Configured && cb.Checked; }
             // Turning logging on without a usable filename forces the checkbox off.
             set { cb.Checked = Configured ? value : false; }
         }
@@ -53,7 +53,7 @@ namespace velnotec.mimeRia.Sniffer
         {
             // The help text placed by ToggleLogging counts as no filename, so logging cannot be
             // enabled while it is shown.
-            get { return (tb.Text != "") && (tb.Text != helpFilename) ? true : false; }
+            get { return (tb.Text != "") && (tb.Text != helpFilename); }
         }
 
         public string Logfile
@@ -170,7 +170,7 @@ namespace velnotec.mimeRia.Sniffer
             }
 
             // update rest of the interface
-            UpdateGUI( cb.Checked ? true : false, false);
+            UpdateGUI( cb.Checked, false);
         }
 
         
@@ -178,8 +178,8 @@ namespace velnotec.mimeRia.Sniffer
         public void UpdateGUI(bool isON, bool updatePath)
         {
             this.cb.Text = isON ? "On" : "Off";
-            this.cb.Checked = isON ? true : false;
-            this.tb.Enabled = isON ? true : false;
+            this.cb.Checked = isON;
+            this.tb.Enabled = isON;
             // The read-write colour is used while editable, otherwise the colour given to the
             // constructor.
             this.tb.BackColor = isON ? this.bgColorRW : this.bgColor;
