@@ -286,7 +286,7 @@ namespace velnotec.mimeRia.Sniffer
 			// 
 			// tbRXData
 			// 
-			tbRXData.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right));
+			tbRXData.Anchor = ((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right);
 			tbRXData.BackColor = SystemColors.Control;
 			tbRXData.Enabled = false;
 			tbRXData.Location = new Point(68, 21);
