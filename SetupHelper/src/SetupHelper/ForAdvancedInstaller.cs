@@ -352,14 +352,14 @@ namespace SetupHelper
 					Trace.WriteLine("mimeRia Setup: move configuration V15.0 to the new location.");
 					// Only top-level files are moved; subdirectories stay in the old folder.
 					string[] configFiles = Directory.GetFiles(OldPath);
-					foreach (string s in configFiles)
+					foreach (string configFile in configFiles)
 					{
 						// Es muessen alle Files im Pfad umziehen, nicht nur die von der mimeRia SW erzeugten. Falls
 						// z.B. im Pfad root liegt, sollte es nicht zerstoert werden.
-						String s1 = Path.GetFileName(s);
-						String s2 = Path.Combine(newPath, s1);
+						String fileName = Path.GetFileName(configFile);
+						String movedFile = Path.Combine(newPath, fileName);
 						// Die Files im Verzeichnis verschieben.
-						File.Move(s, s2);
+						File.Move(configFile, movedFile);
 					}
 				}
 
