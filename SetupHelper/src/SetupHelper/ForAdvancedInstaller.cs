@@ -254,7 +254,7 @@ namespace SetupHelper
 			if (keyMimeRiaSiemens != null) Trace.WriteLine(traceMsg + "[" + keyMimeRiaSiemens.Name + "]");
 
 			string oldVersion = "";
-			bool bSiemensNew = false;
+			bool bSiemens = false;
 
 			if (keyMimeRia != null)
 			{
@@ -263,15 +263,15 @@ namespace SetupHelper
 			else if (keyMimeRiaSiemensOld != null)
 			{
 				oldVersion = (string)keyMimeRiaSiemensOld.GetValue("Version");
-				bSiemensNew = true;
+				bSiemens = true;
 			}
 
 			// Old version without key and value?
 			if (oldVersion == null || oldVersion.Equals(System.String.Empty))
 			{
-				if (keyMimeRiaSiemens != null) bSiemensNew = true;
+				if (keyMimeRiaSiemens != null) bSiemens = true;
 				string name = "mimeria Config";
-				if (bSiemensNew) name = "Siemens Serial Ethernet (mimeRia Config)";
+				if (bSiemens) name = "Siemens Serial Ethernet (mimeRia Config)";
 				ShowInfo("Obsolete version of \n" +
 										"'" + name + "' detected" + ".\n" + strUninstall);
 				return true;
@@ -286,7 +286,7 @@ namespace SetupHelper
 			if (oldVersion.Length > 1)
 			{
 				string name = "mimeria Config";
-				if (bSiemensNew) name = "Siemens Serial Ethernet (SieMOD / SieHUB Configuration)";
+				if (bSiemens) name = "Siemens Serial Ethernet (SieMOD / SieHUB Configuration)";
 				ShowInfo( "Obsolete version " + oldVersion + " of '" + name + "' detected" + ".\n" + strUninstall);
 				return true;
 			}
