@@ -431,7 +431,7 @@ namespace SetupHelper
 			msgForm.BringToFront();
 			msgForm.TopMost = true;
 			// display the messagebox with our window a owner
-			System.Windows.Forms.MessageBox.Show( (System.Windows.Forms.IWin32Window)msgForm,
+			System.Windows.Forms.MessageBox.Show( msgForm,
 				text, "velnotec Ethernet Products Setup",
 				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			// The box is modal, so the owner form is disposed only after the user has closed it.
