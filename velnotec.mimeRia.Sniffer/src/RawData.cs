@@ -27,7 +27,7 @@ namespace velnotec.mimeRia.Sniffer
         private CheckBox cb;
         private TextBox  tb;
         private TextBox  tbStatus;
-        private Button   b;
+        private Button   bBrowse;
 
         //==============================================
         // actual dumping part
@@ -44,7 +44,7 @@ namespace velnotec.mimeRia.Sniffer
         //==============================================
         public bool Enabled
         {
-            get { return (!Configured || !cb.Checked)  ?  false  :  true; }
+            get { return Configured && cb.Checked; }
             // Turning logging on without a usable filename forces the checkbox off.
             set { cb.Checked = Configured ? value : false; }
         }
@@ -53,7 +53,7 @@ namespace velnotec.mimeRia.Sniffer
         {
             // The help text placed by ToggleLogging counts as no filename, so logging cannot be
             // enabled while it is shown.
-            get { return (tb.Text != "") && (tb.Text != helpFilename) ? true : false; }
+            get { return (tb.Text != "") && (tb.Text != helpFilename); }
         }
 
         public string Logfile
@@ -71,7 +71,7 @@ namespace velnotec.mimeRia.Sniffer
             defaultDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             this.cb = cb;
             this.tb = tb;
-            this.b = b;
+            this.bBrowse = b;
             this.tbStatus = tbStatus;
             this.tbStatus.Text = "";
             // Initial path example: name "eth0" gives "<Desktop>\eth0.log".
@@ -158,7 +158,7 @@ namespace velnotec.mimeRia.Sniffer
                 // so the operator picks a file.
                 tb.Text = helpFilename;
                 tb.ForeColor = fgColorHelp;
-                b.Focus();
+                bBrowse.Focus();
             }
 
             // you are done with helping
@@ -170,7 +170,7 @@ namespace velnotec.mimeRia.Sniffer
             }
 
             // update rest of the interface
-            UpdateGUI( cb.Checked ? true : false, false);
+            UpdateGUI( cb.Checked, false);
         }
 
         
@@ -178,8 +178,8 @@ namespace velnotec.mimeRia.Sniffer
         public void UpdateGUI(bool isON, bool updatePath)
         {
             this.cb.Text = isON ? "On" : "Off";
-            this.cb.Checked = isON ? true : false;
-            this.tb.Enabled = isON ? true : false;
+            this.cb.Checked = isON;
+            this.tb.Enabled = isON;
             // The read-write colour is used while editable, otherwise the colour given to the
             // constructor.
             this.tb.BackColor = isON ? this.bgColorRW : this.bgColor;

@@ -254,7 +254,7 @@ namespace SetupHelper
 			if (keyMimeRiaSiemens != null) Trace.WriteLine(traceMsg + "[" + keyMimeRiaSiemens.Name + "]");
 
 			string oldVersion = "";
-			bool bSiemensNew = false;
+			bool bSiemens = false;
 
 			if (keyMimeRia != null)
 			{
@@ -263,15 +263,15 @@ namespace SetupHelper
 			else if (keyMimeRiaSiemensOld != null)
 			{
 				oldVersion = (string)keyMimeRiaSiemensOld.GetValue("Version");
-				bSiemensNew = true;
+				bSiemens = true;
 			}
 
 			// Old version without key and value?
 			if (oldVersion == null || oldVersion.Equals(System.String.Empty))
 			{
-				if (keyMimeRiaSiemens != null) bSiemensNew = true;
+				if (keyMimeRiaSiemens != null) bSiemens = true;
 				string name = "mimeria Config";
-				if (bSiemensNew) name = "Siemens Serial Ethernet (mimeRia Config)";
+				if (bSiemens) name = "Siemens Serial Ethernet (mimeRia Config)";
 				ShowInfo("Obsolete version of \n" +
 										"'" + name + "' detected" + ".\n" + strUninstall);
 				return true;
@@ -286,7 +286,7 @@ namespace SetupHelper
 			if (oldVersion.Length > 1)
 			{
 				string name = "mimeria Config";
-				if (bSiemensNew) name = "Siemens Serial Ethernet (SieMOD / SieHUB Configuration)";
+				if (bSiemens) name = "Siemens Serial Ethernet (SieMOD / SieHUB Configuration)";
 				ShowInfo( "Obsolete version " + oldVersion + " of '" + name + "' detected" + ".\n" + strUninstall);
 				return true;
 			}
@@ -352,14 +352,14 @@ namespace SetupHelper
 					Trace.WriteLine("mimeRia Setup: move configuration V15.0 to the new location.");
 					// Only top-level files are moved; subdirectories stay in the old folder.
 					string[] configFiles = Directory.GetFiles(OldPath);
-					foreach (string s in configFiles)
+					foreach (string configFile in configFiles)
 					{
 						// Es muessen alle Files im Pfad umziehen, nicht nur die von der mimeRia SW erzeugten. Falls
 						// z.B. im Pfad root liegt, sollte es nicht zerstoert werden.
-						String s1 = Path.GetFileName(s);
-						String s2 = Path.Combine(newPath, s1);
+						String fileName = Path.GetFileName(configFile);
+						String movedFile = Path.Combine(newPath, fileName);
 						// Die Files im Verzeichnis verschieben.
-						File.Move(s, s2);
+						File.Move(configFile, movedFile);
 					}
 				}
 
@@ -431,7 +431,7 @@ namespace SetupHelper
 			msgForm.BringToFront();
 			msgForm.TopMost = true;
 			// display the messagebox with our window a owner
-			System.Windows.Forms.MessageBox.Show( (System.Windows.Forms.IWin32Window)msgForm,
+			System.Windows.Forms.MessageBox.Show( msgForm,
 				text, "velnotec Ethernet Products Setup",
 				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 			// The box is modal, so the owner form is disposed only after the user has closed it.
