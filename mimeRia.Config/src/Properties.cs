@@ -166,15 +166,6 @@ namespace mimeRia
 
 		private void OnPingStreamInfo(object sender, DataReceivedEventArgs e)
 		{
-			byte[] myStreamInfoAscii = System.Text.Encoding.ASCII.GetBytes(e.Text);
-			byte[] myStreamInfoUTF   = System.Text.Encoding.UTF8.GetBytes(e.Text);
-
-			string sss1 = System.Text.Encoding.UTF8.GetString(myStreamInfoAscii);
-			string sss2 = System.Text.Encoding.UTF8.GetString(myStreamInfoUTF);
-
-			string sss3 = System.Text.Encoding.ASCII.GetString(myStreamInfoAscii);
-			string sss4 = System.Text.Encoding.ASCII.GetString(myStreamInfoUTF);
-
 			if (e.Text != "")
 			{
 				PingBox.AppendText(e.Text + Environment.NewLine);
@@ -1669,9 +1660,6 @@ namespace mimeRia
 			string     pluginVersion = appVersion.Major.ToString() + "." + appVersion.Minor.ToString();
 			/// driver version read from driver
 			string     driverVersion = mimeRia232DeviceDriver.GetVersion(); 
-			/// build date of dll version
-			DateTime   buildDate     = new DateTime(2000, 1, 1);
-			buildDate = buildDate.AddDays(appVersion.Build);
 
 			// set title text
 			this.Text = this.Text + " V" + deviceVersion + " Properties";
