@@ -362,7 +362,7 @@ namespace mimeRia
             this.TransparentBox.Size = new System.Drawing.Size(156, 24);
             this.TransparentBox.TabIndex = 2;
             this.TransparentBox.Text = "Transparent UDP Mode";
-            this.TransparentBox.CheckedChanged += new System.EventHandler(this.TranparentBox_CheckedChanged);
+            this.TransparentBox.CheckedChanged += new System.EventHandler(this.TransparentBox_CheckedChanged);
             // 
             // MoreThanOneBox
             // 
@@ -1004,7 +1004,7 @@ namespace mimeRia
             LogoBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             LogoBox.TabIndex = 1;
             LogoBox.TabStop = false;
-            LogoBox.Click += new System.EventHandler(this.pictureBox1_Click);
+            LogoBox.Click += new System.EventHandler(this.LogoBox_Click);
             // 
             // myOKButton
             // 
@@ -1153,7 +1153,7 @@ namespace mimeRia
 			myTabControl.Size = new Size(this.ClientSize.Width - 10, this.ClientSize.Height - 80);
 		}
 
-		private void pictureBox1_Click(object sender, System.EventArgs e)
+		private void LogoBox_Click(object sender, System.EventArgs e)
 		{
 			System.Diagnostics.Process.Start("IExplore", " http://www.devicevendor.example");
 		}
@@ -1165,7 +1165,7 @@ namespace mimeRia
 			f.ShowDialog(this);
 		}
 
-		private void TranparentBox_CheckedChanged(object sender, System.EventArgs e)
+		private void TransparentBox_CheckedChanged(object sender, System.EventArgs e)
 		{
 			MoreThanOneBox.Enabled = TransparentBox.Checked;
 			AllowChanges();
