@@ -1120,7 +1120,7 @@ namespace mimeRia
 			this.LogoBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
 			this.LogoBox.TabIndex = 1;
 			this.LogoBox.TabStop = false;
-			this.LogoBox.Click += new System.EventHandler(this.pictureBox1_Click);
+			this.LogoBox.Click += new System.EventHandler(this.LogoBox_Click);
 			// 
 			// textBox1
 			// 
@@ -1222,7 +1222,7 @@ namespace mimeRia
 			myTabControl.Size = new Size(ClientSize.Width - 10, ClientSize.Height - 67);
 		}
 
-		private void pictureBox1_Click(object sender, System.EventArgs e)
+		private void LogoBox_Click(object sender, System.EventArgs e)
 		{
 			Process.Start("IExplore", " http://www.vendor.example");
 			
