@@ -1811,9 +1811,9 @@ namespace mimeRia
 				this.FTHFramelenBox.Value        = Convert.ToUInt32(myConfig.TC57Len);
 			}
 			// An empty format string leaves 0, and any value that matches no case selects FT1.1.
-			uint dummy = 0;
-			if (myConfig.TC57Format != "") { dummy = UInt32.Parse(myConfig.TC57Format); }
-			switch (dummy)
+			uint convertedTC57Format = 0;
+			if (myConfig.TC57Format != "") { convertedTC57Format = UInt32.Parse(myConfig.TC57Format); }
+			switch (convertedTC57Format)
 			{
 				case (uint)(TC57Format.FormatFT1_1): { this.FT_1_1Button.Checked = true; } break;
 				case (uint)(TC57Format.FormatFT1_2): { this.FT_1_2Button.Checked = true; } break;
