@@ -1846,7 +1846,7 @@ namespace mimeRia
 		{
 			// special handling is required due to special cases like none etc.
 			string strCOMPort = (string)ComPortBox.SelectedItem;
-			myConfig.COMPort = (string)strCOMPort;
+			myConfig.COMPort = strCOMPort;
 
 			TC57Format format = TC57Format.FormatFT1_1;
 			if      (this.FT_1_1Button.Checked) { format = TC57Format.FormatFT1_1; }
