@@ -1433,15 +1433,15 @@ namespace mimeRia
 			{
 				Cursor.Current = Cursors.WaitCursor;
 				string ErrorMessage = "";
-				bool suceed = myMimeRia232ConfigList.Import(Dlg.FileName, ref ErrorMessage);
+				bool succeeded = myMimeRia232ConfigList.Import(Dlg.FileName, ref ErrorMessage);
 				// The list is refreshed and the driver restarted only after a successful import.
 				// The result is reported either way.
-				if (suceed)
+				if (succeeded)
 				{
 					FillPortAssignmentBox();
 				}
-				mimeRia232ConfigGUI.ShowImportResult(this, suceed, ErrorMessage);
-				if (suceed)
+				mimeRia232ConfigGUI.ShowImportResult(this, succeeded, ErrorMessage);
+				if (succeeded)
 				{
 					mimeRia232Controller.Restart(false);
 				}
@@ -1499,14 +1499,14 @@ namespace mimeRia
 
 		private void SetAboutTextAndTitle()
 		{
-			Version Version = Assembly.GetExecutingAssembly().GetName().Version;
+			Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
 			string DeviceVersion = myDevice.Version.ToString() + '.' + myDevice.Revision.ToString();
-			string PluginVersion = Version.Major.ToString() + '.' + Version.Minor.ToString();
+			string PluginVersion = appVersion.Major.ToString() + '.' + appVersion.Minor.ToString();
 			string DriverVersion = mimeRia232DeviceDriver.GetVersion();
 			// The build number counts days from the base date. For example, Build 7000 gives the
 			// date 7000 days after it.
-			DateTime BuildDate = new DateTime(2000, 1, 1).AddDays(Version.Build);
+			DateTime BuildDate = new DateTime(2000, 1, 1).AddDays(appVersion.Build);
 
 			// This appends to the current title, so it must run only once per form.
 			this.Text = this.Text + " V" + DeviceVersion + " Properties";
