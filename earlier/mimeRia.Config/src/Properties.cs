@@ -269,7 +269,7 @@ namespace mimeRia
 			// The stored header length is used only for format codes 2 and up, and the frame
 			// length below only for codes 1 and up. Otherwise both default to 2. A non-numeric
 			// code makes Convert throw.
-			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < 2)
+			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < (uint)TC57Format.FormatFT2)
 			{
 				FTHeaderlenBox.Value = 2;
 			}
@@ -278,7 +278,7 @@ namespace mimeRia
 				FTHeaderlenBox.Value = Convert.ToUInt32(myConfig.TC57Header);
 			}
 
-			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < 1)
+			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < (uint)TC57Format.FormatFT1_2)
 			{
 				FTHFramelenBox.Value = 2;
 			}
