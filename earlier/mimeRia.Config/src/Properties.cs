@@ -248,8 +248,6 @@ namespace mimeRia
 			MACBox.Text = myDevice.MAC.ToString();
 			NameBox.Text = myDevice.Name;
 
-			string MyComment = myConfig.Comment;
-
 			string MyPassword = mimeRiaPassword.Encode(myConfig.Password);
 
 			CharDistanceBox.Value = (decimal)myConfig.CharacterDistance;
