@@ -166,15 +166,6 @@ namespace mimeRia
 
 		private void OnPingStreamInfo(object sender, DataReceivedEventArgs e)
 		{
-			byte[] myStreamInfoAscii = System.Text.Encoding.ASCII.GetBytes(e.Text);
-			byte[] myStreamInfoUTF   = System.Text.Encoding.UTF8.GetBytes(e.Text);
-
-			string sss1 = System.Text.Encoding.UTF8.GetString(myStreamInfoAscii);
-			string sss2 = System.Text.Encoding.UTF8.GetString(myStreamInfoUTF);
-
-			string sss3 = System.Text.Encoding.ASCII.GetString(myStreamInfoAscii);
-			string sss4 = System.Text.Encoding.ASCII.GetString(myStreamInfoUTF);
-
 			if (e.Text != "")
 			{
 				PingBox.AppendText(e.Text + Environment.NewLine);
@@ -371,7 +362,7 @@ namespace mimeRia
             this.TransparentBox.Size = new System.Drawing.Size(156, 24);
             this.TransparentBox.TabIndex = 2;
             this.TransparentBox.Text = "Transparent UDP Mode";
-            this.TransparentBox.CheckedChanged += new System.EventHandler(this.TranparentBox_CheckedChanged);
+            this.TransparentBox.CheckedChanged += new System.EventHandler(this.TransparentBox_CheckedChanged);
             // 
             // MoreThanOneBox
             // 
@@ -1013,7 +1004,7 @@ namespace mimeRia
             LogoBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             LogoBox.TabIndex = 1;
             LogoBox.TabStop = false;
-            LogoBox.Click += new System.EventHandler(this.pictureBox1_Click);
+            LogoBox.Click += new System.EventHandler(this.LogoBox_Click);
             // 
             // myOKButton
             // 
@@ -1162,7 +1153,7 @@ namespace mimeRia
 			myTabControl.Size = new Size(this.ClientSize.Width - 10, this.ClientSize.Height - 80);
 		}
 
-		private void pictureBox1_Click(object sender, System.EventArgs e)
+		private void LogoBox_Click(object sender, System.EventArgs e)
 		{
 			System.Diagnostics.Process.Start("IExplore", " http://www.devicevendor.example");
 		}
@@ -1174,7 +1165,7 @@ namespace mimeRia
 			f.ShowDialog(this);
 		}
 
-		private void TranparentBox_CheckedChanged(object sender, System.EventArgs e)
+		private void TransparentBox_CheckedChanged(object sender, System.EventArgs e)
 		{
 			MoreThanOneBox.Enabled = TransparentBox.Checked;
 			AllowChanges();
@@ -1669,9 +1660,6 @@ namespace mimeRia
 			string     pluginVersion = appVersion.Major.ToString() + "." + appVersion.Minor.ToString();
 			/// driver version read from driver
 			string     driverVersion = mimeRia232DeviceDriver.GetVersion(); 
-			/// build date of dll version
-			DateTime   buildDate     = new DateTime(2000, 1, 1);
-			buildDate = buildDate.AddDays(appVersion.Build);
 
 			// set title text
 			this.Text = this.Text + " V" + deviceVersion + " Properties";
@@ -1823,9 +1811,9 @@ namespace mimeRia
 				this.FTHFramelenBox.Value        = Convert.ToUInt32(myConfig.TC57Len);
 			}
 			// An empty format string leaves 0, and any value that matches no case selects FT1.1.
-			uint dummy = 0;
-			if (myConfig.TC57Format != "") { dummy = UInt32.Parse(myConfig.TC57Format); }
-			switch (dummy)
+			uint convertedTC57Format = 0;
+			if (myConfig.TC57Format != "") { convertedTC57Format = UInt32.Parse(myConfig.TC57Format); }
+			switch (convertedTC57Format)
 			{
 				case (uint)(TC57Format.FormatFT1_1): { this.FT_1_1Button.Checked = true; } break;
 				case (uint)(TC57Format.FormatFT1_2): { this.FT_1_2Button.Checked = true; } break;
@@ -1858,7 +1846,7 @@ namespace mimeRia
 		{
 			// special handling is required due to special cases like none etc.
 			string strCOMPort = (string)ComPortBox.SelectedItem;
-			myConfig.COMPort = (string)strCOMPort;
+			myConfig.COMPort = strCOMPort;
 
 			TC57Format format = TC57Format.FormatFT1_1;
 			if      (this.FT_1_1Button.Checked) { format = TC57Format.FormatFT1_1; }

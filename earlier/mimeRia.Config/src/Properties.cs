@@ -248,8 +248,6 @@ namespace mimeRia
 			MACBox.Text = myDevice.MAC.ToString();
 			NameBox.Text = myDevice.Name;
 
-			string MyComment = myConfig.Comment;
-
 			string MyPassword = mimeRiaPassword.Encode(myConfig.Password);
 
 			CharDistanceBox.Value = (decimal)myConfig.CharacterDistance;
@@ -269,7 +267,7 @@ namespace mimeRia
 			// The stored header length is used only for format codes 2 and up, and the frame
 			// length below only for codes 1 and up. Otherwise both default to 2. A non-numeric
 			// code makes Convert throw.
-			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < 2)
+			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < (uint)TC57Format.FormatFT2)
 			{
 				FTHeaderlenBox.Value = 2;
 			}
@@ -278,7 +276,7 @@ namespace mimeRia
 				FTHeaderlenBox.Value = Convert.ToUInt32(myConfig.TC57Header);
 			}
 
-			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < 1)
+			if (myConfig.TC57Format.Equals("") || Convert.ToUInt32(myConfig.TC57Format) < (uint)TC57Format.FormatFT1_2)
 			{
 				FTHFramelenBox.Value = 2;
 			}
@@ -1120,7 +1118,7 @@ namespace mimeRia
 			this.LogoBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
 			this.LogoBox.TabIndex = 1;
 			this.LogoBox.TabStop = false;
-			this.LogoBox.Click += new System.EventHandler(this.pictureBox1_Click);
+			this.LogoBox.Click += new System.EventHandler(this.LogoBox_Click);
 			// 
 			// textBox1
 			// 
@@ -1222,7 +1220,7 @@ namespace mimeRia
 			myTabControl.Size = new Size(ClientSize.Width - 10, ClientSize.Height - 67);
 		}
 
-		private void pictureBox1_Click(object sender, System.EventArgs e)
+		private void LogoBox_Click(object sender, System.EventArgs e)
 		{
 			Process.Start("IExplore", " http://www.vendor.example");
 			
@@ -1433,15 +1431,15 @@ namespace mimeRia
 			{
 				Cursor.Current = Cursors.WaitCursor;
 				string ErrorMessage = "";
-				bool suceed = myMimeRia232ConfigList.Import(Dlg.FileName, ref ErrorMessage);
+				bool succeeded = myMimeRia232ConfigList.Import(Dlg.FileName, ref ErrorMessage);
 				// The list is refreshed and the driver restarted only after a successful import.
 				// The result is reported either way.
-				if (suceed)
+				if (succeeded)
 				{
 					FillPortAssignmentBox();
 				}
-				mimeRia232ConfigGUI.ShowImportResult(this, suceed, ErrorMessage);
-				if (suceed)
+				mimeRia232ConfigGUI.ShowImportResult(this, succeeded, ErrorMessage);
+				if (succeeded)
 				{
 					mimeRia232Controller.Restart(false);
 				}
@@ -1499,14 +1497,14 @@ namespace mimeRia
 
 		private void SetAboutTextAndTitle()
 		{
-			Version Version = Assembly.GetExecutingAssembly().GetName().Version;
+			Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
 			string DeviceVersion = myDevice.Version.ToString() + '.' + myDevice.Revision.ToString();
-			string PluginVersion = Version.Major.ToString() + '.' + Version.Minor.ToString();
+			string PluginVersion = appVersion.Major.ToString() + '.' + appVersion.Minor.ToString();
 			string DriverVersion = mimeRia232DeviceDriver.GetVersion();
 			// The build number counts days from the base date. For example, Build 7000 gives the
 			// date 7000 days after it.
-			DateTime BuildDate = new DateTime(2000, 1, 1).AddDays(Version.Build);
+			DateTime BuildDate = new DateTime(2000, 1, 1).AddDays(appVersion.Build);
 
 			// This appends to the current title, so it must run only once per form.
 			this.Text = this.Text + " V" + DeviceVersion + " Properties";
