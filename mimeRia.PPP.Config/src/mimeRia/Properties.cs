@@ -991,7 +991,7 @@ namespace mimeRia
 			this.LogoBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
 			this.LogoBox.TabIndex = 1;
 			this.LogoBox.TabStop = false;
-			this.LogoBox.Click += new System.EventHandler(this.pictureBox1_Click);
+			this.LogoBox.Click += new System.EventHandler(this.LogoBox_Click);
 			// 
 			// textBox1
 			// 
@@ -1104,7 +1104,7 @@ namespace mimeRia
 			myTabControl.Size = new Size( ClientSize.Width - 10, ClientSize.Height - 44 );
 		}
 
-		private void pictureBox1_Click(object sender, System.EventArgs e)
+		private void LogoBox_Click(object sender, System.EventArgs e)
 		{
 			System.Diagnostics.Process.Start("IExplore", " http://www.fabrikam.example");
 		}
