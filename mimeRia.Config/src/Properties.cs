@@ -15,7 +15,6 @@ using Microsoft.Win32;
 
 using velnotec.mimeRia;
 using velnotec.mimeRia.mimeRia232;
-using velnotec.mimeRia.GUIelements;
 using Convert = System.Convert;
 using TC57Format = velnotec.mimeRia.mimeRia232.DeviceParams.TC57FormatT;
 
