@@ -722,27 +722,27 @@ namespace velnotec.mimeRia.mimeRia232
 			int ret = 0;		// sent bytes
 			while (ret < Message.Length && elapsed < timeout)
 			{
-				int TBC = TxDefaultBlockSize(Message.Length - ret);
+				int blockSize = TxDefaultBlockSize(Message.Length - ret);
 
-				if (TBC <= 0)
+				if (blockSize <= 0)
 				{
 					// exit
 					break;
 				}
 
 				int hdrLen = mySync.TxPacket.MsgLength;
-				byte[] buf = new byte[hdrLen + TBC];
+				byte[] buf = new byte[hdrLen + blockSize];
 
-				System.Buffer.BlockCopy(Message, ret, buf, hdrLen, TBC);		// copy data to send
+				System.Buffer.BlockCopy(Message, ret, buf, hdrLen, blockSize);		// copy data to send
 
-				int hack = 0;
+				int tries = 0;
 				int len = 0;
 
-				while (len < TBC && elapsed < timeout)
+				while (len < blockSize && elapsed < timeout)
 				{
-					mySync.Wait(myLastSendTime, TBC, Baudrate);
+					mySync.Wait(myLastSendTime, blockSize, Baudrate);
 
-					if (hack > 0)
+					if (tries > 0)
 					{
 						testCounter.PicTxRepeated++;
 					}
@@ -750,12 +750,12 @@ namespace velnotec.mimeRia.mimeRia232
 					if (logOnInfo)
 					{
 						log.InfoFormat("{0}:{1} -> data[{2}] ... (blocksize={3} bytesToSend={4} bytesSent={5} sent={6} ({7}.try){8}{9}",
-							myCtrlEndPoint.Address, myCtrlEndPoint.Port, Message.Length, TxDefaultBlockSize(Message.Length), TBC, ret, len, hack + 1,
-							hack > 0 ? " *TX repeated*" : "",
+							myCtrlEndPoint.Address, myCtrlEndPoint.Port, Message.Length, TxDefaultBlockSize(Message.Length), blockSize, ret, len, tries + 1,
+							tries > 0 ? " *TX repeated*" : "",
 							i > 0 ? " [split paket - i=" + i.ToString() + "]" : "");
 					}
 
-					mySync.TxPacket.Update(myOutOfSync, rxRingBuffer.LastPointer, rxRingBuffer.LastWritten, txRingBuffer.Pointer, (ushort)TBC);
+					mySync.TxPacket.Update(myOutOfSync, rxRingBuffer.LastPointer, rxRingBuffer.LastWritten, txRingBuffer.Pointer, (ushort)blockSize);
 					
 					System.Buffer.BlockCopy(Convert.ToArray(mySync.TxPacket.Msg), 0, buf, 0, hdrLen);		// copy header to buffer
 
@@ -773,12 +773,12 @@ namespace velnotec.mimeRia.mimeRia232
 						}
 
 						#region TEST COUNTER
-						testCounter.BytesSent += (uint)TBC;
+						testCounter.BytesSent += (uint)blockSize;
 						testCounter.PaketsSent += 1;
 						#endregion
-						CompatibilityMode.Eth232RxT Resp = (CompatibilityMode.Eth232RxT)Convert.ToObject(PrimitiveSend(buf, RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232RxdData], TBC), typeof(CompatibilityMode.Eth232RxT));
+						CompatibilityMode.Eth232RxT Resp = (CompatibilityMode.Eth232RxT)Convert.ToObject(PrimitiveSend(buf, RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232RxdData], blockSize), typeof(CompatibilityMode.Eth232RxT));
 					
-						len = TBC - mySync.Sent;
+						len = blockSize - mySync.Sent;
 					}
 					catch (Exception e)
 					{
@@ -795,9 +795,9 @@ namespace velnotec.mimeRia.mimeRia232
 					current = System.DateTime.Now;
 					elapsed = current.Subtract(start);
 
-					hack++;
+					tries++;
 
-				} // end while (len < TBC)
+				} // end while (len < blockSize)
 
 				i++;
 
