@@ -522,10 +522,10 @@ namespace velnotec.mimeRia.mimeRia232
 			};
 			AckSendThreadInit();
 
-			myKeepOpenTimer = new velnotec.SafeTimer("KeepOpen", 3000, true);
+			myKeepOpenTimer = new velnotec.SafeTimer("KeepOpen", KEEP_OPEN_TIMEOUT, true);
 			myKeepOpenTimer.OnElapsed += KeepOpenTimer_Elapsed;
 
-			myDeadManTimer = new velnotec.SafeTimer("DeadMan", 30000);
+			myDeadManTimer = new velnotec.SafeTimer("DeadMan", DEAD_MAN_TIMEOUT);
 			myDeadManTimer.OnElapsed += DeadManTimer_Elapsed;
 		}
 		private void Reset()
@@ -902,11 +902,11 @@ namespace velnotec.mimeRia.mimeRia232
 
 			if (logOnDbg)
 				log.DebugFormat("{0} -> do we have to ping the device ? RX:{1} TX:{2} - now={3} lastRX={4} lastTX={5}",
-						myIPAddress, (rx.TotalMilliseconds > 3000 ? "yes" : "no"), (tx.TotalMilliseconds > 3000 ? "yes" : "no"),
+						myIPAddress, (rx.TotalMilliseconds > KEEP_OPEN_TIMEOUT ? "yes" : "no"), (tx.TotalMilliseconds > KEEP_OPEN_TIMEOUT ? "yes" : "no"),
 						now.ToString(fmt), myLastReceiveTime.ToString(fmt), myLastSendTime.ToString(fmt));
 
-			if (rx.TotalMilliseconds > 3000 ||
-				tx.TotalMilliseconds > 3000)
+			if (rx.TotalMilliseconds > KEEP_OPEN_TIMEOUT ||
+				tx.TotalMilliseconds > KEEP_OPEN_TIMEOUT)
 			{
 				return(true);
 			}
@@ -942,7 +942,7 @@ namespace velnotec.mimeRia.mimeRia232
 			if (!myIsConnected)
 			{
 				OnErrorEvent(this, new Exception(String.Format(MSG_ERR_CONNECT,
-					Resp.Result < 91 ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Result) : "Unknown error from device")));
+					Resp.Result < (byte)mimeRiaErrors.ERR_MAX ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Result) : "Unknown error from device")));
 			}
 
 			if (myIsConnected && myReconnect)
@@ -1345,7 +1345,7 @@ namespace velnotec.mimeRia.mimeRia232
 			}
 
 			if (TxBufFree != Hdr.TransmitBufferCount &&
-				TxBufFree == 8192)
+				TxBufFree == TXBUFFER_MAX)
 			{
 				// Pic has now free space in its TX buffer
 				if (logOnInfo)
@@ -1654,7 +1654,7 @@ namespace velnotec.mimeRia.mimeRia232
 								try
 								{
 									OnErrorEvent(this, new Exception(
-										Resp.Errors[i] < 91 ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Errors[i]) : "Unknown error from device"));
+										Resp.Errors[i] < (byte)mimeRiaErrors.ERR_MAX ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Errors[i]) : "Unknown error from device"));
 								}
 								catch (System.Exception e)
 								{

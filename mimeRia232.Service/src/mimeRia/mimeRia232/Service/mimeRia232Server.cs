@@ -262,7 +262,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
 			switch (command)
 			{
 				// there are no active conection - try to stop the server
-				case 200:
+				case (int)mimeRia232WindowsService.CustomCommand.TryStop:
 					// Check and Stop happen under myLock, so the online count cannot change
 					// between them.
 					lock (myLock)
