@@ -698,7 +698,7 @@ namespace velnotec.mimeRia.mimeRia232
 					myCtrlEndPoint.Address, ModemControl.RTS, ModemControl.DTR, ModemStatus.MS);
 			}
 
-			mySync.TxPacket.Update((byte)((byte)(mySync.TxPacket.Hdr.ModemStatus & 0xF0) | (byte)(ms & 0x0F)));
+			mySync.TxPacket.Update((byte)((mySync.TxPacket.Hdr.ModemStatus & 0xF0) | (ms & 0x0F)));
 
 			SendAck(0, 0, 0);
 		}
@@ -1316,7 +1316,7 @@ namespace velnotec.mimeRia.mimeRia232
 				return;	// changed ?
 			}
 
-			byte newMS = (byte)((byte)(ModemStatus.MS & 0x0F) | (byte)(ms & 0xF0));
+			byte newMS = (byte)((ModemStatus.MS & 0x0F) | (ms & 0xF0));
 
 			if (logOnInfo)
 			{
@@ -1551,7 +1551,7 @@ namespace velnotec.mimeRia.mimeRia232
 
 			if (dataCount != 0 && !picOutOfSync)
 			{
-				byte[] to = new byte[(int)dataCount];
+				byte[] to = new byte[dataCount];
 				if (logOnErr && buf.Length < Resp.Length + ovl + to.Length)
 				{
 					log.ErrorFormat("{0} <- ipEth232RxdData - overlay calculation error" + 

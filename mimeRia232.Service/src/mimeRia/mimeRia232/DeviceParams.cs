@@ -434,7 +434,7 @@ namespace velnotec.mimeRia.mimeRia232
     /// than the reserve is free.
     /// </summary>
     public int TxBufUsableSpace {
-      get { return (txBufFree - (int)(TxBufMinFreeInPercent * (double)TxBufMax)); }
+      get { return (txBufFree - (int)(TxBufMinFreeInPercent * TxBufMax)); }
     }
     public int TxBufFree {
       get
@@ -458,7 +458,7 @@ namespace velnotec.mimeRia.mimeRia232
       // With a 0.25 reserve and TxBufMax 8192, minfreeblock is 2048, so a 5000 byte request is cut
       // to 1000 and a 300 byte request stays 300. The reserve is zero unless BufferMinFree in the
       // configuration was in (0, 1].
-      int minfreeblock = (int)(TxBufMinFreeInPercent * (double)TxBufMax);
+      int minfreeblock = (int)(TxBufMinFreeInPercent * TxBufMax);
       int size = datalen;
 
       if (size > 1000)
@@ -499,7 +499,7 @@ namespace velnotec.mimeRia.mimeRia232
       }
       set
       {
-        Baudrate = (uint)value;
+        Baudrate = value;
       }
     }
 

@@ -342,7 +342,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
                         paket.DataAppend(myDevice.LineControl.Databits);
                         break;
                     case (DriverCommand.Command.SetLineControl):
-                        myDevice.Setup((byte)paket.Buffer[5], (byte)paket.Buffer[4], (byte)paket.Buffer[3]);
+                        myDevice.Setup(paket.Buffer[5], paket.Buffer[4], paket.Buffer[3]);
                         paket.DataLength = 0;
                         if (logOnInfo) log.InfoFormat("{0}: SetLineControl: {1},{2},{3}{4}", myConfig.COMPort, myDevice.LineControl.Databits, myDevice.LineControl.Parity, myDevice.LineControl.Stopbits, (myDevice.LineControl.Databits == 7 && myDevice.LineControl.Parity == 0) ? " - mimeRia232 does not support 7 databits and no parity" : "");
                         break;
@@ -367,12 +367,12 @@ namespace velnotec.mimeRia.mimeRia232.Service
                         paket.DataAppend(myDevice.XoffChar);
                         break;
                     case (DriverCommand.Command.SetChars):
-                        myDevice.EofChar = (byte)paket.Buffer[3];
-                        myDevice.ErrorChar = (byte)paket.Buffer[4];
-                        myDevice.BreakChar = (byte)paket.Buffer[5];
-                        myDevice.EventChar = (byte)paket.Buffer[6];
-                        myDevice.XonChar = (byte)paket.Buffer[7];
-                        myDevice.XoffChar = (byte)paket.Buffer[8];
+                        myDevice.EofChar = paket.Buffer[3];
+                        myDevice.ErrorChar = paket.Buffer[4];
+                        myDevice.BreakChar = paket.Buffer[5];
+                        myDevice.EventChar = paket.Buffer[6];
+                        myDevice.XonChar = paket.Buffer[7];
+                        myDevice.XoffChar = paket.Buffer[8];
                         paket.DataLength = 0;
                         break;
                     case (DriverCommand.Command.GetModemControl):
@@ -380,7 +380,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
                         paket.DataAppend(BitConverter.GetBytes(myDevice.ModemControl.MC));
                         break;
                     case (DriverCommand.Command.SetModemControl):
-                        myDevice.SetupModemControl((byte)paket.Buffer[3]);
+                        myDevice.SetupModemControl(paket.Buffer[3]);
                         paket.DataLength = 0;
                         break;
                     case (DriverCommand.Command.GetDtrRts):
