@@ -168,8 +168,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
 			AsyncResult asyncResult = (AsyncResult)ar;
 			try
 			{
-				AsyncDriverRestart FunktionnameInvoker = (AsyncDriverRestart) asyncResult.AsyncDelegate;
-				FunktionnameInvoker.EndInvoke(ar);
+				AsyncDriverRestart invoker = (AsyncDriverRestart) asyncResult.AsyncDelegate;
+				invoker.EndInvoke(ar);
 			}
 			catch (Exception e)
 			{
@@ -215,8 +215,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
             AsyncResult asyncResult = (AsyncResult)ar;
             try
             {
-                AsyncDriverSendModemStatus FunktionnameInvoker = (AsyncDriverSendModemStatus)asyncResult.AsyncDelegate;
-                FunktionnameInvoker.EndInvoke(ar);
+                AsyncDriverSendModemStatus invoker = (AsyncDriverSendModemStatus)asyncResult.AsyncDelegate;
+                invoker.EndInvoke(ar);
             }
             catch (Exception e)
             {
@@ -233,8 +233,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
             AsyncResult asyncResult = (AsyncResult)ar;
             try
             {
-                AsyncDriverSendLineStatus FunktionnameInvoker = (AsyncDriverSendLineStatus)asyncResult.AsyncDelegate;
-                FunktionnameInvoker.EndInvoke(ar);
+                AsyncDriverSendLineStatus invoker = (AsyncDriverSendLineStatus)asyncResult.AsyncDelegate;
+                invoker.EndInvoke(ar);
             }
             catch (Exception e)
             {
@@ -252,8 +252,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
             AsyncResult asyncResult = (AsyncResult)ar;
             try
             {
-                AsyncDriverSendProperties FunktionnameInvoker = (AsyncDriverSendProperties)asyncResult.AsyncDelegate;
-                FunktionnameInvoker.EndInvoke(ar);
+                AsyncDriverSendProperties invoker = (AsyncDriverSendProperties)asyncResult.AsyncDelegate;
+                invoker.EndInvoke(ar);
             }
             catch (Exception e)
             {
@@ -276,8 +276,8 @@ namespace velnotec.mimeRia.mimeRia232.Service
             AsyncResult asyncResult = (AsyncResult)ar;
             try
             {
-                AsyncDriverSendData FunktionnameInvoker = (AsyncDriverSendData)asyncResult.AsyncDelegate;
-                bytesSent = FunktionnameInvoker.EndInvoke(ar);
+                AsyncDriverSendData invoker = (AsyncDriverSendData)asyncResult.AsyncDelegate;
+                bytesSent = invoker.EndInvoke(ar);
             }
             catch (Exception e)
             {
