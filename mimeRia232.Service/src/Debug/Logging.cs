@@ -14,13 +14,13 @@ namespace velnotec.Debug
         {
 			// Each port gets its own logger named name_port.
 			log = LogManager.GetLogger(name + "_" + port);
-			ILog log2 = LogManager.Exists(name);
+			ILog configuredLog = LogManager.Exists(name);
 			// Without a configured logger called name, the port logger gets no level or file
 			// appender and isEnabled stays as the caller set it.
-			if (log2 != null) 
+			if (configuredLog != null) 
 			{
-				isEnabled = log2.IsInfoEnabled;
-				SetLevel(log, ((Logger)log2.Logger).Level);
+				isEnabled = configuredLog.IsInfoEnabled;
+				SetLevel(log, ((Logger)configuredLog.Logger).Level);
 				AddAppender(log, CreateFileAppender(name, name + "_" + port));
 			}
 		}

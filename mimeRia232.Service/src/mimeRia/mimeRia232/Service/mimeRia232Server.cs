@@ -75,7 +75,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
 		public EventLog ServerEventLog { get { return myEventLog; } }
 		public ServerConfig Conf { get { return myServerConf; } }
 		public TestConfig TestConf { get { return myTestConf; } }
-		public bool isRunnungAsService { get { return myRunAsService; } }
+		public bool IsRunningAsService { get { return myRunAsService; } }
 		
 		// Start/Stop ...........................................................
 		public void OnStop()
@@ -480,17 +480,17 @@ namespace velnotec.mimeRia.mimeRia232.Service
 
 					// Exists returns null for loggers that are not configured, so only configured
 					// ones are reported.
-					log4net.ILog log1 = log4net.LogManager.Exists("RXData.Driver");
-					log4net.ILog log2 = log4net.LogManager.Exists("RXData.SerialPort");
-					if (log1 != null)
+					log4net.ILog driverLog = log4net.LogManager.Exists("RXData.Driver");
+					log4net.ILog serialPortLog = log4net.LogManager.Exists("RXData.SerialPort");
+					if (driverLog != null)
 					{
 						log.DebugFormat("logging 'Received Commands Logfile' {0}",
-							log1.IsInfoEnabled ? "ON" : "OFF");
+							driverLog.IsInfoEnabled ? "ON" : "OFF");
 					}
-					if (log2 != null)
+					if (serialPortLog != null)
 					{              
 						log.DebugFormat("logging 'Received Bytes Logfile' {0}",
-							log2.IsInfoEnabled ? "ON" : "OFF");
+							serialPortLog.IsInfoEnabled ? "ON" : "OFF");
 					}
 				}
 				if (logOnInfo)
