@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 

@@ -65,9 +65,7 @@ namespace velnotec.mimeRia.mimeRia232
 
                 // Converts counter counts to 100 ns DateTime ticks. For example, a frequency of
                 // 10,000,000 gives a divisor of 1, so ticks equal t.
-                long ticks = (long)(t / ((float)ClockFrequency / 10000000.0));
-
-                return ticks;
+                return (long)(t / ((float)ClockFrequency / 10000000.0));
             }
         }
     }

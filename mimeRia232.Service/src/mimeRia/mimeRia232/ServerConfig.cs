@@ -115,7 +115,7 @@ namespace velnotec.mimeRia.mimeRia232
 					}
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
 			}
 
