@@ -1382,11 +1382,11 @@ namespace velnotec.mimeRia.mimeRia232
 			else
 			{
 				// update pointers
-				int sub = mySync.Sent;
+				int unacknowledged = mySync.Sent;
 
-				if (sub > 0)
+				if (unacknowledged > 0)
 				{
-					sent = Hdr.QDataCount <= sub;		// not exceed (!)
+					sent = Hdr.QDataCount <= unacknowledged;		// not exceed (!)
 					if (sent)
 					{
 						mySync.SenderShouldWaitForNext();			// suspend sender until PIC is ready
@@ -1395,7 +1395,7 @@ namespace velnotec.mimeRia.mimeRia232
 						testCounter.BytesSentAck += Hdr.QDataCount;
 						#endregion
 
-						mySync.Sent = sub - Hdr.QDataCount;
+						mySync.Sent = unacknowledged - Hdr.QDataCount;
 
 						txRingBuffer.Write(Hdr.QDataCount);
 						txRingBuffer.Read(Hdr.QDataCount);
@@ -1506,34 +1506,34 @@ namespace velnotec.mimeRia.mimeRia232
 			#endregion
 
 			#region UART Error
-			byte s = 0;
+			byte lineStatus = 0;
 
 			if ((Resp.UARTError & (byte)InternalUART232Error.Overrun) != 0)
 			{
-				s |= (byte)SerialLineStatusChangeEvent.EV_ERR;
+				lineStatus |= (byte)SerialLineStatusChangeEvent.EV_ERR;
 			}
 			if ((Resp.UARTError & (byte)InternalUART232Error.Parity) != 0)
 			{
-				s |= (byte)SerialLineStatusChangeEvent.EV_RXPARITY;
+				lineStatus |= (byte)SerialLineStatusChangeEvent.EV_RXPARITY;
 			}
 			if ((Resp.UARTError & (byte)InternalUART232Error.Frame) != 0)
 			{
-				s |= (byte)SerialLineStatusChangeEvent.EV_RXFLAG;
+				lineStatus |= (byte)SerialLineStatusChangeEvent.EV_RXFLAG;
 			}
 
-			if (s != 0)
+			if (lineStatus != 0)
 			{
 				if (logOnWarn)
 				{
 					log.WarnFormat("{0} <- ipEth232RxdData: ----- Pic: UART errors -{1}{2}{3}",
-						myIPAddress, ((s & (byte)SerialLineStatusChangeEvent.EV_ERR) != 0 ? " Overrun" : ""), 
-						((s & (byte)SerialLineStatusChangeEvent.EV_RXPARITY) != 0 ? " Parity" : ""),
-						((s & (byte)SerialLineStatusChangeEvent.EV_RXFLAG) != 0 ? " Frame" : ""));
+						myIPAddress, ((lineStatus & (byte)SerialLineStatusChangeEvent.EV_ERR) != 0 ? " Overrun" : ""), 
+						((lineStatus & (byte)SerialLineStatusChangeEvent.EV_RXPARITY) != 0 ? " Parity" : ""),
+						((lineStatus & (byte)SerialLineStatusChangeEvent.EV_RXFLAG) != 0 ? " Frame" : ""));
 				}
 
 				testCounter.UartErrors++;
 
-				OnLineStatusChangedEvent(this, s);
+				OnLineStatusChangedEvent(this, lineStatus);
 			}
 			#endregion
 			#region ...
@@ -1589,7 +1589,7 @@ namespace velnotec.mimeRia.mimeRia232
 				log.DebugFormat("{0} <- ipEth232RxdData{1}{2} myBytesToSend={3} RX: dataCount={4} ovl={5} picOutOfSync={6} LS={7:X}{8}{9} return {10} - {11} {12}",
 						myIPAddress, (sent ? (Resp.DataCount > 0 ? " DATA+ACK" : " ACK") : (Resp.DataCount > 0 ? " DATA" : "")),
 						(Resp.DataCount > 0 || picOutOfSync ? " - acknowledged" : ""),
-						mySync.Sent, dataCount, ovl, picOutOfSync, s, sent ? "" : " *Pic: old TX ACK*", 
+						mySync.Sent, dataCount, ovl, picOutOfSync, lineStatus, sent ? "" : " *Pic: old TX ACK*", 
 						rx_repeated ? " *Pic: RX repeated/ovl*" : "", sent,
 						rxRingBuffer.ToString(), txRingBuffer.ToString());
 
