@@ -196,7 +196,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
 				{
 					myInfo[devNr] = new StatusInformation();
 					myInfo[devNr].OnOnlineStatusChanged += 
-						new StatusInformation.OnOnlineStatusChangedDelegate(myServer_OnOnlineStatusChanged);
+						new StatusInformation.OnOnlineStatusChangedDelegate(myInfo_OnOnlineStatusChanged);
 
 					myConnection[devNr] = new Connection(
 						deviceList.Items[devNr], ref myInfo[devNr], this);
@@ -309,7 +309,7 @@ namespace velnotec.mimeRia.mimeRia232.Service
 		/// Each true must be matched by a false. A false while the counter is 0 wraps the uint to
 		/// 4294967295, and command 200 would then refuse to stop.
 		/// </summary>
-		private void myServer_OnOnlineStatusChanged(bool isOnline)
+		private void myInfo_OnOnlineStatusChanged(bool isOnline)
 		{
 			lock (myLock)
 			{
