@@ -522,10 +522,10 @@ namespace velnotec.mimeRia.mimeRia232
 			};
 			AckSendThreadInit();
 
-			myKeepOpenTimer = new velnotec.SafeTimer("KeepOpen", 3000, true);
+			myKeepOpenTimer = new velnotec.SafeTimer("KeepOpen", KEEP_OPEN_TIMEOUT, true);
 			myKeepOpenTimer.OnElapsed += KeepOpenTimer_Elapsed;
 
-			myDeadManTimer = new velnotec.SafeTimer("DeadMan", 30000);
+			myDeadManTimer = new velnotec.SafeTimer("DeadMan", DEAD_MAN_TIMEOUT);
 			myDeadManTimer.OnElapsed += DeadManTimer_Elapsed;
 		}
 		private void Reset()
@@ -698,7 +698,7 @@ namespace velnotec.mimeRia.mimeRia232
 					myCtrlEndPoint.Address, ModemControl.RTS, ModemControl.DTR, ModemStatus.MS);
 			}
 
-			mySync.TxPacket.Update((byte)((byte)(mySync.TxPacket.Hdr.ModemStatus & 0xF0) | (byte)(ms & 0x0F)));
+			mySync.TxPacket.Update((byte)((mySync.TxPacket.Hdr.ModemStatus & 0xF0) | (ms & 0x0F)));
 
 			SendAck(0, 0, 0);
 		}
@@ -722,27 +722,27 @@ namespace velnotec.mimeRia.mimeRia232
 			int ret = 0;		// sent bytes
 			while (ret < Message.Length && elapsed < timeout)
 			{
-				int TBC = TxDefaultBlockSize(Message.Length - ret);
+				int blockSize = TxDefaultBlockSize(Message.Length - ret);
 
-				if (TBC <= 0)
+				if (blockSize <= 0)
 				{
 					// exit
 					break;
 				}
 
 				int hdrLen = mySync.TxPacket.MsgLength;
-				byte[] buf = new byte[hdrLen + TBC];
+				byte[] buf = new byte[hdrLen + blockSize];
 
-				System.Buffer.BlockCopy(Message, ret, buf, hdrLen, TBC);		// copy data to send
+				System.Buffer.BlockCopy(Message, ret, buf, hdrLen, blockSize);		// copy data to send
 
-				int hack = 0;
+				int tries = 0;
 				int len = 0;
 
-				while (len < TBC && elapsed < timeout)
+				while (len < blockSize && elapsed < timeout)
 				{
-					mySync.Wait(myLastSendTime, TBC, Baudrate);
+					mySync.Wait(myLastSendTime, blockSize, Baudrate);
 
-					if (hack > 0)
+					if (tries > 0)
 					{
 						testCounter.PicTxRepeated++;
 					}
@@ -750,12 +750,12 @@ namespace velnotec.mimeRia.mimeRia232
 					if (logOnInfo)
 					{
 						log.InfoFormat("{0}:{1} -> data[{2}] ... (blocksize={3} bytesToSend={4} bytesSent={5} sent={6} ({7}.try){8}{9}",
-							myCtrlEndPoint.Address, myCtrlEndPoint.Port, Message.Length, TxDefaultBlockSize(Message.Length), TBC, ret, len, hack + 1,
-							hack > 0 ? " *TX repeated*" : "",
+							myCtrlEndPoint.Address, myCtrlEndPoint.Port, Message.Length, TxDefaultBlockSize(Message.Length), blockSize, ret, len, tries + 1,
+							tries > 0 ? " *TX repeated*" : "",
 							i > 0 ? " [split paket - i=" + i.ToString() + "]" : "");
 					}
 
-					mySync.TxPacket.Update(myOutOfSync, rxRingBuffer.LastPointer, rxRingBuffer.LastWritten, txRingBuffer.Pointer, (ushort)TBC);
+					mySync.TxPacket.Update(myOutOfSync, rxRingBuffer.LastPointer, rxRingBuffer.LastWritten, txRingBuffer.Pointer, (ushort)blockSize);
 					
 					System.Buffer.BlockCopy(Convert.ToArray(mySync.TxPacket.Msg), 0, buf, 0, hdrLen);		// copy header to buffer
 
@@ -773,12 +773,12 @@ namespace velnotec.mimeRia.mimeRia232
 						}
 
 						#region TEST COUNTER
-						testCounter.BytesSent += (uint)TBC;
+						testCounter.BytesSent += (uint)blockSize;
 						testCounter.PaketsSent += 1;
 						#endregion
-						CompatibilityMode.Eth232RxT Resp = (CompatibilityMode.Eth232RxT)Convert.ToObject(PrimitiveSend(buf, RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232RxdData], TBC), typeof(CompatibilityMode.Eth232RxT));
+						CompatibilityMode.Eth232RxT Resp = (CompatibilityMode.Eth232RxT)Convert.ToObject(PrimitiveSend(buf, RESPONSE_TIMEOUT, myLastResponses[CompatibilityMode.Command.ipEth232RxdData], blockSize), typeof(CompatibilityMode.Eth232RxT));
 					
-						len = TBC - mySync.Sent;
+						len = blockSize - mySync.Sent;
 					}
 					catch (Exception e)
 					{
@@ -795,9 +795,9 @@ namespace velnotec.mimeRia.mimeRia232
 					current = System.DateTime.Now;
 					elapsed = current.Subtract(start);
 
-					hack++;
+					tries++;
 
-				} // end while (len < TBC)
+				} // end while (len < blockSize)
 
 				i++;
 
@@ -902,11 +902,11 @@ namespace velnotec.mimeRia.mimeRia232
 
 			if (logOnDbg)
 				log.DebugFormat("{0} -> do we have to ping the device ? RX:{1} TX:{2} - now={3} lastRX={4} lastTX={5}",
-						myIPAddress, (rx.TotalMilliseconds > 3000 ? "yes" : "no"), (tx.TotalMilliseconds > 3000 ? "yes" : "no"),
+						myIPAddress, (rx.TotalMilliseconds > KEEP_OPEN_TIMEOUT ? "yes" : "no"), (tx.TotalMilliseconds > KEEP_OPEN_TIMEOUT ? "yes" : "no"),
 						now.ToString(fmt), myLastReceiveTime.ToString(fmt), myLastSendTime.ToString(fmt));
 
-			if (rx.TotalMilliseconds > 3000 ||
-				tx.TotalMilliseconds > 3000)
+			if (rx.TotalMilliseconds > KEEP_OPEN_TIMEOUT ||
+				tx.TotalMilliseconds > KEEP_OPEN_TIMEOUT)
 			{
 				return(true);
 			}
@@ -942,7 +942,7 @@ namespace velnotec.mimeRia.mimeRia232
 			if (!myIsConnected)
 			{
 				OnErrorEvent(this, new Exception(String.Format(MSG_ERR_CONNECT,
-					Resp.Result < 91 ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Result) : "Unknown error from device")));
+					Resp.Result < (byte)mimeRiaErrors.ERR_MAX ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Result) : "Unknown error from device")));
 			}
 
 			if (myIsConnected && myReconnect)
@@ -1316,7 +1316,7 @@ namespace velnotec.mimeRia.mimeRia232
 				return;	// changed ?
 			}
 
-			byte newMS = (byte)((byte)(ModemStatus.MS & 0x0F) | (byte)(ms & 0xF0));
+			byte newMS = (byte)((ModemStatus.MS & 0x0F) | (ms & 0xF0));
 
 			if (logOnInfo)
 			{
@@ -1345,7 +1345,7 @@ namespace velnotec.mimeRia.mimeRia232
 			}
 
 			if (TxBufFree != Hdr.TransmitBufferCount &&
-				TxBufFree == 8192)
+				TxBufFree == TXBUFFER_MAX)
 			{
 				// Pic has now free space in its TX buffer
 				if (logOnInfo)
@@ -1382,11 +1382,11 @@ namespace velnotec.mimeRia.mimeRia232
 			else
 			{
 				// update pointers
-				int sub = mySync.Sent;
+				int unacknowledged = mySync.Sent;
 
-				if (sub > 0)
+				if (unacknowledged > 0)
 				{
-					sent = Hdr.QDataCount <= sub;		// not exceed (!)
+					sent = Hdr.QDataCount <= unacknowledged;		// not exceed (!)
 					if (sent)
 					{
 						mySync.SenderShouldWaitForNext();			// suspend sender until PIC is ready
@@ -1395,7 +1395,7 @@ namespace velnotec.mimeRia.mimeRia232
 						testCounter.BytesSentAck += Hdr.QDataCount;
 						#endregion
 
-						mySync.Sent = sub - Hdr.QDataCount;
+						mySync.Sent = unacknowledged - Hdr.QDataCount;
 
 						txRingBuffer.Write(Hdr.QDataCount);
 						txRingBuffer.Read(Hdr.QDataCount);
@@ -1506,34 +1506,34 @@ namespace velnotec.mimeRia.mimeRia232
 			#endregion
 
 			#region UART Error
-			byte s = 0;
+			byte lineStatus = 0;
 
 			if ((Resp.UARTError & (byte)InternalUART232Error.Overrun) != 0)
 			{
-				s |= (byte)SerialLineStatusChangeEvent.EV_ERR;
+				lineStatus |= (byte)SerialLineStatusChangeEvent.EV_ERR;
 			}
 			if ((Resp.UARTError & (byte)InternalUART232Error.Parity) != 0)
 			{
-				s |= (byte)SerialLineStatusChangeEvent.EV_RXPARITY;
+				lineStatus |= (byte)SerialLineStatusChangeEvent.EV_RXPARITY;
 			}
 			if ((Resp.UARTError & (byte)InternalUART232Error.Frame) != 0)
 			{
-				s |= (byte)SerialLineStatusChangeEvent.EV_RXFLAG;
+				lineStatus |= (byte)SerialLineStatusChangeEvent.EV_RXFLAG;
 			}
 
-			if (s != 0)
+			if (lineStatus != 0)
 			{
 				if (logOnWarn)
 				{
 					log.WarnFormat("{0} <- ipEth232RxdData: ----- Pic: UART errors -{1}{2}{3}",
-						myIPAddress, ((s & (byte)SerialLineStatusChangeEvent.EV_ERR) != 0 ? " Overrun" : ""), 
-						((s & (byte)SerialLineStatusChangeEvent.EV_RXPARITY) != 0 ? " Parity" : ""),
-						((s & (byte)SerialLineStatusChangeEvent.EV_RXFLAG) != 0 ? " Frame" : ""));
+						myIPAddress, ((lineStatus & (byte)SerialLineStatusChangeEvent.EV_ERR) != 0 ? " Overrun" : ""), 
+						((lineStatus & (byte)SerialLineStatusChangeEvent.EV_RXPARITY) != 0 ? " Parity" : ""),
+						((lineStatus & (byte)SerialLineStatusChangeEvent.EV_RXFLAG) != 0 ? " Frame" : ""));
 				}
 
 				testCounter.UartErrors++;
 
-				OnLineStatusChangedEvent(this, s);
+				OnLineStatusChangedEvent(this, lineStatus);
 			}
 			#endregion
 			#region ...
@@ -1551,7 +1551,7 @@ namespace velnotec.mimeRia.mimeRia232
 
 			if (dataCount != 0 && !picOutOfSync)
 			{
-				byte[] to = new byte[(int)dataCount];
+				byte[] to = new byte[dataCount];
 				if (logOnErr && buf.Length < Resp.Length + ovl + to.Length)
 				{
 					log.ErrorFormat("{0} <- ipEth232RxdData - overlay calculation error" + 
@@ -1589,7 +1589,7 @@ namespace velnotec.mimeRia.mimeRia232
 				log.DebugFormat("{0} <- ipEth232RxdData{1}{2} myBytesToSend={3} RX: dataCount={4} ovl={5} picOutOfSync={6} LS={7:X}{8}{9} return {10} - {11} {12}",
 						myIPAddress, (sent ? (Resp.DataCount > 0 ? " DATA+ACK" : " ACK") : (Resp.DataCount > 0 ? " DATA" : "")),
 						(Resp.DataCount > 0 || picOutOfSync ? " - acknowledged" : ""),
-						mySync.Sent, dataCount, ovl, picOutOfSync, s, sent ? "" : " *Pic: old TX ACK*", 
+						mySync.Sent, dataCount, ovl, picOutOfSync, lineStatus, sent ? "" : " *Pic: old TX ACK*", 
 						rx_repeated ? " *Pic: RX repeated/ovl*" : "", sent,
 						rxRingBuffer.ToString(), txRingBuffer.ToString());
 
@@ -1654,7 +1654,7 @@ namespace velnotec.mimeRia.mimeRia232
 								try
 								{
 									OnErrorEvent(this, new Exception(
-										Resp.Errors[i] < 91 ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Errors[i]) : "Unknown error from device"));
+										Resp.Errors[i] < (byte)mimeRiaErrors.ERR_MAX ? MimeRiaErrorMessages.GetMessage((mimeRiaErrors)Resp.Errors[i]) : "Unknown error from device"));
 								}
 								catch (System.Exception e)
 								{
