@@ -66,9 +66,9 @@ namespace velnotec.mimeRia.mimeRia232
                             key.DeleteValue(names[i]);
                         }
                     }
-                    // GetPortNumber counts the remaining PortNumber* values; two per pair gives
+                    // CountPortNumbers counts the remaining PortNumber* values; two per pair gives
                     // the halved count, e.g. 6 values give 3 pairs.
-                    key.SetValue(PORT_NUMBER_OF_PAIRS, GetPortNumber(key) / 2);
+                    key.SetValue(PORT_NUMBER_OF_PAIRS, CountPortNumbers(key) / 2);
                     key.Close();
                 }
             }
@@ -98,7 +98,7 @@ namespace velnotec.mimeRia.mimeRia232
                     // PortNumber5 = COMx and PortNumber6 = mimeRiaCOMx; gaps left by deletions are
                     // closed first, so the count is the highest index.
                     Enumerate(key);
-                    num = GetPortNumber(key) + 1;
+                    num = CountPortNumbers(key) + 1;
                     key.SetValue(PORT_NUMBER + num, comPort);
                     key.SetValue(PORT_NUMBER + (num + 1), PORT_SERVICE_PREFIX + comPort);
 
@@ -211,10 +211,10 @@ namespace velnotec.mimeRia.mimeRia232
             }
         }
 
-        private static Int32 GetPortNumber(RegistryKey key)
+        private static Int32 CountPortNumbers(RegistryKey key)
         {
-            Int32 numOfPairs = 0;
-            if (key == null) return numOfPairs;
+            Int32 count = 0;
+            if (key == null) return count;
 
             foreach (string name in key.GetValueNames())
             {
@@ -222,10 +222,10 @@ namespace velnotec.mimeRia.mimeRia232
                 // PortNumber is.
                 if (name.Contains(PORT_NUMBER))
                 {
-                    numOfPairs++;
+                    count++;
                 }
             }
-            return numOfPairs;
+            return count;
         }
 
 
