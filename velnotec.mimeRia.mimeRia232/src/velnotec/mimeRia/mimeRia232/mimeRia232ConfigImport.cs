@@ -24,7 +24,7 @@ namespace velnotec.mimeRia.mimeRia232
 
         private int unchanged;
 
-        private List<mimeRia232CCItem> cl = new List<mimeRia232CCItem>();
+        private List<mimeRia232ImportItem> items = new List<mimeRia232ImportItem>();
 
         public mimeRia232ConfigImport()
         {
@@ -50,9 +50,9 @@ namespace velnotec.mimeRia.mimeRia232
 
         public void Add(DeviceListDevice dld)
         {
-            mimeRia232CCItem cci = new mimeRia232CCItem(dld, state);
-            cl.Add(cci);
-            cl.ToString();
+            mimeRia232ImportItem item = new mimeRia232ImportItem(dld, state);
+            items.Add(item);
+            items.ToString();
             // found counts every entry, including invalid ones, so it equals the sum of the four
             // status counters.
             found++;
@@ -76,10 +76,10 @@ namespace velnotec.mimeRia.mimeRia232
         public String ToStringDetail()
         {
             String s = "";
-            foreach (mimeRia232CCItem cci in cl)
+            foreach (mimeRia232ImportItem item in items)
             {
                 // One line per entry, in the order they were added.
-                s += cci.ToString() + "\n";
+                s += item.ToString() + "\n";
             }
             return s;
         }
@@ -108,13 +108,13 @@ namespace velnotec.mimeRia.mimeRia232
             Added = 3
         }
 
-        private class mimeRia232CCItem
+        private class mimeRia232ImportItem
         {
             private DeviceListDevice dld;
             
             private Status state;
 
-            public mimeRia232CCItem(DeviceListDevice dld, Status state)
+            public mimeRia232ImportItem(DeviceListDevice dld, Status state)
             {
                 this.dld = dld;
                 this.state = state;
