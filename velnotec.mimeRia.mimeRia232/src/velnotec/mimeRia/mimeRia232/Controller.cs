@@ -562,7 +562,6 @@ Current user:
       mimeRia232ConfigCheck check = new mimeRia232ConfigCheck();
       mimeRia232ConfigImport  cimp  = new mimeRia232ConfigImport();
 
-      bool r = false;
       lock(this)
       {
         DeviceList dl = Read(name);
@@ -603,10 +602,8 @@ Current user:
         Trace.WriteLine("mimeRia232Config: import finished, see " + name);
 
         // 'changed' state
-        r = (cimp.HasChanged);
+        return cimp.HasChanged;
       }
-
-      return r;
     }
 
     private bool ImportItem(DeviceListDevice dld,

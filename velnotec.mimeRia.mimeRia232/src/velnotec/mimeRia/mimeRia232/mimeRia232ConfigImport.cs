@@ -50,9 +50,7 @@ namespace velnotec.mimeRia.mimeRia232
 
         public void Add(DeviceListDevice dld)
         {
-            mimeRia232ImportItem item = new mimeRia232ImportItem(dld, state);
-            items.Add(item);
-            items.ToString();
+            items.Add(new mimeRia232ImportItem(dld, state));
             // found counts every entry, including invalid ones, so it equals the sum of the four
             // status counters.
             found++;
