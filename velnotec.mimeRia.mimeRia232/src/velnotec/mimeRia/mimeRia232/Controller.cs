@@ -611,28 +611,28 @@ Current user:
     {
       lock(this)
       {
-        DeviceListDevice dldNew; // dummy
+        DeviceListDevice dldCur; // dummy
 
         // The target file is re-read for each item, so MACs added earlier in the same import are
         // seen as existing.
-        DeviceList x_dl = Read();
-        int x_index = Search(x_dl, dld.macID, out dldNew);
+        DeviceList dlc = Read();
+        int index = Search(dlc, dld.macID, out dldCur);
 
         // An already listed MAC is never overwritten by an import.
-        if (x_index >= 0)
+        if (index >= 0)
           return false;
 
         // add new entry
-        x_index = Add(ref x_dl);
+        index = Add(ref dlc);
 
         // adjust port
         check.COMPort(ref dld);
 
         // overwrite new item
-        x_dl.Items[x_index] = dld;
+        dlc.Items[index] = dld;
 
         // save
-        Serialize(x_dl, myConfPath);
+        Serialize(dlc, myConfPath);
 
         return true;
       }
