@@ -120,7 +120,7 @@ namespace velnotec.mimeRia.mimeRia232
       const string INF_SECTION = "Version";
       const string INF_KEY_VERSION = "DriverVer";
 
-      InfLine li = null;
+      InfLine line = null;
 
       string szVersion = "";
       string szErr = "";
@@ -130,26 +130,26 @@ namespace velnotec.mimeRia.mimeRia232
 
       Trace.WriteLine("mimeRia232: read driver version [" + InfPath + "]");
 
-      InfFile f = new InfFile(InfPath);
+      InfFile inf = new InfFile(InfPath);
 
-      wRes = f.Open();
+      wRes = inf.Open();
 
 			if (wRes == 0)
 			{
-        li = f.FindFirstKey(INF_SECTION, INF_KEY_VERSION);
+        line = inf.FindFirstKey(INF_SECTION, INF_KEY_VERSION);
 
-				if (li != null)
-          wErr = li.GetString(2, out szVersion);
+				if (line != null)
+          wErr = line.GetString(2, out szVersion);
       }
 
       if (wRes != 0)
-        szErr = ErrorInf(f.LastMessage, f.LastError);
+        szErr = ErrorInf(inf.LastMessage, inf.LastError);
 
-      else if (li == null)
+      else if (line == null)
         szErr = "cannot find 'DriverVer' in section Version";
 
       else if (wErr != 0)
-        szErr = ErrorInf(li.LastMessage, li.LastError);
+        szErr = ErrorInf(line.LastMessage, line.LastError);
 
 
       // Any failure falls back to DEFAULT_DRIVER_VERSION, so callers always get a non-empty
