@@ -626,7 +626,7 @@ Current user:
         index = Add(ref dlc);
 
         // adjust port
-        check.COMPort(ref dld);
+        check.AdjustCOMPort(ref dld);
 
         // overwrite new item
         dlc.Items[index] = dld;

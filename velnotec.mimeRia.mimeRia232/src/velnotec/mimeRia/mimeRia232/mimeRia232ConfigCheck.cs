@@ -49,7 +49,7 @@ namespace velnotec.mimeRia.mimeRia232
             return true;
         }
 
-        public void COMPort(ref DeviceListDevice dld)
+        public void AdjustCOMPort(ref DeviceListDevice dld)
         {
             if (dld == null)
             {
