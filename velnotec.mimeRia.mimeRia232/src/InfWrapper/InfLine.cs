@@ -344,7 +344,7 @@ namespace InfWrapper
                 {
                     // Splits the buffer at each single NUL and stops at the first pair of NULs.
                     // Each byte becomes one char. Example: bytes a,0,b,c,0,0 give {"a", "bc"}.
-                    StringBuilder dummySb = new StringBuilder();
+                    StringBuilder valueSb = new StringBuilder();
                     List<string> list = new List<string>();
                     // Starts non-zero so a NUL at index 0 ends an empty first string instead of
                     // ending the list.
@@ -359,13 +359,13 @@ namespace InfWrapper
                             }
                             else
                             {
-                                list.Add(dummySb.ToString());
-                                dummySb.Length = 0;
+                                list.Add(valueSb.ToString());
+                                valueSb.Length = 0;
                             }
                         }
                         else
                         {
-                            dummySb.Append((char)c);
+                            valueSb.Append((char)c);
                         }
 
                         last = c;

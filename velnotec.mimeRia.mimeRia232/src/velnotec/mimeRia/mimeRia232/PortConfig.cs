@@ -262,7 +262,7 @@ namespace velnotec.mimeRia.mimeRia232
         {
             if (key != null)
             {
-                Int32 value;
+                Int32 index;
                 Int32 n = PORT_NUMBER.Length;
                 // Only the PortNumber names, sorted by their number (the registry lists values in
                 // any order): the i-th of them should be PortNumberi, and a value moved down never
@@ -273,8 +273,8 @@ namespace velnotec.mimeRia.mimeRia232
                 {
                     // Strips the PortNumber prefix length from the name and parses the rest as the
                     // index, e.g. PortNumber7 gives 7.
-                    value = System.Convert.ToInt16(names[i - 1].Remove(0, n));
-                    if (value != i)
+                    index = System.Convert.ToInt16(names[i - 1].Remove(0, n));
+                    if (index != i)
                     {
                         // Moves an out-of-place value to PortNumberi, closing gaps left by
                         // deletions.

@@ -135,7 +135,7 @@ namespace velnotec.mimeRia.mimeRia232
         {
             // Expects six two-digit hex groups separated by dots, e.g. "00.1A.2B.3C.4D.5E"; no MAC
             // (null) is not valid.
-            bool b = 
+            bool formatOk = 
                 mac != null &&
                 mac.Trim().Length == 17 &&
                 mac.Substring(2, 1).Equals(".") &&
@@ -153,7 +153,7 @@ namespace velnotec.mimeRia.mimeRia232
                 System.Convert.ToUInt16(mac.Substring(9,2),16);
                 System.Convert.ToUInt16(mac.Substring(12,2),16);
                 System.Convert.ToUInt16(mac.Substring(15,2),16);
-                return b;
+                return formatOk;
             }
             catch (Exception)
             {
