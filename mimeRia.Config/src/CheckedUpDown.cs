@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using velnotec.mimeRia.Base;
 using velnotec.mimeRia.mimeRia232;
 
 namespace mimeRia

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Sockets;
-using velnotec.mimeRia.Base;
 using velnotec.mimeRia.mimeRia232;
 
 namespace mimeRia

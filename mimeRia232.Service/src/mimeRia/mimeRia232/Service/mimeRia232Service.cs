@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.ServiceProcess;
 using System.Reflection;
 
-using velnotec.mimeRia.Base;
 
 namespace velnotec.mimeRia.mimeRia232.Service
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Microsoft.Win32;
 
-using velnotec.mimeRia.Base;
 
 namespace velnotec.mimeRia.mimeRia232
 {

@@ -4,7 +4,6 @@ using System.ServiceProcess;
 
 using static DriverController;
 
-using velnotec.mimeRia.Base;
 
 namespace velnotec.mimeRia.mimeRia232
 {
