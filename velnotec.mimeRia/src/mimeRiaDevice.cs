@@ -23,7 +23,7 @@ namespace velnotec.mimeRia
         const uint MAGIC_MIMERIA = 0xABADABA1;
         const uint MAGIC_SIEMENS_MODEM = 0xABAD;
 
-        private const byte COMMAND_COMMON_ADDR_SET_14 = 130;
+        private const byte COMMAND_COMMON_ADDR_SET_14 = (byte)CommonCommand.IP_Set;
 
 		public DeviceType_T DeviceType;
 		public string Name;
@@ -211,7 +211,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				req.Command = (byte)CommonCommand.Version_Req;
-				req.CommonVersion = 15;
+				req.CommonVersion = (byte)CommonVersion.Version;
 				byte[] RecvData = s.SendMessage(Convert.ToArray(req), 5000);
 
                 if (RecvData.Length >= Marshal.SizeOf(typeof(Common_Version_Response_14_T)) && RecvData[0] == (byte)CommonCommand.Version_Resp)
@@ -433,7 +433,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				ping.Command = (byte)CommonCommand.Echo_Req;
-				ping.CommonVersion = 15;
+				ping.CommonVersion = (byte)CommonVersion.Version;
 				ping.Magic = MAGIC_MIMERIA;
 				RecvData = s.SendMessage(Convert.ToArray(ping), 3000);
 				if(RecvData.Length == 0)
@@ -473,7 +473,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				set.Command = (byte)CommonCommand.MAC_Set;
-				set.CommonVersion = 15;
+				set.CommonVersion = (byte)CommonVersion.Version;
 				set.ClientMAC = new MACAddrT(MAC);
 				set.ClientIP = new IPAddrT(this.Address);
 				byte[] RecvData = this.SendMessage(Convert.ToArray(set),new IPEndPoint(mimeRiaFinder.BroadcastAddress,3497), 4000);
@@ -526,7 +526,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				set.Command = COMMAND_COMMON_ADDR_SET_14;
-				set.CommonVersion = 15;
+				set.CommonVersion = (byte)CommonVersion.Version;
 				set.ClientMAC = mac;
 				set.ClientIP = new IPAddrT(ip);
 				set.SubnetMaskIP = new IPAddrT(SubnetMask);
@@ -551,7 +551,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				set.Command = (byte)CommonCommand.Name_Set;
-				set.CommonVersion = 15;
+				set.CommonVersion = (byte)CommonVersion.Version;
 				set.Name = Name;
 				byte[] answer = this.SendMessage(Convert.ToArray(set), 6000);
 				CheckAnswer(answer, (CommonCommand)set.Command);
@@ -576,7 +576,7 @@ namespace velnotec.mimeRia
                 string NewPassword = mimeRiaPassword.Encode(aNewPassword.ToUpper());
                 string OldPassword = mimeRiaPassword.Encode(aOldPassword.ToUpper());
                 pwd.Command = (byte)CommonCommand.Passwort_Set;
-                pwd.CommonVersion = 15;
+                pwd.CommonVersion = (byte)CommonVersion.Version;
                 pwd.OldPassword = OldPassword;
                 pwd.NewPassword = NewPassword;
                 byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
@@ -608,7 +608,7 @@ namespace velnotec.mimeRia
                 {
                     string HashedPassword = mimeRiaPassword.Encode(aPassword.ToUpper());
                     pwd.Command = (byte)CommonCommand.Passwort_Auth;
-                    pwd.CommonVersion = 15;
+                    pwd.CommonVersion = (byte)CommonVersion.Version;
                     pwd.Password = HashedPassword;
                     byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
                     CheckAnswer(RecvData, (CommonCommand)pwd.Command);
@@ -646,7 +646,7 @@ namespace velnotec.mimeRia
                     throw new Exception("This firmware is not compatible with your device.");
 
 				UploadBlock.Command = (byte)CommonCommand.Firmware_Upload;
-				UploadBlock.CommonVersion = 15;
+				UploadBlock.CommonVersion = (byte)CommonVersion.Version;
                 
 				for (int BlockNr = 0; BlockNr < fw.Blocks.Length; BlockNr++)
 				{
