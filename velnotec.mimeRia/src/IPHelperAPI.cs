@@ -247,10 +247,10 @@ namespace velnotec.mimeRia {
 			// bytesNeeded. The second call fills a buffer of that size. The final true asks for a
 			// sorted table.
 			int result = InternalGetTcpTable(buffer, ref bytesNeeded, true);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				buffer = new byte[bytesNeeded];
 				result = InternalGetTcpTable(buffer, ref bytesNeeded, true);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					return result;
 				}
 			}
@@ -290,7 +290,7 @@ namespace velnotec.mimeRia {
 				offset += 4;
 				table.table[i].remote = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 			}
-			return 0;
+			return NO_ERROR;
 		}
 		
 		/// <summary>
@@ -300,7 +300,7 @@ namespace velnotec.mimeRia {
 			int bytesNeeded = 100000;
 			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -314,7 +314,7 @@ namespace velnotec.mimeRia {
 			// The count word plus one row per entry: 10 rows need 10*24 + 4 = 244 bytes.
 			bytesNeeded = num*structSize + 4;
 			result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -353,7 +353,7 @@ namespace velnotec.mimeRia {
 			}
 			Marshal.FreeHGlobal(pBytes);
 			tempp = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 		#endregion // tcp table methods
 
@@ -367,10 +367,10 @@ namespace velnotec.mimeRia {
 			byte[] buffer = null;
 			int bytesNeeded = 0;
 			int result = InternalGetUdpTable(buffer, ref bytesNeeded, true);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				buffer = new byte[bytesNeeded];
 				result = InternalGetUdpTable(buffer, ref bytesNeeded, true);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					return result;
 				}
 			}
@@ -390,7 +390,7 @@ namespace velnotec.mimeRia {
 				offset += 4;
 				table.table[i].local = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 			}
-			return 0;
+			return NO_ERROR;
 		}
 		
 		/// <summary>
@@ -400,7 +400,7 @@ namespace velnotec.mimeRia {
 			int bytesNeeded = 100000;
 			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -414,7 +414,7 @@ namespace velnotec.mimeRia {
 			// With 12-byte rows, 5 rows need 5*12 + 4 = 64 bytes.
 			bytesNeeded = num*structSize + 4;
 			result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -439,7 +439,7 @@ namespace velnotec.mimeRia {
 			}
 			Marshal.FreeHGlobal(pBytes);
 			tempp = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 		#endregion // udp table methods
 
@@ -455,10 +455,10 @@ namespace velnotec.mimeRia {
 
 			int bytesNeeded = 0;
 			int result = InternalGetNetworkParams(pFixedInfo, ref bytesNeeded);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				pFixedInfo = Marshal.AllocHGlobal(bytesNeeded);
 				result = InternalGetNetworkParams(pFixedInfo, ref bytesNeeded);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					Marshal.FreeHGlobal(pFixedInfo);
 					pFixedInfo = IntPtr.Zero;
 					return result;
@@ -517,7 +517,7 @@ namespace velnotec.mimeRia {
 			Marshal.FreeHGlobal(pFixedInfo);
 
 			pFixedInfo = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 
 		/// <summary>
@@ -532,10 +532,10 @@ namespace velnotec.mimeRia {
 			infos = new ArrayList();
 
 			int result = InternalGetAdaptersInfo(pBytes, ref bytesNeeded);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				pBytes = Marshal.AllocHGlobal((int) bytesNeeded);
 				result = InternalGetAdaptersInfo(pBytes, ref bytesNeeded);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					Marshal.FreeHGlobal(pBytes);
 					pBytes = IntPtr.Zero;
 					return result;
@@ -616,7 +616,7 @@ namespace velnotec.mimeRia {
 			}
 			Marshal.FreeHGlobal(pBytes);
 			pBytes = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 		#endregion // iface info methods
 

@@ -55,7 +55,7 @@ namespace velnotec.mimeRia {
 		public static string GetLocalDomainName() {
 			IPHelperAPI.FIXED_INFO fi = new IPHelperAPI.FIXED_INFO();
 			// An empty string is returned when the native call fails.
-			if (IPHelperAPI.GetNetworkParams(ref fi) != 0) {
+			if (IPHelperAPI.GetNetworkParams(ref fi) != IPHelperAPI.NO_ERROR) {
 				return "";
 			}
 			return fi.domainName;
@@ -133,10 +133,10 @@ namespace velnotec.mimeRia {
 			ArrayList l = new ArrayList();
 			ArrayList infos = new ArrayList();
 			IPHelperAPI.FIXED_INFO fi = new IPHelperAPI.FIXED_INFO();
-			if (IPHelperAPI.GetNetworkParams(ref fi) != 0) {
+			if (IPHelperAPI.GetNetworkParams(ref fi) != IPHelperAPI.NO_ERROR) {
 				return l;
 			}
-			if (IPHelperAPI.GetAdaptersInfo(ref infos) != 0) {
+			if (IPHelperAPI.GetAdaptersInfo(ref infos) != IPHelperAPI.NO_ERROR) {
 				return l;
 			}
 			// Every adapter gets the same DNS servers and domain from the global network
