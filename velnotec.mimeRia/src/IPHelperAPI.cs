@@ -274,7 +274,7 @@ namespace velnotec.mimeRia {
 				// The port is in network byte order, so the first byte is the high byte. Port 443
 				// arrives as 0x01,0xBB,0,0 and gives 1*256 + 187 = 443. The upper two bytes add to
 				// the result only when they are non-zero.
-				int port = ((int) buffer[offset] << 8) + (int) buffer[offset+1] + ((int) buffer[offset+2] << 24) + ((int) buffer[offset+3] << 16);
+				int port = (buffer[offset] << 8) + buffer[offset+1] + (buffer[offset+2] << 24) + (buffer[offset+3] << 16);
 				offset += 4;
 				table.table[i].local = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 
@@ -285,7 +285,7 @@ namespace velnotec.mimeRia {
 					port = 0;
 				}
 				else {
-					port = ((int) buffer[offset] << 8) + (int) buffer[offset+1] + ((int) buffer[offset+2] << 24) + ((int) buffer[offset+3] << 16);
+					port = (buffer[offset] << 8) + buffer[offset+1] + (buffer[offset+2] << 24) + (buffer[offset+3] << 16);
 				}
 				offset += 4;
 				table.table[i].remote = new IPEndPoint(IPAddress.Parse(ipAddress),port);
@@ -386,7 +386,7 @@ namespace velnotec.mimeRia {
 					buffer[offset+2].ToString()+"."+buffer[offset+3].ToString();
 				offset += 4;
 				// Same decoding as the TCP table: bytes 0x00,0x35,0,0 give port 53.
-				int port = ((int) buffer[offset] << 8) + (int) buffer[offset+1] + ((int) buffer[offset+2] << 24) + ((int) buffer[offset+3] << 16);
+				int port = (buffer[offset] << 8) + buffer[offset+1] + (buffer[offset+2] << 24) + (buffer[offset+3] << 16);
 				offset += 4;
 				table.table[i].local = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 			}
@@ -489,8 +489,7 @@ namespace velnotec.mimeRia {
 			while (next != IntPtr.Zero) {
 				_IP_ADDR_STRING ipAddr = (_IP_ADDR_STRING) Marshal.PtrToStructure(next, typeof(_IP_ADDR_STRING));
 				if (ipAddr.ipAddress.Length > 0) {
-					IPAddress dnsServer = IPAddress.Parse(ipAddr.ipAddress);
-					info.dnsServers.Add(dnsServer);
+					info.dnsServers.Add(IPAddress.Parse(ipAddr.ipAddress));
 				}
 				
 				next = ipAddr.Next;
@@ -626,8 +625,7 @@ namespace velnotec.mimeRia {
 		/// TcpState value instead of throwing.
 		/// </summary>
 		private static TcpState ConvertTcpStateToEnum(int state) {
-			TcpState tcpState = (TcpState) System.Enum.Parse(typeof(TcpState), state.ToString());
-			return tcpState;
+			return (TcpState) System.Enum.Parse(typeof(TcpState), state.ToString());
 		}
 
 		/// <summary>

@@ -114,8 +114,7 @@ namespace velnotec.mimeRia {
 			ArrayList l = new ArrayList();
 			try {
 				l = GetTCPIPSettings_WMI();
-				string msg = string.Format("mimeRia Config: {0} network adapter found [WMI]", l.Count);
-				Trace.WriteLine(msg);
+				Trace.WriteLine(string.Format("mimeRia Config: {0} network adapter found [WMI]", l.Count));
 				return l;
 			}
 			catch (Exception ex) {
@@ -247,8 +246,7 @@ namespace velnotec.mimeRia {
 			IPAddress[] ipA = new IPAddress[a.Length];
 			int j = 0;
 			foreach (string i in a) {
-				IPAddress ip = IPAddress.Parse(i);
-				ipA[j++] = ip;
+				ipA[j++] = IPAddress.Parse(i);
 			}
 			return ipA;
 		}

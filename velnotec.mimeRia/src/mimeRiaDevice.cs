@@ -219,8 +219,7 @@ namespace velnotec.mimeRia
 					byte[] recv = new byte[Marshal.SizeOf(typeof(Common_Version_Response_14_T))];
 					Array.Clear(recv, 0, recv.Length);
 					Array.Copy(RecvData, 0, recv, 0, recv.Length);
-					object m_response = Convert.ToObject(recv, typeof(Common_Version_Response_14_T));
-					Common_Version_Response_14_T resp = (Common_Version_Response_14_T)m_response;
+					Common_Version_Response_14_T resp = (Common_Version_Response_14_T)Convert.ToObject(recv, typeof(Common_Version_Response_14_T));
 
 					RefreshVersionInformation(this.Address, resp);
 				}
@@ -229,8 +228,7 @@ namespace velnotec.mimeRia
 					byte[] recv = new byte[Marshal.SizeOf(typeof(Common_Version_Response_4_T))];
 					Array.Clear(recv, 0, recv.Length);
 					Array.Copy(RecvData, 0, recv, 0, recv.Length);
-					object m_response = Convert.ToObject(recv, typeof(Common_Version_Response_4_T));
-					Common_Version_Response_4_T resp = (Common_Version_Response_4_T)m_response;
+					Common_Version_Response_4_T resp = (Common_Version_Response_4_T)Convert.ToObject(recv, typeof(Common_Version_Response_4_T));
 
 					RefreshVersionInformation(this.Address, resp);
 				}
@@ -265,9 +263,6 @@ namespace velnotec.mimeRia
         /// <param name="Resp">Answer structure from the ethernet device</param>
         public bool RefreshVersionInformation(IPAddress DeviceAddress, Common_Version_Response_14_T Resp)
         {
-			String gateway = ((IPAddress)Resp.GatewayIP).ToString();
-			String subnetMask = ((IPAddress)Resp.SubnetMaskIP).ToString();
-
             this.Modified = !this.Gateway.Equals((IPAddress)Resp.GatewayIP) || !this.SubnetMask.Equals((IPAddress)Resp.SubnetMaskIP);
             this.Modified = ((int)this.DeviceType != Resp.DeviceType)
                      || (this.Address.ToString() != DeviceAddress.ToString())
@@ -412,7 +407,7 @@ namespace velnotec.mimeRia
                 else if(this.CPU_ID == 0xABBA)
                     return String.Format("LinuxBox ({0})", type);
                 else
-                    return String.Format("unknown ({0})", (string)type);
+                    return String.Format("unknown ({0})", type);
 			}
 		}
         
@@ -573,12 +568,10 @@ namespace velnotec.mimeRia
             pwd = new Common_Password_Set_T();
             try
             {
-                string NewPassword = mimeRiaPassword.Encode(aNewPassword.ToUpper());
-                string OldPassword = mimeRiaPassword.Encode(aOldPassword.ToUpper());
                 pwd.Command = (byte)CommonCommand.Passwort_Set;
                 pwd.CommonVersion = (byte)CommonVersion.Version;
-                pwd.OldPassword = OldPassword;
-                pwd.NewPassword = NewPassword;
+                pwd.OldPassword = mimeRiaPassword.Encode(aOldPassword.ToUpper());
+                pwd.NewPassword = mimeRiaPassword.Encode(aNewPassword.ToUpper());
                 byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
                 CheckAnswer(RecvData, (CommonCommand)pwd.Command);
             }
@@ -606,10 +599,9 @@ namespace velnotec.mimeRia
             {
                 try
                 {
-                    string HashedPassword = mimeRiaPassword.Encode(aPassword.ToUpper());
                     pwd.Command = (byte)CommonCommand.Passwort_Auth;
                     pwd.CommonVersion = (byte)CommonVersion.Version;
-                    pwd.Password = HashedPassword;
+                    pwd.Password = mimeRiaPassword.Encode(aPassword.ToUpper());
                     byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
                     CheckAnswer(RecvData, (CommonCommand)pwd.Command);
                 }

@@ -143,7 +143,7 @@ namespace velnotec.mimeRia
 
 		public void Remove(mimeRiaDevice aDevice)
 		{
-			Remove((object)aDevice.ID);
+			Remove(aDevice.ID);
 		}
 		public void Remove(int Index)
 		{
@@ -175,7 +175,7 @@ namespace velnotec.mimeRia
 		{
 			lock(this)
 			{
-				bool newYes = aDevice.ID != 0 && !this.Contains((object)aDevice.ID);
+				bool newYes = aDevice.ID != 0 && !this.Contains(aDevice.ID);
 				this[aDevice.ID] = aDevice;
 				if (newYes == true)
 				{
@@ -394,8 +394,7 @@ namespace velnotec.mimeRia
 		}
 		private void SendBroadcast()
 		{
-			byte [] sendData, reqdataVersion = new byte[2] {(byte)CommonCommand.Version_Req, (byte)CommonVersion.Version};
-			sendData = reqdataVersion;
+			byte [] sendData = new byte[2] {(byte)CommonCommand.Version_Req, (byte)CommonVersion.Version};
 			byte [] sendDataST = CreateSetTimeRequest();
 			foreach(AsyncSocket c in mySockets)
 			{
@@ -423,8 +422,7 @@ namespace velnotec.mimeRia
 			Req.Command = (byte)CommonCommand.SetTime_Req;
 			Req.CommonVersion = (byte)CommonVersion.Version;
 			DateTime t1970 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-			DateTime tNow = DateTime.Now;
-			DateTime tiNow = tNow.ToUniversalTime();
+			DateTime tiNow = DateTime.Now.ToUniversalTime();
 			Req.TheTime = (uint)((tiNow.Ticks / 10000000) - (t1970.Ticks / 10000000));
 			return Convert.ToArray(Req);
 		}
@@ -433,14 +431,12 @@ namespace velnotec.mimeRia
 		{
 			public VMsg ToVersionMsg(byte[] recvData)
 			{
-				object Resp;
 				byte [] Buffer = new byte[Marshal.SizeOf(typeof(VMsg))];
 				Array.Clear(Buffer, 0, Buffer.Length);
 				Array.Copy(recvData, 0, Buffer, 0, Math.Min(recvData.Length, Buffer.Length));
 				try
 				{
-					Resp = Convert.ToObject(Buffer,typeof(VMsg));
-					return (VMsg)Resp;
+					return (VMsg)Convert.ToObject(Buffer,typeof(VMsg));
 				}
 				catch (Exception e)
 				{

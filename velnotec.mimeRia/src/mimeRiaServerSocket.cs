@@ -40,8 +40,7 @@ namespace velnotec.mimeRia
 			mimeRiaServerSocketAsyncStateObject StateObject = (mimeRiaServerSocketAsyncStateObject) ar.AsyncState;
 			try
 			{
-				Socket Sox = StateObject.workSocket;
-				int read = Sox.EndReceiveFrom(ar, ref StateObject.SenderEndPoint); // Required
+				int read = StateObject.workSocket.EndReceiveFrom(ar, ref StateObject.SenderEndPoint); // Required
 				byte [] RecvData = new byte[read];
 				Array.Copy(StateObject.buffer, 0, RecvData, 0, read);
 				if (OnRecvEvent != null)
