@@ -175,9 +175,9 @@ namespace velnotec.mimeRia
 		{
 			lock(this)
 			{
-				bool newYes = aDevice.ID != 0 && !this.Contains(aDevice.ID);
+				bool isNew = aDevice.ID != 0 && !this.Contains(aDevice.ID);
 				this[aDevice.ID] = aDevice;
-				if (newYes == true)
+				if (isNew == true)
 				{
 					mimeRiaMessages.Log(aDevice,
 						string.Format("Found: V={0} SupportSubnet={1}{2}", aDevice.Version, aDevice.SupportsSubnet,
@@ -209,16 +209,16 @@ namespace velnotec.mimeRia
 					devices = (Hashtable)Clone();
 					foreach (mimeRiaDevice device in devices.Values)
 					{
-						bool mylifeState, newlifeState;
-						mylifeState = device.Alive;
-						newlifeState = device.Ping();
-						if (newlifeState != mylifeState)
+						bool wasAlive, isAlive;
+						wasAlive = device.Alive;
+						isAlive = device.Ping();
+						if (isAlive != wasAlive)
 						{
 							DeviceHasChanged(device);
 						}
 						if (false == device.BroadcastAnswer)
 						{
-							if (mylifeState == true)
+							if (wasAlive == true)
 							{
 								device.Modified = false;
 								device.RefreshVersionInformation();
@@ -231,8 +231,8 @@ namespace velnotec.mimeRia
 						}
 						
 						Trace.WriteLine(string.Format("mimeRia Config: {0,-15}  {1,-8}  {2,-9}",
-							device.Address.ToString(), newlifeState ? "Ping YES" : "Ping NO",
-								mylifeState ? "Alive YES" :"Alive NO "));
+							device.Address.ToString(), isAlive ? "Ping YES" : "Ping NO",
+								wasAlive ? "Alive YES" :"Alive NO "));
 					}
 				}
 				catch (Exception ex)
@@ -266,22 +266,22 @@ namespace velnotec.mimeRia
 				if (recvData.Length >= Marshal.SizeOf(new Common_Version_Response_14_T())
 					&& recvData[0] == (byte)CommonCommand.Version_Resp)
 				{
-					AVers<Common_Version_Response_14_T> Vers = new AVers<Common_Version_Response_14_T>();
-					RecvVersionMessage(Vers.ToVersionMsg(recvData), ep.Address, true);
+					VersionReader<Common_Version_Response_14_T> reader = new VersionReader<Common_Version_Response_14_T>();
+					RecvVersionMessage(reader.ToVersionMsg(recvData), ep.Address, true);
 					return;
 				}
 				if (recvData.Length >= Marshal.SizeOf(new Common_Version_Response_4_T())
 					&& recvData[0] == (byte)CommonCommand.Version_Resp)
 				{
-					AVers<Common_Version_Response_4_T> Vers = new AVers<Common_Version_Response_4_T>();
-					RecvVersionMessage(Vers.ToVersionMsg(recvData), ep.Address, true);
+					VersionReader<Common_Version_Response_4_T> reader = new VersionReader<Common_Version_Response_4_T>();
+					RecvVersionMessage(reader.ToVersionMsg(recvData), ep.Address, true);
 					return;
 				}
 				if (recvData.Length >= Marshal.SizeOf(new Common_Version_Response_T())
 					&& recvData[0] == (byte)CommonCommand.Version_Resp)
 				{
-					AVers<Common_Version_Response_T> Vers = new AVers<Common_Version_Response_T>();
-					RecvVersionMessage(Vers.ToVersionMsg(recvData), ep.Address, true);
+					VersionReader<Common_Version_Response_T> reader = new VersionReader<Common_Version_Response_T>();
+					RecvVersionMessage(reader.ToVersionMsg(recvData), ep.Address, true);
 					return;
 				}
 				if (recvData.Length >= Marshal.SizeOf(new Common_Response_T())
@@ -373,7 +373,7 @@ namespace velnotec.mimeRia
 
 		public bool SendMessage(byte[] Message, IPEndPoint Target)
 		{
-			bool allsended = true;
+			bool allSent = true;
 			foreach(AsyncSocket c in mySockets)
 			{
 				try
@@ -381,16 +381,16 @@ namespace velnotec.mimeRia
 					int sent = c.SendTo(Message, SocketFlags.None, Target);
 					if (sent != Message.Length)
 					{
-						allsended = false;
+						allSent = false;
 					}
 				}
 				catch (Exception e)
 				{
-					allsended = false;
+					allSent = false;
 					mimeRiaMessages.Log(e);
 				}
 			}
-			return allsended;
+			return allSent;
 		}
 		private void SendBroadcast()
 		{
@@ -411,23 +411,23 @@ namespace velnotec.mimeRia
 			}
 		}
 
-		static int mySetTimeRequestMultiplier = 0;
+		static int mySetTimeRequestCounter = 0;
 		private byte[] CreateSetTimeRequest()
 		{
-			mySetTimeRequestMultiplier++;
-			if (mySetTimeRequestMultiplier <= 5)
+			mySetTimeRequestCounter++;
+			if (mySetTimeRequestCounter <= 5)
 				return null;
-			mySetTimeRequestMultiplier = 0;
+			mySetTimeRequestCounter = 0;
 			Common_SetTime_T Req = new Common_SetTime_T();
 			Req.Command = (byte)CommonCommand.SetTime_Req;
 			Req.CommonVersion = (byte)CommonVersion.Version;
 			DateTime t1970 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-			DateTime tiNow = DateTime.Now.ToUniversalTime();
-			Req.TheTime = (uint)((tiNow.Ticks / 10000000) - (t1970.Ticks / 10000000));
+			DateTime utcNow = DateTime.Now.ToUniversalTime();
+			Req.TheTime = (uint)((utcNow.Ticks / 10000000) - (t1970.Ticks / 10000000));
 			return Convert.ToArray(Req);
 		}
 
-		private class AVers<VMsg>
+		private class VersionReader<VMsg>
 		{
 			public VMsg ToVersionMsg(byte[] recvData)
 			{
