@@ -24,9 +24,9 @@ namespace velnotec.mimeRia
 		#endregion
 		private void DoTheBind()
 		{
-			IPEndPoint newsocket = new IPEndPoint(IPAddress.Any, 3497);
+			IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Any, 3497);
 			this.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-			this.Bind(newsocket);
+			this.Bind(localEndPoint);
 			mimeRiaServerSocketAsyncStateObject StateObject = new mimeRiaServerSocketAsyncStateObject();
 			StateObject.workSocket = this;
 			
@@ -52,10 +52,10 @@ namespace velnotec.mimeRia
 					Common_Error_T Error;
 					Error = (Common_Error_T)Convert.ToObject(RecvData, typeof(Common_Error_T));
 					ValidateErrors(Error, RecvData, ((IPEndPoint)StateObject.SenderEndPoint).Address);
-					string [] error = MimeRiaErrorMessages.GetAllMessage(Error);
+					string [] messages = MimeRiaErrorMessages.GetAllMessage(Error);
 					if (OnRecvErrorEvent != null)
 					{
-						OnRecvErrorEvent(Error, error, (IPEndPoint)StateObject.SenderEndPoint);
+						OnRecvErrorEvent(Error, messages, (IPEndPoint)StateObject.SenderEndPoint);
 					}
 				}
 			}
