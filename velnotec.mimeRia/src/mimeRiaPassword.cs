@@ -32,14 +32,14 @@ namespace velnotec.mimeRia
 		{
 			int i = -1;
 			byte b = 0;
-			byte h, nibble;
+			byte h, lastIndex;
 			byte rawPasswordLength = (byte)Password.Length;
-			byte Xlength = (byte)(Password.Length * 2 + 1);
-			byte [] rawEncoded = new byte[Xlength];
+			byte encodedLength = (byte)(Password.Length * 2 + 1);
+			byte [] rawEncoded = new byte[encodedLength];
 			byte [] rawPassword = Encoding.UTF8.GetBytes(Password + '\0');
 			System.Random rnd = new System.Random();
 			
-			nibble = (byte)(rawPasswordLength * 2);
+			lastIndex = (byte)(rawPasswordLength * 2);
 			do
 			{
 				i++;
@@ -57,8 +57,8 @@ namespace velnotec.mimeRia
 					h = (byte)((h & 0x55) | ((byte)(rnd.Next()) & 0x2a));
 				} while (!ISGRAPH(h));
 				rawEncoded[i] = h;
-			} while (i < nibble); // including '\0';
-			return Encoding.UTF8.GetString(rawEncoded, 0, Xlength);
+			} while (i < lastIndex); // including '\0';
+			return Encoding.UTF8.GetString(rawEncoded, 0, encodedLength);
 		}
 	}
 }
