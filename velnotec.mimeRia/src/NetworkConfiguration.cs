@@ -111,16 +111,16 @@ namespace velnotec.mimeRia {
 		/// </summary>
 		public static ArrayList GetTCPIPSettings() {
 			// Never returns null: a WMI failure is traced and the empty list is returned.
-			ArrayList l = new ArrayList();
+			ArrayList settings = new ArrayList();
 			try {
-				l = GetTCPIPSettings_WMI();
-				Trace.WriteLine(string.Format("mimeRia Config: {0} network adapter found [WMI]", l.Count));
-				return l;
+				settings = GetTCPIPSettings_WMI();
+				Trace.WriteLine(string.Format("mimeRia Config: {0} network adapter found [WMI]", settings.Count));
+				return settings;
 			}
 			catch (Exception ex) {
 				Trace.WriteLine("mimeRia Config: get TCP/IP settings failed [" + ex.Message + "]\n" + ex);
 			}
-			return l;
+			return settings;
 		}
 
 
@@ -129,14 +129,14 @@ namespace velnotec.mimeRia {
 		/// returns ArrayList containing TCP IP settings
 		/// </summary>
 		private static ArrayList GetTCPIPSettings_IPHLPAPI() {
-			ArrayList l = new ArrayList();
+			ArrayList settings = new ArrayList();
 			ArrayList infos = new ArrayList();
 			IPHelperAPI.FIXED_INFO fi = new IPHelperAPI.FIXED_INFO();
 			if (IPHelperAPI.GetNetworkParams(ref fi) != IPHelperAPI.NO_ERROR) {
-				return l;
+				return settings;
 			}
 			if (IPHelperAPI.GetAdaptersInfo(ref infos) != IPHelperAPI.NO_ERROR) {
-				return l;
+				return settings;
 			}
 			// Every adapter gets the same DNS servers and domain from the global network
 			// parameters, and subnets and suffix order stay null. An adapter whose conversion
@@ -154,13 +154,13 @@ namespace velnotec.mimeRia {
 					r._ips = ConvertIPArrayListToIPAddressArray(row.ipAddressList);
 					r._macAddress = ConvertMACAddressBytesToString(row.address);
 					r._subnets = null;
-					l.Add(r);
+					settings.Add(r);
 				}
 				catch (Exception ex) {
 					Trace.WriteLine("mimeRia Config: GetTCPIPSettings_IPHLPAPI failed [" + ex.Message + "]\n" + ex);
 				}
 			}
-			return l;
+			return settings;
 		}
 
 		/// <summary>
@@ -173,14 +173,14 @@ namespace velnotec.mimeRia {
 			ManagementScope mgts = new ManagementScope(@"\root\cimv2", conn_options);
 			// Only adapters with IP enabled are returned.
 			ObjectQuery oq = new ObjectQuery("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = true");
-			ManagementObjectSearcher query1 = new ManagementObjectSearcher(mgts, oq);
-			ManagementObjectCollection rs = query1.Get();
+			ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgts, oq);
+			ManagementObjectCollection rs = searcher.Get();
 			foreach (ManagementObject r in rs) {
 				GetTCPIPSettings_WMI_ListAdd(r, ref al);
 				r.Dispose();
 			}
 			rs.Dispose();
-			query1.Dispose();
+			searcher.Dispose();
 			return al;
 		}
 
@@ -245,8 +245,8 @@ namespace velnotec.mimeRia {
 			}
 			IPAddress[] ipA = new IPAddress[a.Length];
 			int j = 0;
-			foreach (string i in a) {
-				ipA[j++] = IPAddress.Parse(i);
+			foreach (string address in a) {
+				ipA[j++] = IPAddress.Parse(address);
 			}
 			return ipA;
 		}
@@ -262,8 +262,8 @@ namespace velnotec.mimeRia {
 			}
 			IPAddress[] a = new IPAddress[al.Count];
 			int j = 0;
-			foreach (IPAddress i in al) {
-				a[j++] = i;
+			foreach (IPAddress ip in al) {
+				a[j++] = ip;
 			}
 			return a;
 		}
