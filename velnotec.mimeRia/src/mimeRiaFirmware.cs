@@ -11,16 +11,16 @@ namespace velnotec.mimeRia
 		public UInt16 TotalCRC;
 		public UInt16 Offset;
 		
-		public FirmwareBlock(UInt16[] qData, int qOffset, int len, UInt16 qTotalCRC)
+		public FirmwareBlock(UInt16[] aFlash, int aOffset, int len, UInt16 aTotalCRC)
 		{
-			TotalCRC = qTotalCRC;
+			TotalCRC = aTotalCRC;
 			BlockCRC = 0;
-			Offset = (UInt16)qOffset;
+			Offset = (UInt16)aOffset;
 			Data = new byte[len];
-			for (int i = 0, j = qOffset; i < len;)
+			for (int i = 0, j = aOffset; i < len;)
 			{
-				Data[i] = (byte)(qData[j] & 0xff);
-				Data[i + 1] = (byte)(qData[j] >> 8);
+				Data[i] = (byte)(aFlash[j] & 0xff);
+				Data[i + 1] = (byte)(aFlash[j] >> 8);
 				i+=2; j++;
 			}
 			BlockCRC += (UInt16)(Offset & 0xff);
@@ -152,8 +152,8 @@ namespace velnotec.mimeRia
 			/* Sanity check... */
 			int FirmwareBlockCount;
 			int FirmwareBlockSize;
-			int qIndex;
-			UInt16 qTotalCRC;
+			int offset;
+			UInt16 totalCRC;
 
 			if (FirmwareSize == 32768)
 			{
@@ -175,13 +175,13 @@ namespace velnotec.mimeRia
 			if (FirmwareSize != (FirmwareBlockCount * FirmwareBlockSize))
 				throw new Exception("Incorrect block size/count!");
 			Blocks = new FirmwareBlock[FirmwareBlockCount];
-			qIndex = 0;
-			qTotalCRC = 0;
+			offset = 0;
+			totalCRC = 0;
 			for (int i = 0; i < FirmwareBlockCount; i++)
 			{
-				Blocks[i] = new FirmwareBlock(myFlash, qIndex, FirmwareBlockSize, qTotalCRC);
-				qTotalCRC = Blocks[i].TotalCRC;
-				qIndex += FirmwareBlockSize / 2;
+				Blocks[i] = new FirmwareBlock(myFlash, offset, FirmwareBlockSize, totalCRC);
+				totalCRC = Blocks[i].TotalCRC;
+				offset += FirmwareBlockSize / 2;
 			}
 		}
 	}
