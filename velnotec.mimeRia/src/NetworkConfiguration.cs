@@ -142,19 +142,19 @@ namespace velnotec.mimeRia {
 			// parameters, and subnets and suffix order stay null. An adapter whose conversion
 			// throws is skipped.
 			foreach (IPHelperAPI.IP_ADAPTER_INFO row in infos) {
-				AdapterTCPIPSettings r = new AdapterTCPIPSettings();
+				AdapterTCPIPSettings adapter = new AdapterTCPIPSettings();
 				try {
-					r._description = row.description;
-					r._id = row.adapterName;
-					r._dhcp = row.dhcpEnabled;
-					r._dnsDomain = fi.domainName;
-					r._dnsDomainSuffixSearchOrder = null;
-					r._dnsServers = ConvertIPArrayListToIPAddressArray(fi.dnsServers);
-					r._gateways = ConvertIPArrayListToIPAddressArray(row.gatewayList);
-					r._ips = ConvertIPArrayListToIPAddressArray(row.ipAddressList);
-					r._macAddress = ConvertMACAddressBytesToString(row.address);
-					r._subnets = null;
-					settings.Add(r);
+					adapter._description = row.description;
+					adapter._id = row.adapterName;
+					adapter._dhcp = row.dhcpEnabled;
+					adapter._dnsDomain = fi.domainName;
+					adapter._dnsDomainSuffixSearchOrder = null;
+					adapter._dnsServers = ConvertIPArrayListToIPAddressArray(fi.dnsServers);
+					adapter._gateways = ConvertIPArrayListToIPAddressArray(row.gatewayList);
+					adapter._ips = ConvertIPArrayListToIPAddressArray(row.ipAddressList);
+					adapter._macAddress = ConvertMACAddressBytesToString(row.address);
+					adapter._subnets = null;
+					settings.Add(adapter);
 				}
 				catch (Exception ex) {
 					Trace.WriteLine("mimeRia Config: GetTCPIPSettings_IPHLPAPI failed [" + ex.Message + "]\n" + ex);
@@ -175,9 +175,9 @@ namespace velnotec.mimeRia {
 			ObjectQuery oq = new ObjectQuery("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = true");
 			ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgts, oq);
 			ManagementObjectCollection rs = searcher.Get();
-			foreach (ManagementObject r in rs) {
-				GetTCPIPSettings_WMI_ListAdd(r, ref al);
-				r.Dispose();
+			foreach (ManagementObject row in rs) {
+				GetTCPIPSettings_WMI_ListAdd(row, ref al);
+				row.Dispose();
 			}
 			rs.Dispose();
 			searcher.Dispose();
@@ -190,23 +190,23 @@ namespace velnotec.mimeRia {
 		/// into an ArrayList that is a parameter to the method.
 		/// </summary>
 		private static void GetTCPIPSettings_WMI_ListAdd(ManagementObject row, ref ArrayList al) {
-			AdapterTCPIPSettings r = new AdapterTCPIPSettings();
+			AdapterTCPIPSettings adapter = new AdapterTCPIPSettings();
 			try {
-				r._description = (string)row["Description"];
-				Trace.WriteLine("mimeRia Config: '" + r._description + "'");
-				r._id = (string)row["SettingID"];
-				r._macAddress = (string)row["MACAddress"];
+				adapter._description = (string)row["Description"];
+				Trace.WriteLine("mimeRia Config: '" + adapter._description + "'");
+				adapter._id = (string)row["SettingID"];
+				adapter._macAddress = (string)row["MACAddress"];
 				// Unboxing a null DHCPEnabled throws, and so does any Parse failure below. The
 				// adapter is then dropped whole, because it is added only after every field has
 				// converted.
-				r._dhcp = (bool)row["DHCPEnabled"];
-				r._dnsDomain = (string)row["DNSDomain"];
-				r._dnsDomainSuffixSearchOrder = (string[])row["DNSDomainSuffixSearchOrder"];
-				r._ips = ConvertStringArrayToIPAddressArray((string[])row["IPAddress"]);
-				r._subnets = ConvertStringArrayToIPAddressArray((string[])row["IPSubnet"]);
-				r._gateways = ConvertStringArrayToIPAddressArray((string[])row["DefaultIPGateway"]);
-				r._dnsServers = ConvertStringArrayToIPAddressArray((string[])row["DNSServerSearchOrder"]);
-				al.Add(r);
+				adapter._dhcp = (bool)row["DHCPEnabled"];
+				adapter._dnsDomain = (string)row["DNSDomain"];
+				adapter._dnsDomainSuffixSearchOrder = (string[])row["DNSDomainSuffixSearchOrder"];
+				adapter._ips = ConvertStringArrayToIPAddressArray((string[])row["IPAddress"]);
+				adapter._subnets = ConvertStringArrayToIPAddressArray((string[])row["IPSubnet"]);
+				adapter._gateways = ConvertStringArrayToIPAddressArray((string[])row["DefaultIPGateway"]);
+				adapter._dnsServers = ConvertStringArrayToIPAddressArray((string[])row["DNSServerSearchOrder"]);
+				al.Add(adapter);
 				Trace.WriteLine("mimeRia Config: -> " +
 					TraceStringArray("IP", (string[])row["IPAddress"]) +
 					TraceStringArray(" Subnet", (string[])row["IPSubnet"]) +
