@@ -247,10 +247,10 @@ namespace velnotec.mimeRia {
 			// bytesNeeded. The second call fills a buffer of that size. The final true asks for a
 			// sorted table.
 			int result = InternalGetTcpTable(buffer, ref bytesNeeded, true);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				buffer = new byte[bytesNeeded];
 				result = InternalGetTcpTable(buffer, ref bytesNeeded, true);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					return result;
 				}
 			}
@@ -274,7 +274,7 @@ namespace velnotec.mimeRia {
 				// The port is in network byte order, so the first byte is the high byte. Port 443
 				// arrives as 0x01,0xBB,0,0 and gives 1*256 + 187 = 443. The upper two bytes add to
 				// the result only when they are non-zero.
-				int port = ((int) buffer[offset] << 8) + (int) buffer[offset+1] + ((int) buffer[offset+2] << 24) + ((int) buffer[offset+3] << 16);
+				int port = (buffer[offset] << 8) + buffer[offset+1] + (buffer[offset+2] << 24) + (buffer[offset+3] << 16);
 				offset += 4;
 				table.table[i].local = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 
@@ -285,12 +285,12 @@ namespace velnotec.mimeRia {
 					port = 0;
 				}
 				else {
-					port = ((int) buffer[offset] << 8) + (int) buffer[offset+1] + ((int) buffer[offset+2] << 24) + ((int) buffer[offset+3] << 16);
+					port = (buffer[offset] << 8) + buffer[offset+1] + (buffer[offset+2] << 24) + (buffer[offset+3] << 16);
 				}
 				offset += 4;
 				table.table[i].remote = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 			}
-			return 0;
+			return NO_ERROR;
 		}
 		
 		/// <summary>
@@ -300,7 +300,7 @@ namespace velnotec.mimeRia {
 			int bytesNeeded = 100000;
 			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -314,7 +314,7 @@ namespace velnotec.mimeRia {
 			// The count word plus one row per entry: 10 rows need 10*24 + 4 = 244 bytes.
 			bytesNeeded = num*structSize + 4;
 			result = InternalAllocateAndGetTcpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -353,7 +353,7 @@ namespace velnotec.mimeRia {
 			}
 			Marshal.FreeHGlobal(pBytes);
 			tempp = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 		#endregion // tcp table methods
 
@@ -367,10 +367,10 @@ namespace velnotec.mimeRia {
 			byte[] buffer = null;
 			int bytesNeeded = 0;
 			int result = InternalGetUdpTable(buffer, ref bytesNeeded, true);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				buffer = new byte[bytesNeeded];
 				result = InternalGetUdpTable(buffer, ref bytesNeeded, true);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					return result;
 				}
 			}
@@ -386,11 +386,11 @@ namespace velnotec.mimeRia {
 					buffer[offset+2].ToString()+"."+buffer[offset+3].ToString();
 				offset += 4;
 				// Same decoding as the TCP table: bytes 0x00,0x35,0,0 give port 53.
-				int port = ((int) buffer[offset] << 8) + (int) buffer[offset+1] + ((int) buffer[offset+2] << 24) + ((int) buffer[offset+3] << 16);
+				int port = (buffer[offset] << 8) + buffer[offset+1] + (buffer[offset+2] << 24) + (buffer[offset+3] << 16);
 				offset += 4;
 				table.table[i].local = new IPEndPoint(IPAddress.Parse(ipAddress),port);
 			}
-			return 0;
+			return NO_ERROR;
 		}
 		
 		/// <summary>
@@ -400,7 +400,7 @@ namespace velnotec.mimeRia {
 			int bytesNeeded = 100000;
 			IntPtr pBytes = IntPtr.Zero;
 			int result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -414,7 +414,7 @@ namespace velnotec.mimeRia {
 			// With 12-byte rows, 5 rows need 5*12 + 4 = 64 bytes.
 			bytesNeeded = num*structSize + 4;
 			result = InternalAllocateAndGetUdpExTableFromStack(ref pBytes, true, InternalGetProcessHeap(), 0, 2);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				Marshal.FreeHGlobal(pBytes);
 				pBytes = IntPtr.Zero;
 				return result;
@@ -439,7 +439,7 @@ namespace velnotec.mimeRia {
 			}
 			Marshal.FreeHGlobal(pBytes);
 			tempp = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 		#endregion // udp table methods
 
@@ -455,10 +455,10 @@ namespace velnotec.mimeRia {
 
 			int bytesNeeded = 0;
 			int result = InternalGetNetworkParams(pFixedInfo, ref bytesNeeded);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				pFixedInfo = Marshal.AllocHGlobal(bytesNeeded);
 				result = InternalGetNetworkParams(pFixedInfo, ref bytesNeeded);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					Marshal.FreeHGlobal(pFixedInfo);
 					pFixedInfo = IntPtr.Zero;
 					return result;
@@ -489,8 +489,7 @@ namespace velnotec.mimeRia {
 			while (next != IntPtr.Zero) {
 				_IP_ADDR_STRING ipAddr = (_IP_ADDR_STRING) Marshal.PtrToStructure(next, typeof(_IP_ADDR_STRING));
 				if (ipAddr.ipAddress.Length > 0) {
-					IPAddress dnsServer = IPAddress.Parse(ipAddr.ipAddress);
-					info.dnsServers.Add(dnsServer);
+					info.dnsServers.Add(IPAddress.Parse(ipAddr.ipAddress));
 				}
 				
 				next = ipAddr.Next;
@@ -517,7 +516,7 @@ namespace velnotec.mimeRia {
 			Marshal.FreeHGlobal(pFixedInfo);
 
 			pFixedInfo = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 
 		/// <summary>
@@ -532,10 +531,10 @@ namespace velnotec.mimeRia {
 			infos = new ArrayList();
 
 			int result = InternalGetAdaptersInfo(pBytes, ref bytesNeeded);
-			if (result != 0) {
+			if (result != NO_ERROR) {
 				pBytes = Marshal.AllocHGlobal((int) bytesNeeded);
 				result = InternalGetAdaptersInfo(pBytes, ref bytesNeeded);
-				if (result != 0) {
+				if (result != NO_ERROR) {
 					Marshal.FreeHGlobal(pBytes);
 					pBytes = IntPtr.Zero;
 					return result;
@@ -616,7 +615,7 @@ namespace velnotec.mimeRia {
 			}
 			Marshal.FreeHGlobal(pBytes);
 			pBytes = IntPtr.Zero;
-			return 0;
+			return NO_ERROR;
 		}
 		#endregion // iface info methods
 
@@ -626,8 +625,7 @@ namespace velnotec.mimeRia {
 		/// TcpState value instead of throwing.
 		/// </summary>
 		private static TcpState ConvertTcpStateToEnum(int state) {
-			TcpState tcpState = (TcpState) System.Enum.Parse(typeof(TcpState), state.ToString());
-			return tcpState;
+			return (TcpState) System.Enum.Parse(typeof(TcpState), state.ToString());
 		}
 
 		/// <summary>

@@ -55,7 +55,7 @@ namespace velnotec.mimeRia {
 		public static string GetLocalDomainName() {
 			IPHelperAPI.FIXED_INFO fi = new IPHelperAPI.FIXED_INFO();
 			// An empty string is returned when the native call fails.
-			if (IPHelperAPI.GetNetworkParams(ref fi) != 0) {
+			if (IPHelperAPI.GetNetworkParams(ref fi) != IPHelperAPI.NO_ERROR) {
 				return "";
 			}
 			return fi.domainName;
@@ -111,17 +111,16 @@ namespace velnotec.mimeRia {
 		/// </summary>
 		public static ArrayList GetTCPIPSettings() {
 			// Never returns null: a WMI failure is traced and the empty list is returned.
-			ArrayList l = new ArrayList();
+			ArrayList settings = new ArrayList();
 			try {
-				l = GetTCPIPSettings_WMI();
-				string msg = string.Format("mimeRia Config: {0} network adapter found [WMI]", l.Count);
-				Trace.WriteLine(msg);
-				return l;
+				settings = GetTCPIPSettings_WMI();
+				Trace.WriteLine(string.Format("mimeRia Config: {0} network adapter found [WMI]", settings.Count));
+				return settings;
 			}
 			catch (Exception ex) {
 				Trace.WriteLine("mimeRia Config: get TCP/IP settings failed [" + ex.Message + "]\n" + ex);
 			}
-			return l;
+			return settings;
 		}
 
 
@@ -130,38 +129,38 @@ namespace velnotec.mimeRia {
 		/// returns ArrayList containing TCP IP settings
 		/// </summary>
 		private static ArrayList GetTCPIPSettings_IPHLPAPI() {
-			ArrayList l = new ArrayList();
+			ArrayList settings = new ArrayList();
 			ArrayList infos = new ArrayList();
 			IPHelperAPI.FIXED_INFO fi = new IPHelperAPI.FIXED_INFO();
-			if (IPHelperAPI.GetNetworkParams(ref fi) != 0) {
-				return l;
+			if (IPHelperAPI.GetNetworkParams(ref fi) != IPHelperAPI.NO_ERROR) {
+				return settings;
 			}
-			if (IPHelperAPI.GetAdaptersInfo(ref infos) != 0) {
-				return l;
+			if (IPHelperAPI.GetAdaptersInfo(ref infos) != IPHelperAPI.NO_ERROR) {
+				return settings;
 			}
 			// Every adapter gets the same DNS servers and domain from the global network
 			// parameters, and subnets and suffix order stay null. An adapter whose conversion
 			// throws is skipped.
 			foreach (IPHelperAPI.IP_ADAPTER_INFO row in infos) {
-				AdapterTCPIPSettings r = new AdapterTCPIPSettings();
+				AdapterTCPIPSettings adapter = new AdapterTCPIPSettings();
 				try {
-					r._description = row.description;
-					r._id = row.adapterName;
-					r._dhcp = row.dhcpEnabled;
-					r._dnsDomain = fi.domainName;
-					r._dnsDomainSuffixSearchOrder = null;
-					r._dnsServers = ConvertIPArrayListToIPAddressArray(fi.dnsServers);
-					r._gateways = ConvertIPArrayListToIPAddressArray(row.gatewayList);
-					r._ips = ConvertIPArrayListToIPAddressArray(row.ipAddressList);
-					r._macAddress = ConvertMACAddressBytesToString(row.address);
-					r._subnets = null;
-					l.Add(r);
+					adapter._description = row.description;
+					adapter._id = row.adapterName;
+					adapter._dhcp = row.dhcpEnabled;
+					adapter._dnsDomain = fi.domainName;
+					adapter._dnsDomainSuffixSearchOrder = null;
+					adapter._dnsServers = ConvertIPArrayListToIPAddressArray(fi.dnsServers);
+					adapter._gateways = ConvertIPArrayListToIPAddressArray(row.gatewayList);
+					adapter._ips = ConvertIPArrayListToIPAddressArray(row.ipAddressList);
+					adapter._macAddress = ConvertMACAddressBytesToString(row.address);
+					adapter._subnets = null;
+					settings.Add(adapter);
 				}
 				catch (Exception ex) {
 					Trace.WriteLine("mimeRia Config: GetTCPIPSettings_IPHLPAPI failed [" + ex.Message + "]\n" + ex);
 				}
 			}
-			return l;
+			return settings;
 		}
 
 		/// <summary>
@@ -174,14 +173,14 @@ namespace velnotec.mimeRia {
 			ManagementScope mgts = new ManagementScope(@"\root\cimv2", conn_options);
 			// Only adapters with IP enabled are returned.
 			ObjectQuery oq = new ObjectQuery("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = true");
-			ManagementObjectSearcher query1 = new ManagementObjectSearcher(mgts, oq);
-			ManagementObjectCollection rs = query1.Get();
-			foreach (ManagementObject r in rs) {
-				GetTCPIPSettings_WMI_ListAdd(r, ref al);
-				r.Dispose();
+			ManagementObjectSearcher searcher = new ManagementObjectSearcher(mgts, oq);
+			ManagementObjectCollection rs = searcher.Get();
+			foreach (ManagementObject row in rs) {
+				GetTCPIPSettings_WMI_ListAdd(row, ref al);
+				row.Dispose();
 			}
 			rs.Dispose();
-			query1.Dispose();
+			searcher.Dispose();
 			return al;
 		}
 
@@ -191,23 +190,23 @@ namespace velnotec.mimeRia {
 		/// into an ArrayList that is a parameter to the method.
 		/// </summary>
 		private static void GetTCPIPSettings_WMI_ListAdd(ManagementObject row, ref ArrayList al) {
-			AdapterTCPIPSettings r = new AdapterTCPIPSettings();
+			AdapterTCPIPSettings adapter = new AdapterTCPIPSettings();
 			try {
-				r._description = (string)row["Description"];
-				Trace.WriteLine("mimeRia Config: '" + r._description + "'");
-				r._id = (string)row["SettingID"];
-				r._macAddress = (string)row["MACAddress"];
+				adapter._description = (string)row["Description"];
+				Trace.WriteLine("mimeRia Config: '" + adapter._description + "'");
+				adapter._id = (string)row["SettingID"];
+				adapter._macAddress = (string)row["MACAddress"];
 				// Unboxing a null DHCPEnabled throws, and so does any Parse failure below. The
 				// adapter is then dropped whole, because it is added only after every field has
 				// converted.
-				r._dhcp = (bool)row["DHCPEnabled"];
-				r._dnsDomain = (string)row["DNSDomain"];
-				r._dnsDomainSuffixSearchOrder = (string[])row["DNSDomainSuffixSearchOrder"];
-				r._ips = ConvertStringArrayToIPAddressArray((string[])row["IPAddress"]);
-				r._subnets = ConvertStringArrayToIPAddressArray((string[])row["IPSubnet"]);
-				r._gateways = ConvertStringArrayToIPAddressArray((string[])row["DefaultIPGateway"]);
-				r._dnsServers = ConvertStringArrayToIPAddressArray((string[])row["DNSServerSearchOrder"]);
-				al.Add(r);
+				adapter._dhcp = (bool)row["DHCPEnabled"];
+				adapter._dnsDomain = (string)row["DNSDomain"];
+				adapter._dnsDomainSuffixSearchOrder = (string[])row["DNSDomainSuffixSearchOrder"];
+				adapter._ips = ConvertStringArrayToIPAddressArray((string[])row["IPAddress"]);
+				adapter._subnets = ConvertStringArrayToIPAddressArray((string[])row["IPSubnet"]);
+				adapter._gateways = ConvertStringArrayToIPAddressArray((string[])row["DefaultIPGateway"]);
+				adapter._dnsServers = ConvertStringArrayToIPAddressArray((string[])row["DNSServerSearchOrder"]);
+				al.Add(adapter);
 				Trace.WriteLine("mimeRia Config: -> " +
 					TraceStringArray("IP", (string[])row["IPAddress"]) +
 					TraceStringArray(" Subnet", (string[])row["IPSubnet"]) +
@@ -246,9 +245,8 @@ namespace velnotec.mimeRia {
 			}
 			IPAddress[] ipA = new IPAddress[a.Length];
 			int j = 0;
-			foreach (string i in a) {
-				IPAddress ip = IPAddress.Parse(i);
-				ipA[j++] = ip;
+			foreach (string address in a) {
+				ipA[j++] = IPAddress.Parse(address);
 			}
 			return ipA;
 		}
@@ -264,8 +262,8 @@ namespace velnotec.mimeRia {
 			}
 			IPAddress[] a = new IPAddress[al.Count];
 			int j = 0;
-			foreach (IPAddress i in al) {
-				a[j++] = i;
+			foreach (IPAddress ip in al) {
+				a[j++] = ip;
 			}
 			return a;
 		}

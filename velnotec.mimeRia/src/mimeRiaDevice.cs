@@ -23,7 +23,7 @@ namespace velnotec.mimeRia
         const uint MAGIC_MIMERIA = 0xABADABA1;
         const uint MAGIC_SIEMENS_MODEM = 0xABAD;
 
-        private const byte COMMAND_COMMON_ADDR_SET_14 = 130;
+        private const byte COMMAND_COMMON_ADDR_SET_14 = (byte)CommonCommand.IP_Set;
 
 		public DeviceType_T DeviceType;
 		public string Name;
@@ -211,7 +211,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				req.Command = (byte)CommonCommand.Version_Req;
-				req.CommonVersion = 15;
+				req.CommonVersion = (byte)CommonVersion.Version;
 				byte[] RecvData = s.SendMessage(Convert.ToArray(req), 5000);
 
                 if (RecvData.Length >= Marshal.SizeOf(typeof(Common_Version_Response_14_T)) && RecvData[0] == (byte)CommonCommand.Version_Resp)
@@ -219,8 +219,7 @@ namespace velnotec.mimeRia
 					byte[] recv = new byte[Marshal.SizeOf(typeof(Common_Version_Response_14_T))];
 					Array.Clear(recv, 0, recv.Length);
 					Array.Copy(RecvData, 0, recv, 0, recv.Length);
-					object m_response = Convert.ToObject(recv, typeof(Common_Version_Response_14_T));
-					Common_Version_Response_14_T resp = (Common_Version_Response_14_T)m_response;
+					Common_Version_Response_14_T resp = (Common_Version_Response_14_T)Convert.ToObject(recv, typeof(Common_Version_Response_14_T));
 
 					RefreshVersionInformation(this.Address, resp);
 				}
@@ -229,8 +228,7 @@ namespace velnotec.mimeRia
 					byte[] recv = new byte[Marshal.SizeOf(typeof(Common_Version_Response_4_T))];
 					Array.Clear(recv, 0, recv.Length);
 					Array.Copy(RecvData, 0, recv, 0, recv.Length);
-					object m_response = Convert.ToObject(recv, typeof(Common_Version_Response_4_T));
-					Common_Version_Response_4_T resp = (Common_Version_Response_4_T)m_response;
+					Common_Version_Response_4_T resp = (Common_Version_Response_4_T)Convert.ToObject(recv, typeof(Common_Version_Response_4_T));
 
 					RefreshVersionInformation(this.Address, resp);
 				}
@@ -265,9 +263,6 @@ namespace velnotec.mimeRia
         /// <param name="Resp">Answer structure from the ethernet device</param>
         public bool RefreshVersionInformation(IPAddress DeviceAddress, Common_Version_Response_14_T Resp)
         {
-			String gateway = ((IPAddress)Resp.GatewayIP).ToString();
-			String subnetMask = ((IPAddress)Resp.SubnetMaskIP).ToString();
-
             this.Modified = !this.Gateway.Equals((IPAddress)Resp.GatewayIP) || !this.SubnetMask.Equals((IPAddress)Resp.SubnetMaskIP);
             this.Modified = ((int)this.DeviceType != Resp.DeviceType)
                      || (this.Address.ToString() != DeviceAddress.ToString())
@@ -412,7 +407,7 @@ namespace velnotec.mimeRia
                 else if(this.CPU_ID == 0xABBA)
                     return String.Format("LinuxBox ({0})", type);
                 else
-                    return String.Format("unknown ({0})", (string)type);
+                    return String.Format("unknown ({0})", type);
 			}
 		}
         
@@ -433,7 +428,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				ping.Command = (byte)CommonCommand.Echo_Req;
-				ping.CommonVersion = 15;
+				ping.CommonVersion = (byte)CommonVersion.Version;
 				ping.Magic = MAGIC_MIMERIA;
 				RecvData = s.SendMessage(Convert.ToArray(ping), 3000);
 				if(RecvData.Length == 0)
@@ -473,7 +468,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				set.Command = (byte)CommonCommand.MAC_Set;
-				set.CommonVersion = 15;
+				set.CommonVersion = (byte)CommonVersion.Version;
 				set.ClientMAC = new MACAddrT(MAC);
 				set.ClientIP = new IPAddrT(this.Address);
 				byte[] RecvData = this.SendMessage(Convert.ToArray(set),new IPEndPoint(mimeRiaFinder.BroadcastAddress,3497), 4000);
@@ -526,7 +521,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				set.Command = COMMAND_COMMON_ADDR_SET_14;
-				set.CommonVersion = 15;
+				set.CommonVersion = (byte)CommonVersion.Version;
 				set.ClientMAC = mac;
 				set.ClientIP = new IPAddrT(ip);
 				set.SubnetMaskIP = new IPAddrT(SubnetMask);
@@ -551,7 +546,7 @@ namespace velnotec.mimeRia
 			try
 			{
 				set.Command = (byte)CommonCommand.Name_Set;
-				set.CommonVersion = 15;
+				set.CommonVersion = (byte)CommonVersion.Version;
 				set.Name = Name;
 				byte[] answer = this.SendMessage(Convert.ToArray(set), 6000);
 				CheckAnswer(answer, (CommonCommand)set.Command);
@@ -573,12 +568,10 @@ namespace velnotec.mimeRia
             pwd = new Common_Password_Set_T();
             try
             {
-                string NewPassword = mimeRiaPassword.Encode(aNewPassword.ToUpper());
-                string OldPassword = mimeRiaPassword.Encode(aOldPassword.ToUpper());
                 pwd.Command = (byte)CommonCommand.Passwort_Set;
-                pwd.CommonVersion = 15;
-                pwd.OldPassword = OldPassword;
-                pwd.NewPassword = NewPassword;
+                pwd.CommonVersion = (byte)CommonVersion.Version;
+                pwd.OldPassword = mimeRiaPassword.Encode(aOldPassword.ToUpper());
+                pwd.NewPassword = mimeRiaPassword.Encode(aNewPassword.ToUpper());
                 byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
                 CheckAnswer(RecvData, (CommonCommand)pwd.Command);
             }
@@ -606,10 +599,9 @@ namespace velnotec.mimeRia
             {
                 try
                 {
-                    string HashedPassword = mimeRiaPassword.Encode(aPassword.ToUpper());
                     pwd.Command = (byte)CommonCommand.Passwort_Auth;
-                    pwd.CommonVersion = 15;
-                    pwd.Password = HashedPassword;
+                    pwd.CommonVersion = (byte)CommonVersion.Version;
+                    pwd.Password = mimeRiaPassword.Encode(aPassword.ToUpper());
                     byte[] RecvData = this.SendMessage(Convert.ToArray(pwd), 6000);
                     CheckAnswer(RecvData, (CommonCommand)pwd.Command);
                 }
@@ -646,7 +638,7 @@ namespace velnotec.mimeRia
                     throw new Exception("This firmware is not compatible with your device.");
 
 				UploadBlock.Command = (byte)CommonCommand.Firmware_Upload;
-				UploadBlock.CommonVersion = 15;
+				UploadBlock.CommonVersion = (byte)CommonVersion.Version;
                 
 				for (int BlockNr = 0; BlockNr < fw.Blocks.Length; BlockNr++)
 				{
